@@ -1,0 +1,36 @@
+using System;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Outlook;
+
+namespace OutlookAddIn.GUI
+{
+    /// <summary>
+    /// Wraps a native Outlook window handle so it can own Windows Forms dialogs.
+    /// </summary>
+    public sealed class OutlookWin32Window : IWin32Window
+    {
+        private const string CLASS_NAME_STANDARD = "rctrl_renwnd32";
+
+        public IntPtr Handle { get; private set; }
+
+
+        /// <summary>
+        /// The window is located by class and exact caption, so Handle is zero when no top-level
+        /// window matches, for example after the caption changes.
+        /// </summary>
+        public OutlookWin32Window (Inspector pInspector)
+        {
+            string caption = pInspector.Caption;
+
+            Handle = NativeMethods.FindWindowW(CLASS_NAME_STANDARD, caption);
+        }
+
+
+        public OutlookWin32Window (Explorer pExplorer)
+        {
+            string caption = pExplorer.Caption;
+
+            Handle = NativeMethods.FindWindowW(CLASS_NAME_STANDARD, caption);
+        }
+    }
+}
