@@ -92,4 +92,60 @@ namespace Telemetry
             _handler(value);
         }
     }
+
+    /// <summary>
+    /// Read-through wrapper that reports the byte count of each Read and Write call. The caller
+    /// disposes the inner stream.
+    /// </summary>
+    internal class StreamWithProgress : Stream
+    {
+        private readonly Stream _innerStream;
+        private readonly IProgress<int> _readProgress;
+        private readonly IProgress<int> _writeProgress;
+
+        public StreamWithProgress(Stream innerStream, IProgress<int> readProgress, IProgress<int> writeProgress)
+        {
+            _innerStream = innerStream;
+            _readProgress = readProgress;
+            _writeProgress = writeProgress;
+        }
+
+        public override bool CanRead { get { return _innerStream.CanRead; } }
+        public override bool CanSeek { get { return _innerStream.CanSeek; } }
+        public override bool CanWrite { get { return _innerStream.CanWrite; } }
+        public override long Length { get { return _innerStream.Length; } }
+        public override long Position
+        {
+            get { return _innerStream.Position; }
+            set { _innerStream.Position = value; }
+        }
+
+        public override void Flush()
+        {
+            _innerStream.Flush();
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            int bytesRead = _innerStream.Read(buffer, offset, count);
+            _readProgress?.Report(bytesRead);
+            return bytesRead;
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            return _innerStream.Seek(offset, origin);
+        }
+
+        public override void SetLength(long value)
+        {
+            _innerStream.SetLength(value);
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            _innerStream.Write(buffer, offset, count);
+            _writeProgress?.Report(count);
+        }
+    }
 }

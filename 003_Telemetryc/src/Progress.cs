@@ -15,6 +15,13 @@ namespace Telemetry.c
             this.unmanagedReporter = unmanagedReporter;
         }
 
+        public unsafe void ReportProgress(string status)
+        {
+            fixed (char* s = status)
+            {
+                unmanagedReporter->lpVtbl->ReportProgress(unmanagedReporter, s);
+            }
+        }
 
         /// <summary>
         /// Raw native pointer; the caller must keep it valid while this object is used.

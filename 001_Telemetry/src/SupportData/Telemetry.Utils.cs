@@ -129,7 +129,7 @@ namespace Telemetry.SupportData
                     string[] files = Directory.GetFiles(folder, fileName);
                     foreach (string file in files)
                     {
-                        string newpath = to + @"\" + Path.GetFileName(file);
+                        string newpath = Path.Combine(to, Path.GetFileName(file));
                         try
                         {
                             progress.ReportProgress("Copying file: " + file);
@@ -167,7 +167,7 @@ namespace Telemetry.SupportData
                     int diffDays = diff.Days;
                     if (diffDays <= days)
                     {
-                        string newpath = targetFolder + @"\" + fi.Name;
+                        string newpath = Path.Combine(targetFolder, fi.Name);
                         try
                         {
                             progress.ReportProgress("Copying file: " + fi.FullName);
@@ -207,7 +207,7 @@ namespace Telemetry.SupportData
                     int diffDays = diff.Days;
                     if (diffDays <= days)
                     {
-                        string newpath = targetFolder + @"\" + Path.GetFileName(file);
+                        string newpath = Path.Combine(targetFolder, Path.GetFileName(file));
                         try
                         {
                             progress.ReportProgress("Copying file: " + file);
@@ -224,8 +224,8 @@ namespace Telemetry.SupportData
                 foreach (String subdir in subdirs)
                 {
                     string dirName = Path.GetFileName(subdir);
-                    string sub = sourceFolder + @"\" + dirName;
-                    string subTargetFolder = targetFolder + @"\" + dirName;
+                    string sub = Path.Combine(sourceFolder, dirName);
+                    string subTargetFolder = Path.Combine(targetFolder, dirName);
                     CollectFolder(sub, subTargetFolder, days, progress);
                 }
             }
