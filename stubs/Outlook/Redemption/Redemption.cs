@@ -1,0 +1,43 @@
+// Stand-in for Redemption (the extended MAPI library), not the real library: the session, message
+// and attachment views the add-in reads, and the loader it creates sessions through.
+using System;
+using System.Collections;
+
+namespace Redemption
+{
+    public interface RDOSession : IRDOSession
+    {
+    }
+
+    public interface RDOMail
+    {
+        RDOAttachments Attachments { get; }
+    }
+
+    public interface RDOAttachments : IEnumerable
+    {
+        int Count { get; }
+        RDOAttachment this[object Index] { get; }
+    }
+
+    public interface RDOAttachment
+    {
+        string DisplayName { get; }
+        rdoAttachmentType Type { get; }
+        /// <summary>A MAPI property by its tag (the Fields default member).</summary>
+        object this[object PropTag] { get; }
+        void SaveAsFile(string Path);
+    }
+
+    /// <summary>
+    /// Creates Redemption sessions without the registry. Redemption's native library does not exist
+    /// here, so no session can be made until the in-memory store provides one.
+    /// </summary>
+    public static class RedemptionLoader
+    {
+        public static RDOSession new_RDOSession()
+        {
+            throw new NotSupportedException("Redemption's library is not available.");
+        }
+    }
+}
