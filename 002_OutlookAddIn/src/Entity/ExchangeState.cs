@@ -106,8 +106,8 @@ namespace OutlookAddIn.Entity
         /// </summary>
         private bool IsAccountAssociatedWithStoreConnected(string pStoreID)
         {
-            using (Outlook.NameSpace session = _application.Session.WithComCleanup())
-            using (Outlook.Accounts accounts = session.Resource.Accounts.WithComCleanup())
+            using (var session = _application.Session.WithComCleanup())
+            using (var accounts = session.Resource.Accounts.WithComCleanup())
             {
                 if (IsAccountAssociatedWithStoreConnectedHelper(pStoreID, accounts.Resource, session.Resource))
                     return true;
@@ -140,8 +140,8 @@ namespace OutlookAddIn.Entity
         /// </summary>
         private bool IsAccountConnectedToExchange(Outlook.Account pAccount, string pStoreID)
         {
-            using (Outlook.NameSpace session = _application.Session.WithComCleanup())
-            using (Outlook.Store store = pAccount.DeliveryStore.WithComCleanup())
+            using (var session = _application.Session.WithComCleanup())
+            using (var store = pAccount.DeliveryStore.WithComCleanup())
             {
                 return IsAccountConnectedToExchangeHelper(pAccount, pStoreID, store.Resource, session.Resource);
             }
@@ -226,7 +226,7 @@ namespace OutlookAddIn.Entity
             // Use ThisAddin's synchronization context
             ThisAddIn.SyncContext.Send(s =>
             {
-                using (Outlook.NameSpace session = _application.Session.WithComCleanup())
+                using (var session = _application.Session.WithComCleanup())
                 {
                     connected = IsConnectedToExchange(session.Resource.ExchangeConnectionMode,
                         session.Resource);

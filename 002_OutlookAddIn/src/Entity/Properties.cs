@@ -46,7 +46,7 @@ namespace OutlookAddIn.Entity
             // as absent, so this never throws.
             try
             {
-                using (ComObjectWrapper<PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
+                using (ComObjectWrapper<Microsoft.Office.Interop.Outlook.PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
                 {
                     string schemaName = GetSchemaName(pPropertyName);
                     object propertyValue = propertyAccessor.Resource.GetProperty(schemaName);
@@ -71,7 +71,7 @@ namespace OutlookAddIn.Entity
         /// <inheritdoc />
         public void CreateProperty(string pPropertyName, string pPropertyValue)
         {
-            using (ComObjectWrapper<PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
+            using (ComObjectWrapper<Microsoft.Office.Interop.Outlook.PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
             {
                 string schemaName = GetSchemaName(pPropertyName);
                 propertyAccessor.Resource.SetProperty(schemaName, pPropertyValue);
@@ -93,7 +93,7 @@ namespace OutlookAddIn.Entity
                 return;
             }
 
-            using (ComObjectWrapper<PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
+            using (ComObjectWrapper<Microsoft.Office.Interop.Outlook.PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
             {
                 string schemaName = GetSchemaName(pPropertyName);
                 propertyAccessor.Resource.DeleteProperty(schemaName);
@@ -114,7 +114,7 @@ namespace OutlookAddIn.Entity
                 return result;
             }
 
-            using (ComObjectWrapper<PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
+            using (ComObjectWrapper<Microsoft.Office.Interop.Outlook.PropertyAccessor> propertyAccessor = _email.MailItem.PropertyAccessor.WithComCleanup())
             {
                 string schemaName = GetSchemaName(pPropertyName);
                 result = propertyAccessor.Resource.GetProperty(schemaName) as string;

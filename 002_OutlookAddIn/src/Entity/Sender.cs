@@ -142,7 +142,7 @@ namespace OutlookAddIn.Entity
 
                 // Accounts that do not match are released here, since nothing else keeps a
                 // reference to them.
-                Marshal.ReleaseComObject(account);
+                account.ReleaseComObject();
             }
 
             return null;

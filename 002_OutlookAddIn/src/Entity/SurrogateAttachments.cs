@@ -158,7 +158,7 @@ namespace OutlookAddIn.Entity
         /// </summary>
         public void RemoveProperty(string pPropertySchemaName)
         {
-            using(ComObjectWrapper<Attachments> attachments = _attachments.Email.MailItem.Attachments.WithComCleanup())
+            using(ComObjectWrapper<Microsoft.Office.Interop.Outlook.Attachments> attachments = _attachments.Email.MailItem.Attachments.WithComCleanup())
             {
                 foreach(Microsoft.Office.Interop.Outlook.Attachment attachment in attachments.Resource.ComLinq<Microsoft.Office.Interop.Outlook.Attachment>())
                     RemovePropertyFromAttachment(attachment, pPropertySchemaName);
@@ -182,12 +182,12 @@ namespace OutlookAddIn.Entity
                 using(FileStream fileStream = File.Create(tmpPath))
                     fileStream.Write(encoding.GetBytes(pFilePath), 0, encoding.GetByteCount(pFilePath));
 
-                using(ComObjectWrapper<Attachments> attachments = _attachments.Email.MailItem.Attachments.WithComCleanup())
+                using(ComObjectWrapper<Microsoft.Office.Interop.Outlook.Attachments> attachments = _attachments.Email.MailItem.Attachments.WithComCleanup())
                     AttachFileHelper(attachments.Resource, originalFile, tmpPath);
             }
         }
 
-        private void AttachFileHelper(Attachments pAttachments, FileInfo pOriginalFile, string pTmpPath)
+        private void AttachFileHelper(Microsoft.Office.Interop.Outlook.Attachments pAttachments, FileInfo pOriginalFile, string pTmpPath)
         {
             using(ComObjectWrapper<Microsoft.Office.Interop.Outlook.Attachment> attachment = pAttachments.Add(pTmpPath, OlAttachmentType.olByValue, _missing, _missing).WithComCleanup())
             {
@@ -210,7 +210,7 @@ namespace OutlookAddIn.Entity
         {
             string path   = GetSurrogatePath(SaveSurrogateToTempFolder(pAttachment, pTempFolderPath, pAlias));
 
-            using(ComObjectWrapper<Attachments> attachments = _attachments.Email.MailItem.Attachments.WithComCleanup())
+            using(ComObjectWrapper<Microsoft.Office.Interop.Outlook.Attachments> attachments = _attachments.Email.MailItem.Attachments.WithComCleanup())
             {
                 using(attachments.Resource.Add(path, OlAttachmentType.olByValue, _missing, _missing).WithComCleanup())
                 { }   // Perform this haphazardly odd operation within "using" scope to release the new attachment COM object reference.

@@ -121,7 +121,7 @@ namespace OutlookAddIn.Entity
                 if( HasSuffix(attachment) )
                     attachments.Add(attachment);
                 else
-                    Marshal.ReleaseComObject(attachment);
+                    attachment.ReleaseComObject();
             }
 
             return attachments;

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using OutlookAddIn.Processors;
 using OutlookAddIn.Entity;
+using OutlookAddIn.Extensions;
 using Microsoft.Office.Interop.Outlook;
 
 namespace OutlookAddIn.Monitors
@@ -81,7 +82,7 @@ namespace OutlookAddIn.Monitors
 
                     // The collection is released here on the helper thread; the mail items passed
                     // on are not released in this method.
-                    Marshal.ReleaseComObject(taggedItems);
+                    taggedItems.ReleaseComObject();
                 }
             };
 

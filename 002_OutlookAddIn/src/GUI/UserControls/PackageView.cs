@@ -94,7 +94,7 @@ namespace OutlookAddIn.GUI.UserControls
 
                 if (_draftsFolder != null)
                 {
-                    Marshal.ReleaseComObject(_draftsFolder);
+                    _draftsFolder.ReleaseComObject();
                 }
 
                 base.Dispose();
@@ -200,7 +200,7 @@ namespace OutlookAddIn.GUI.UserControls
                 // block ends.
                 using (var recoveringEmail = _entityFactory.CreateEmail(unrecoveredEmail).Move(_draftsFolder).WithComCleanup())
                 {
-                    Marshal.ReleaseComObject(unrecoveredEmail);
+                    unrecoveredEmail.ReleaseComObject();
                 
                     IEmail recoveringEmailWrapper = _entityFactory.CreateEmail(recoveringEmail.Resource);
                     // Removes the package tag, reverts the delivery date and saves, so the draft
