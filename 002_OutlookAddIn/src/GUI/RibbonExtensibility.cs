@@ -438,7 +438,7 @@ namespace OutlookAddIn.GUI
         /// </summary>
         private static string GetResourceText (string resourceName)
         {
-            Assembly asm = Assembly.GetExecutingAssembly();
+            System.Reflection.Assembly asm = Assembly.GetExecutingAssembly();
             string[] resourceNames = asm.GetManifestResourceNames();
 
             for (int i = 0; i < resourceNames.Length; ++i)

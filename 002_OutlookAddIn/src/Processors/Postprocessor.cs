@@ -8,6 +8,7 @@ using Microsoft.Office.Interop.Outlook;
 using Autofac;
 using MSOutlook = Microsoft.Office.Interop.Outlook;
 using OutlookAddIn.Entity;
+using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
 using OutlookAddIn.GUI;
 using OutlookAddIn.Entity.WrapperModel;
@@ -69,7 +70,7 @@ namespace OutlookAddIn.Processors
                 {
                     // Released here because the failure path may have replaced the reference;
                     // pMailItem in the handler is a local copy.
-                    Marshal.ReleaseComObject(mailItem);
+                    mailItem.ReleaseComObject();
                 }
             }
         }
@@ -175,7 +176,7 @@ namespace OutlookAddIn.Processors
                 // releases it.
                 if (sendingMailItem != pMailItem)
                 {
-                    Marshal.ReleaseComObject(sendingMailItem);
+                    sendingMailItem.ReleaseComObject();
                 }
             }
         }

@@ -406,7 +406,7 @@ namespace OutlookAddIn.Processors
                     // Runs on every path, so the worker's reference to the mail item is released
                     // even after a failure. Later code in this worker must not touch
                     // pEmail.MailItem.
-                    Marshal.ReleaseComObject(pEmail.MailItem);
+                    pEmail.MailItem.ReleaseComObject();
                 }
             }
         }

@@ -1,6 +1,7 @@
 using Microsoft.Office.Interop.Outlook;
 using OutlookAddIn.Data;
 using OutlookAddIn.Entity;
+using OutlookAddIn.Extensions;
 using OutlookAddIn.GUI.UserControls;
 using OutlookAddIn.Log;
 using OutlookAddIn.Service;
@@ -101,7 +102,7 @@ namespace OutlookAddIn.Processors
 
 					// Released inside the try, after any modification. An exception before this
 					// line skips the release.
-					Marshal.ReleaseComObject(pMailItem);
+					pMailItem.ReleaseComObject();
 				}
 				catch (Exception f)
 				{
