@@ -65,7 +65,7 @@ namespace TELSALIA.ICAP.Client.Impl
             string localLine;
             while (!String.IsNullOrEmpty(localLine = stream.ReadLine()))
             {
-                sb.AppendLine(localLine);
+                sb.Append(localLine).Append(Constants.CRLF);
             }
 
             string result = sb.ToString();
@@ -82,7 +82,6 @@ namespace TELSALIA.ICAP.Client.Impl
             string result = string.Format("Count={0}:", countViolations);
             for (i = 0; i < countViolations; i++)
             {
-                line = line + i*4;
                 result += string.Format(" {0}=(Filename={1}; ThreadDescription={2}; Problem={3}; Resolution={4})", 
                     i + 1, arrHeaders[++line], arrHeaders[++line], arrHeaders[++line], arrHeaders[++line]);
             }
