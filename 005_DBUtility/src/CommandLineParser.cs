@@ -4,7 +4,7 @@ using System.Globalization;
 using DBUtility.Exception;
 using DBUtility.Resources;
 using log4net;
-using NDesk.Options;
+using Mono.Options;
 
 namespace DBUtility {
     /// <summary>

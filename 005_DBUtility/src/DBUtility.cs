@@ -701,6 +701,8 @@ namespace DBUtility
                     Threshold = iHierarchy.LevelMap["INFO"]
                 };
             iRootLogger.AddAppender(_consoleAppender);
+            // Appenders added in code log nothing until the repository is marked configured.
+            iHierarchy.Configured = true;
         }
 
         private void InitializeLogging(string pLogFile)

@@ -1,3 +1,4 @@
+using System.Data.Common;
 using DBUtility.Exception;
 using DBUtility.Resources;
 using log4net;
@@ -13,6 +14,10 @@ namespace DBUtility {
         /// </summary>
         /// <param name="pArgs">Command-line arguments.</param>
         static int Main(string[] pArgs) {
+            // .NET keeps no machine-wide provider list, so the providers are registered under the
+            // invariant names that the database properties ask for.
+            DbProviderFactories.RegisterFactory("System.Data.SqlClient", System.Data.SqlClient.SqlClientFactory.Instance);
+            DbProviderFactories.RegisterFactory("Oracle.DataAccess.Client", Oracle.ManagedDataAccess.Client.OracleClientFactory.Instance);
             DBUtility dbUtility = new DBUtility();
             // Process reports failures as an error type rather than by throwing, so the numeric
             // value of that enum becomes the process exit code.

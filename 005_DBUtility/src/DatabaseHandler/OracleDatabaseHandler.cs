@@ -32,7 +32,7 @@ namespace DBUtility.DatabaseHandler
         public OracleDatabaseHandler()
             : base(
                 DatabaseType.Oracle,
-                new DBUtility.DatabaseProperties.OracleDatabaseProperties(),
+                new global::DBUtility.DatabaseProperties.OracleDatabaseProperties(),
                 ScriptsDirectory)
         {
         }
@@ -243,6 +243,15 @@ namespace DBUtility.DatabaseHandler
         public override bool ValidateCurrentUser(DatabaseConnection pDatabaseConnection, DatabaseVersion pCurrentVersion)
         {
             return false;
+        }
+
+        /// <summary>
+        /// Handles cleaning the tables in the destination database
+        /// </summary>
+        /// <param name="pDatabaseConnection"></param>
+        public override void CleanSchema(DatabaseConnection pDatabaseConnection)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

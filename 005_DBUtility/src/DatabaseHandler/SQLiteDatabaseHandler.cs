@@ -30,7 +30,7 @@ namespace DBUtility.DatabaseHandler
         /// Constructor
         /// </summary>
         public SQLiteDatabaseHandler()
-            : base(DatabaseType.SQLite, new DBUtility.DatabaseProperties.SQLiteDatabaseProperties(), string.Empty)
+            : base(DatabaseType.SQLite, new global::DBUtility.DatabaseProperties.SQLiteDatabaseProperties(), string.Empty)
         {
         }
 

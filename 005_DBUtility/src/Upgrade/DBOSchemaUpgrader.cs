@@ -34,7 +34,7 @@ namespace DBUtility.Upgrade
         /// <param name="pUpgradeEnvironment">The environment in which the upgrade operation will take place.</param>
         public override void Upgrade(IUpgradeEnvironment pUpgradeEnvironment)
         {
-            string sqlUpgradeScript = (pUpgradeEnvironment.ScriptsDirectory + @"\" + "upgrade_1.0.0.0-2.0.0.0.sql");
+            string sqlUpgradeScript = System.IO.Path.Combine(pUpgradeEnvironment.ScriptsDirectory, "upgrade_1.0.0.0-2.0.0.0.sql");
             Logger.Info("Executing commands from " + sqlUpgradeScript + ".");
             // Each statement read from the script is run in file order; a failing statement throws
             // out of the loop, leaving earlier statements applied and the recorded version

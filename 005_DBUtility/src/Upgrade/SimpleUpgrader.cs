@@ -25,7 +25,7 @@ namespace DBUtility.Upgrade
         /// <param name="pUpgradeEnvironment">The environment in which the upgrade operation will take place.</param>
         public override void Upgrade(IUpgradeEnvironment pUpgradeEnvironment)
         {
-            string sqlUpgradeScript = (pUpgradeEnvironment.ScriptsDirectory + @"\" + "upgrade_" + UpgradesFrom + "-" + UpgradesTo + ".sql");
+            string sqlUpgradeScript = System.IO.Path.Combine(pUpgradeEnvironment.ScriptsDirectory, "upgrade_" + UpgradesFrom + "-" + UpgradesTo + ".sql");
             Logger.Info("Executing commands from " + sqlUpgradeScript + ".");
             // Statements run one by one in file order; if one fails, the ones before it stay
             // applied and the version row is not updated for this step.

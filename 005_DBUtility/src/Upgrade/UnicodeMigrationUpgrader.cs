@@ -29,7 +29,7 @@ namespace DBUtility.Upgrade
             // not recorded.
             foreach (string scriptName in SqlFiles)
             {
-                string sqlUpgradeScript = (pUpgradeEnvironment.ScriptsDirectory + @"\" + scriptName);
+                string sqlUpgradeScript = System.IO.Path.Combine(pUpgradeEnvironment.ScriptsDirectory, scriptName);
                 Logger.Info("Executing commands from " + sqlUpgradeScript + ".");
                 using (SQLCommandReader reader = new SQLCommandReader(sqlUpgradeScript, true))
                 {

@@ -1,0 +1,3 @@
+ALTER TABLE TBL_ACTIONS ADD CONSTRAINT FK_ACTIONS_SocketConnections
+    FOREIGN KEY (SocketConnectionID) REFERENCES tbl_SocketConnections (ID) ON DELETE CASCADE
+/

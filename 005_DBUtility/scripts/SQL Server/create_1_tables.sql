@@ -1,0 +1,25 @@
+-- Tables of the server's database.
+CREATE TABLE TBL_SCHEMA_VERSION (
+    VERSION NVARCHAR(50) NOT NULL
+)
+GO
+INSERT INTO TBL_SCHEMA_VERSION (VERSION) VALUES ('22.0.0.0')
+GO
+CREATE TABLE tbl_SocketConnections (
+    ID INT IDENTITY(1,1) NOT NULL,
+    Time_stamp DATETIME NOT NULL,
+    RemoteIP NVARCHAR(50) NULL
+)
+GO
+CREATE TABLE TBL_ACTIONS (
+    ID INT IDENTITY(1,1) NOT NULL,
+    SocketConnectionID INT NOT NULL,
+    Time_stamp DATETIME NOT NULL,
+    Action NVARCHAR(255) NOT NULL
+)
+GO
+CREATE TABLE tbl_FactConnections (
+    ConnectionDay DATE NOT NULL,
+    Connections INT NOT NULL
+)
+GO

@@ -1,0 +1,1 @@
+-- SQLite: the first version of the schema, which the server creates itself; no statements are needed.
