@@ -72,6 +72,14 @@ namespace OutlookAddIn {
       OutlookAddIn.Log.Logger.Log.Info("Addin instantiated");
     }
 
+    /// <summary>
+    /// Hooks the pre-send checks onto Outlook's ItemSend and starts the state timers.
+    /// </summary>
+    public void AddIn_Startup() {
+      ((Microsoft.Office.Interop.Outlook.ApplicationEvents_11_Event)_application).ItemSend += Application_ItemSend;
+      StartTimers();
+    }
+
     public void AddIn_Shutdown(object pSender, System.EventArgs pEventArgs) {
       try {
         OutlookAddIn.Log.Logger.Log.Info("Addin shutting down");
@@ -285,7 +293,7 @@ namespace OutlookAddIn {
         // false positives for OAI attachment -- if eligible without the OAI attachment checks too,
         // we don't get the prompt about "no OAI attachment"
       }
-      else if (packageSettings != null && packageSettings.SecureMessageBody && packageSettings.ExpirationUnit == OutlookAddIn.Services.ExpirationUnit.Forever && !pEmail.Attachments.HasSurrogate()) {
+      else if (packageSettings != null && packageSettings.SecureMessageBody && packageSettings.ExpirationUnit == OutlookAddIn.Settings.EXPIRATION_UNIT.FOREVER && !pEmail.Attachments.HasSurrogate()) {
         OutlookAddIn.Log.Logger.Log.Info("Rejection email with secure message body but with no OAI attachment");
         string secureMessageBodyWithNoOAIAttachmentMessage = string.Format(OutlookAddIn.Resources.Addin.UsingSecureMessageBodyWithNoOAIAttachment,
           ADDIN_OFFICE_REGISTRY_KEY_NAME);

@@ -14,7 +14,6 @@ namespace OutlookAddIn
     using Autofac.Features.Metadata;
 
     using OutlookAddIn.Entity;
-    using OutlookAddIn.Entity.CustomMetadataAttributes;
     using OutlookAddIn.Monitors;
     using OutlookAddIn.Processors;
     using OutlookAddIn.Settings;

@@ -1,7 +1,6 @@
 using Microsoft.Office.Interop.Outlook;
 using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
-using OutlookAddIn.Network.Upload;
 using System;
 using System.Collections.Generic;
 using System.IO;

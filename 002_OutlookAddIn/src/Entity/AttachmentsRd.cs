@@ -1,6 +1,5 @@
 using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
-using OutlookAddIn.Network.Upload;
 using Redemption;
 using System;
 using System.Collections.Generic;

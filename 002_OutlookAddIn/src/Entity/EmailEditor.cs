@@ -2,6 +2,7 @@ using OutlookAddIn.Entity;
 using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
 using OutlookAddIn.Resources.GUI;
+using InspectorButtons = OutlookAddIn.Resources.GUI.InspectorButtons;
 using OutlookAddIn.Settings;
 using System;
 using System.Linq;
@@ -28,6 +29,39 @@ namespace OutlookAddIn.Entity
         protected readonly IEmail _email;
 
         /// <summary>
+        /// Sets the sending account at once and watches the mail for added attachments until
+        /// Dispose.
+        /// </summary>
+        public EmailEditor(Outlook.Application pApplication, Outlook.MailItem pMailItem, Settings.IAddinSettings pAddinSettings,
+            IAddinState pAddinState, IOutlookMessageBox pOutlookMessageBox, IEntityFactory pEntityFactory, bool pInlineResponse)
+        {
+            _application = pApplication;
+            _mailItem = pMailItem;
+            _addinSettings = pAddinSettings;
+            _addinState = pAddinState;
+            _outlookMessageBox = pOutlookMessageBox;
+            _entityFactory = pEntityFactory;
+            _inlineResponse = pInlineResponse;
+            _performUnsafeAttachmentCheck = PerformUnsafeAttachmentCheck();
+
+            if (_mailItem != null)
+            {
+                _email = _entityFactory.CreateEmail(_mailItem);
+                SetSendUsingAccountProperty();
+                ((Outlook.ItemEvents_10_Event)_mailItem).AttachmentAdd += MailItem_AttachmentAdd;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_mailItem != null)
+            {
+                ((Outlook.ItemEvents_10_Event)_mailItem).AttachmentAdd -= MailItem_AttachmentAdd;
+                _mailItem = null;
+            }
+        }
+
+        /// <summary>
         /// Surrogate attachments, which end in the suffix, are skipped so that renamed copies are
         /// not checked again. The count check runs before the unsafe check and may delete the
         /// attachment itself. The COM reference is always released, whichever branch runs.
@@ -42,7 +76,8 @@ namespace OutlookAddIn.Entity
                 HandleUnsafeAttachment(pAttachment);
             }
 
-            Marshal.FinalReleaseComObject(pAttachment);
+            if (Marshal.IsComObject(pAttachment))
+                Marshal.FinalReleaseComObject(pAttachment);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.IO;
 using OutlookAddIn.Settings;
 using OutlookAddIn.GUI;
 using OutlookAddIn.GUI.UserControls;
-using OutlookAddIn.GUI.ObjectModel;
 using OutlookAddIn.Monitors;
 using OutlookAddIn.Processors;
 using OutlookAddIn.Service;

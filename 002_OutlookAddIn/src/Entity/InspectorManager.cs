@@ -17,6 +17,20 @@ namespace OutlookAddIn.Entity
         private readonly Outlook.Inspectors _inspectors;
         private readonly IEntityFactory _entityFactory;
 
+        public InspectorManager(Outlook.Inspectors pInspectors, IEntityFactory pEntityFactory)
+        {
+            _inspectorWindows = new List<IOutlookInspector>();
+            _inspectors = pInspectors;
+            _entityFactory = pEntityFactory;
+
+            ((Outlook.InspectorsEvents_Event)_inspectors).NewInspector += Inspectors_NewInspector;
+        }
+
+        public void Dispose()
+        {
+            ((Outlook.InspectorsEvents_Event)_inspectors).NewInspector -= Inspectors_NewInspector;
+        }
+
         private void Inspectors_NewInspector(Outlook.Inspector pInspector)
         {
             // The check stops a second wrapper, and a second set of event subscriptions, being

@@ -6,7 +6,6 @@ namespace OutlookAddIn.Entity
 
     using Microsoft.Office.Interop.Outlook;
 
-    using OutlookAddIn.Tools;
 
     using Log;
 

@@ -4,8 +4,6 @@ namespace OutlookAddIn.Entity
 
     using Microsoft.Office.Interop.Outlook;
 
-    using OutlookAddIn.Tools;
-    using OutlookAddIn.Properties;
 
     public interface IBody
     {

@@ -6,9 +6,7 @@ namespace OutlookAddIn.Entity
 
     using Log;
 
-    using OutlookAddIn.Properties;
     using OutlookAddIn.Settings;
-    using OutlookAddIn.Tools;
 
     public interface IEmail
     {

@@ -9,11 +9,9 @@ namespace OutlookAddIn.Entity
 
     using Microsoft.Office.Interop.Outlook;
 
-    using OutlookAddIn.Entity.CustomMetadataAttributes;
     using OutlookAddIn.GUI.UserControls;
     using OutlookAddIn.Monitors;
     using OutlookAddIn.Processors;
-    using OutlookAddIn.Properties;
     using OutlookAddIn.Settings;
     using System.Web;
     using System.Web.UI.WebControls;

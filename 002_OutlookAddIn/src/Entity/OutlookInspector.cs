@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
+using OutlookAddIn.Extensions;
 using OutlookAddIn.GUI;
 using OutlookAddIn.Log;
 
@@ -20,6 +21,47 @@ namespace OutlookAddIn.Entity
         public Outlook.MailItem MailItem { get; private set; }
 
         public event EventHandler Close;
+
+        /// <summary>
+        /// Only a mail item gets an editor and the item and window events; for any other item
+        /// MailItem stays null and nothing is subscribed.
+        /// </summary>
+        public OutlookInspector(Outlook.Inspector pInspector, IRibbonInvalidator pRibbonInvalidator, IEntityFactory pEntityFactory, ISecurityManager pSecurityManager)
+        {
+            Window = pInspector;
+            _ribbonInvalidator = pRibbonInvalidator;
+            _entityFactory = pEntityFactory;
+            _securityManager = pSecurityManager;
+            MailItem = pInspector.CurrentItem as Outlook.MailItem;
+
+            if (MailItem != null)
+            {
+                _emailEditor = _entityFactory.CreateEmailEditor(MailItem, false);
+                SearchForGlobalSettings(_entityFactory.CreateEmail(MailItem));
+
+                var itemEvents = (Outlook.ItemEvents_10_Event)MailItem;
+                itemEvents.Close += OnItemClose;
+                itemEvents.BeforeAttachmentRead += BeforeAttachmentRead;
+                itemEvents.BeforeAttachmentAdd += MailItem_BeforeAttachmentAdd;
+                ((Outlook.InspectorEvents_10_Event)Window).Activate += Inspector_Activate;
+            }
+        }
+
+        private void DeregisterItemCloseEvent()
+        {
+            if (MailItem != null)
+            {
+                var itemEvents = (Outlook.ItemEvents_10_Event)MailItem;
+                itemEvents.Close -= OnItemClose;
+                itemEvents.BeforeAttachmentRead -= BeforeAttachmentRead;
+                itemEvents.BeforeAttachmentAdd -= MailItem_BeforeAttachmentAdd;
+            }
+        }
+
+        private void DeregisterInspectorActivate()
+        {
+            ((Outlook.InspectorEvents_10_Event)Window).Activate -= Inspector_Activate;
+        }
 
         void Inspector_Activate()
         {
@@ -52,10 +94,10 @@ namespace OutlookAddIn.Entity
                 {
                     DeregisterInspectorActivate();
                     _emailEditor.Dispose();
-                    Marshal.ReleaseComObject(MailItem);
+                    MailItem.ReleaseComObject();
                 }
 
-                Marshal.ReleaseComObject(Window);
+                Window.ReleaseComObject();
                 // Nulling both after release stops later activate handlers from using the released
                 // objects.
                 MailItem = null;
@@ -107,7 +149,7 @@ namespace OutlookAddIn.Entity
                     _securityManager.UpdateSignedAndEncryptedProperties(email.MailItem, false, false);
 
                     int value = _securityManager.CreateSignedAndEncryptedNumericValue(signed, encrypted);
-                    email.Properties.CreateProperty(Properties.Properties.EncryptOrSignTag, value.ToString());
+                    email.Properties.CreateProperty(Properties.EncryptOrSignTag, value.ToString());
 
                     Logger.Log.Info($"Saved state: signed {signed}, encrypted {encrypted}");
                 }
@@ -118,7 +160,7 @@ namespace OutlookAddIn.Entity
         {
             // Only a completely blank new item that has no saved tag is checked, so any flags
             // found must come from global settings rather than from the user.
-            if (!pEmail.Properties.HasProperty(Properties.Properties.EncryptOrSignTag) &&
+            if (!pEmail.Properties.HasProperty(Properties.EncryptOrSignTag) &&
                 (pEmail.MailItem.To == null) &&
                 (pEmail.MailItem.CC == null) &&
                 (pEmail.MailItem.BCC == null) &&
@@ -133,7 +175,7 @@ namespace OutlookAddIn.Entity
                 if (signed || encrypted)
                 {
                     Logger.Log.Info($"Global encryption/signing settings were found. OAI attachments will be unable to send.");
-                    pEmail.Properties.CreateProperty(Properties.Properties.GlobalEncryptOrSignTag, "true");
+                    pEmail.Properties.CreateProperty(Properties.GlobalEncryptOrSignTag, "true");
                 }
             }
         }

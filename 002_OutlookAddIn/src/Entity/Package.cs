@@ -1,7 +1,6 @@
 using OutlookAddIn.Extensions;
 using OutlookAddIn.GUI.UserControls;
 using OutlookAddIn.Log;
-using OutlookAddIn.Property;
 using OutlookAddIn.Service.DTO.Workspace;
 using OutlookAddIn.Settings;
 using OutlookAddIn.Util;

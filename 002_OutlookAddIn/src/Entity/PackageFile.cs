@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using OutlookAddIn.Property;
 
 namespace OutlookAddIn.Entity
 {

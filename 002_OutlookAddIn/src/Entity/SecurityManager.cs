@@ -2,7 +2,6 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 using System;
 
 using OutlookAddIn.Log;
-using OutlookAddIn.Entity.Properties;
 using OutlookAddIn.Settings;
 using OutlookAddIn.GUI;
 using OutlookAddIn.GUI.Forms;
@@ -74,7 +73,7 @@ namespace OutlookAddIn.Entity
             {
                 // Restore runs only when a revoke actually stored the permission, so calling it on
                 // an untouched email does nothing.
-                if (pEmail.Properties.HasProperty(Entity.Properties.Properties.IrmPermission))
+                if (pEmail.Properties.HasProperty(Entity.Properties.IrmPermission))
                 {
                     RestoreIrmPermissionHelper(pEmail);
                 }
@@ -232,13 +231,13 @@ namespace OutlookAddIn.Entity
 
             // The permission name must be stored before it is cleared below, because
             // RestoreIrmPermissionHelper parses this exact text with Enum.Parse.
-            pEmail.Properties.CreateProperty(Entity.Properties.Properties.IrmPermission, pEmail.MailItem.Permission.ToString());
+            pEmail.Properties.CreateProperty(Entity.Properties.IrmPermission, pEmail.MailItem.Permission.ToString());
 
             if (pEmail.MailItem.Permission == Outlook.OlPermission.olPermissionTemplate)
             {
                 // The template GUID is saved separately because the permission enum alone cannot
                 // bring back which template was used.
-                pEmail.Properties.CreateProperty(Entity.Properties.Properties.IrmTemplateGuid, pEmail.MailItem.PermissionTemplateGuid);
+                pEmail.Properties.CreateProperty(Entity.Properties.IrmTemplateGuid, pEmail.MailItem.PermissionTemplateGuid);
                 Logger.Log.Info($"Stored information rights management template GUID \"{pEmail.MailItem.PermissionTemplateGuid}\"");
             }
 
@@ -248,17 +247,17 @@ namespace OutlookAddIn.Entity
 
         private void RestoreIrmPermissionHelper(IEmail pEmail)
         {
-            string value = pEmail.Properties.GetPropertyValue(Entity.Properties.Properties.IrmPermission);
+            string value = pEmail.Properties.GetPropertyValue(Entity.Properties.IrmPermission);
             Outlook.OlPermission permission = (Outlook.OlPermission)Enum.Parse(typeof(Outlook.OlPermission), value);
 
             // For a template, only the GUID is set back and the Permission property is not
             // assigned.
             if (permission == Outlook.OlPermission.olPermissionTemplate)
             {
-                string guid = pEmail.Properties.GetPropertyValue(Entity.Properties.Properties.IrmTemplateGuid);
+                string guid = pEmail.Properties.GetPropertyValue(Entity.Properties.IrmTemplateGuid);
                 Logger.Log.Info($"Setting information rights management template GUID to \"{guid}\"");
                 pEmail.MailItem.PermissionTemplateGuid = guid;
-                pEmail.Properties.RemoveProperty(Entity.Properties.Properties.IrmTemplateGuid);
+                pEmail.Properties.RemoveProperty(Entity.Properties.IrmTemplateGuid);
             }
             else
             {
@@ -268,7 +267,7 @@ namespace OutlookAddIn.Entity
 
             // Removing the marker last means a failure above leaves it in place, so a later
             // restore can try again.
-            pEmail.Properties.RemoveProperty(Entity.Properties.Properties.IrmPermission);
+            pEmail.Properties.RemoveProperty(Entity.Properties.IrmPermission);
         }
     }
 }

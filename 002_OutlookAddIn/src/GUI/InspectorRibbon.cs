@@ -122,6 +122,20 @@ namespace OutlookAddIn.GUI
             this.InvalidateInspectorControls(null);
         }
 
+        /// <summary>
+        /// Inline responses exist only from major version 15 on, so older versions subscribe
+        /// nothing.
+        /// </summary>
+        private void HookupInlineResponseEventHandlers()
+        {
+            if (_explorer != null && ThisAddIn.OutlookMajorVersion >= 15)
+            {
+                var explorerEvents = (ExplorerEvents_10_Event)_explorer;
+                explorerEvents.InlineResponse += InlineResponseEventHandler;
+                explorerEvents.InlineResponseClose += InlineResponseCloseEventHandler;
+            }
+        }
+
         private void InlineResponseEventHandler(Object Item)
         {
             this.InvalidateInspectorControls(null);
@@ -181,7 +195,7 @@ namespace OutlookAddIn.GUI
         {
             // The context decides which mail item is read, so each inspector or inline response
             // shows its own settings.
-            var mailItem = ActiveMailItem.GetActiveMailItem(_application, control.Context);
+            var mailItem = ActiveMailItem.GetActiveMailItem(control.Context, _application);
             var email = _entityFactory.CreateEmail(mailItem);            
             // The getter never stores the fallback. Until a click persists settings, the pressed
             // state reflects the client policy defaults.
@@ -220,7 +234,7 @@ namespace OutlookAddIn.GUI
         {
             // Settings are stored per email, so a click in one compose window leaves other open
             // messages unchanged.
-            var mailItem = ActiveMailItem.GetActiveMailItem(_application, control.Context);
+            var mailItem = ActiveMailItem.GetActiveMailItem(control.Context, _application);
             var email = _entityFactory.CreateEmail(mailItem);
 
             // Any id not matched below, including the immediate checkbox, falls through to
@@ -276,7 +290,7 @@ namespace OutlookAddIn.GUI
 
         public bool AuthenticationMenuItem_GetPressed(IRibbonControl control)
         {
-            var mailItem = ActiveMailItem.GetActiveMailItem(_application, control.Context);
+            var mailItem = ActiveMailItem.GetActiveMailItem(control.Context, _application);
             var email = _entityFactory.CreateEmail(mailItem);
             // Same fallback as the expiry getter: an email with no stored settings shows client
             // policy defaults.
@@ -299,7 +313,7 @@ namespace OutlookAddIn.GUI
 
         public void AuthenticationMenuItem_OnClick(IRibbonControl control, bool pCancelDefault)
         {
-            var mailItem = ActiveMailItem.GetActiveMailItem(_application, control.Context);
+            var mailItem = ActiveMailItem.GetActiveMailItem(control.Context, _application);
             var email = _entityFactory.CreateEmail(mailItem);
             
             // Anything other than the required item, including the none item, turns authentication
@@ -323,7 +337,7 @@ namespace OutlookAddIn.GUI
 
         public bool NotificationsMenuItem_GetPressed(IRibbonControl control)
         {
-            var mailItem = ActiveMailItem.GetActiveMailItem(_application, control.Context);
+            var mailItem = ActiveMailItem.GetActiveMailItem(control.Context, _application);
             var email = _entityFactory.CreateEmail(mailItem);
             var packageSettings = _sendOptions.GetPackageSettingsForEmail(email)
                 ?? new PackageSettings(_clientPolicy);
@@ -346,7 +360,7 @@ namespace OutlookAddIn.GUI
 
         public void NotificationsMenuItem_OnClick(IRibbonControl control, bool pCancelDefault)
         {
-            var mailItem = ActiveMailItem.GetActiveMailItem(_application, control.Context);
+            var mailItem = ActiveMailItem.GetActiveMailItem(control.Context, _application);
             var email = _entityFactory.CreateEmail(mailItem);
 
             // Ids other than the two below leave the frequency at NONE. The two checks are
@@ -405,7 +419,7 @@ namespace OutlookAddIn.GUI
 
         public bool SecureMessageBody_GetPressed(Microsoft.Office.Core.IRibbonControl control)
         {
-            return _inspectorButtons?.SecureMessageBody_GetPressed(control.Context, _sendOptions);
+            return _inspectorButtons?.SecureMessageBody_GetPressed(control.Context, _sendOptions) == true;
         }
 
         public void btnAttachFileOverride_OnClick(IRibbonControl control, bool pCancelDefault)

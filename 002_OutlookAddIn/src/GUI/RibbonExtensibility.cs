@@ -8,6 +8,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools;
 using OutlookAddIn.Entity;
+using OutlookAddIn.GUI.UserControls;
 using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
 using OutlookAddIn.Resources.GUI;
@@ -61,8 +62,32 @@ namespace OutlookAddIn.GUI
         private int _transmissionErrorCount;
 
 
-        public void Initialize()
+        /// <summary>
+        /// Initialises the compose ribbon first, then builds the explorer buttons and the status task
+        /// pane on the active explorer.
+        /// </summary>
+        public void Initialize(Microsoft.Office.Interop.Outlook.Application pApplication, IPackageViewer pPackageViewer, IClientPolicy pClientPolicy,
+            IServerPolicy pServerPolicy, ISendOptions pSendOptions, IAddinSettings pAddinSettings, IAddinState pAddinState,
+            IHttpService pHttpService, IEntityFactory pEntityFactory, IRibbonInvalidator pRibbonInvalidator,
+            IOutlookMessageBox pOutlookMessageBox, IServicePointConfig pServicePointConfig, Forms.IMessageOptions pMessageOptions,
+            Forms.IAboutBox pAboutBox)
         {
+            base.Initialize(pApplication, pAddinState, pSendOptions, pAddinSettings, pServerPolicy, pClientPolicy,
+                pOutlookMessageBox, pEntityFactory);
+
+            _addinSettings = pAddinSettings;
+            _serverPolicy = pServerPolicy;
+            _addinState = pAddinState;
+            _explorer = pApplication.ActiveExplorer();
+
+            _explorerButtons = new ExplorerButtons(pAboutBox, pClientPolicy, pServerPolicy, pAddinState, pAddinSettings,
+                pHttpService, pRibbonInvalidator, pOutlookMessageBox, pServicePointConfig, pMessageOptions, pApplication);
+
+            _statusTaskPane = new StatusTaskPane(pPackageViewer, pAddinSettings, Globals.ThisAddIn.CustomTaskPanes, _explorer);
+            _statusTaskPane.Pane.VisibleChanged += StatusTaskPane_VisibleChanged;
+
+            ((ExplorerEvents_10_Event)_explorer).Close += ExplorerRibbon_Close;
+            _serverPolicy.PolicyChanged += ServerPolicy_PolicyChanged;
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace OutlookAddIn.GUI
             // stops at the first one that has items.
             using (var outlookFolders = _folderManager.GetAllFoldersOfType(OlDefaultFolders.olFolderOutbox).WithComCleanup())
             {
-                foreach (var outbox in outlookFolders.Resource.ComLinq())
+                foreach (var outbox in outlookFolders.Resource.ComLinq<MAPIFolder>())
                 {
                     if (ItemsInOutboxesHelper(outbox))
                         return true;
@@ -314,7 +314,7 @@ namespace OutlookAddIn.GUI
             List<string> sendOptionGuids = new List<string>();
             using (var outlookFolders = _folderManager.GetAllFoldersOfType(OlDefaultFolders.olFolderDrafts).WithComCleanup())
             {
-                foreach (var outlookFolder in outlookFolders.Resource.ComLinq())
+                foreach (var outlookFolder in outlookFolders.Resource.ComLinq<MAPIFolder>())
                 {
                     // Non-mail items in Drafts, such as meeting requests, are skipped by the type
                     // check in the helper.

@@ -15,6 +15,12 @@ namespace OutlookAddIn.GUI
 
         #endregion Fields
 
+        #region Properties
+
+        public CustomTaskPane Pane { get; private set; }
+
+        #endregion Properties
+
         #region Construction
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Microsoft.Office.Interop.Outlook;
+using OutlookAddIn.Extensions;
 using OutlookAddIn.Entity;
 using System;
 using System.Runtime.InteropServices;
@@ -20,15 +21,37 @@ namespace OutlookAddIn.Monitors
 
 		public string StoreID { get; private set; }
 
+		/// <summary>
+		/// The timer is one-shot: _timer_Elapsed starts it again once TimerElapsed has returned.
+		/// </summary>
+		protected AbstractMonitor(MAPIFolder pFolder, IWaitableTimer pWaitableTimer, int pTimerInterval)
+		{
+			_folder = pFolder;
+			_folderItems = pFolder.Items;
+			_timer = pWaitableTimer;
+			StoreID = pFolder.StoreID;
+
+			((ItemsEvents_Event)_folderItems).ItemAdd += _folderItems_ItemAdd;
+
+			_timer.AutoReset = false;
+			_timer.Interval = pTimerInterval;
+			_timer.Elapsed += _timer_Elapsed;
+			_timer.Start();
+		}
+
 		public void Dispose()
 		{
+			_timer.Elapsed -= _timer_Elapsed;
 			_timer.Dispose();
 
+			if (_folderItems != null)
+				((ItemsEvents_Event)_folderItems).ItemAdd -= _folderItems_ItemAdd;
+
 			if (_folder != null)
-				Marshal.ReleaseComObject(_folder);
+				_folder.ReleaseComObject();
 
 			if (_folderItems != null)
-				Marshal.ReleaseComObject(_folderItems);
+				_folderItems.ReleaseComObject();
 		}
 
 		private void _timer_Elapsed(object sender, ElapsedEventArgs e)

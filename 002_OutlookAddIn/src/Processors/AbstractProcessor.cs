@@ -1,8 +1,6 @@
 using Microsoft.Office.Interop.Outlook;
 using OutlookAddIn.Entity;
-using OutlookAddIn.Entity.WrapperModel;
 using OutlookAddIn.Extensions;
-using OutlookAddIn.GUI.View;
 using OutlookAddIn.Log;
 
 namespace OutlookAddIn.Processors

@@ -11,8 +11,6 @@ using OutlookAddIn.Entity;
 using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
 using OutlookAddIn.GUI;
-using OutlookAddIn.Entity.WrapperModel;
-using OutlookAddIn.GUI.Presenter;
 using OutlookAddIn.Resources.Processors;
 
 namespace OutlookAddIn.Processors

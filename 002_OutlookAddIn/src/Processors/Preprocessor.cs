@@ -674,7 +674,7 @@ namespace OutlookAddIn.Processors
 
         private void HandleServerUnavailable(IEmail pEmail, IPackage pPackage)
         {
-            // With the PROMPT behaviour the dialog below sets ignoreEmail. With CANCEL nothing
+            // With the PROMPT behaviour the dialog below sets ignoreEmail. With QUEUE nothing
             // happens, so the email is neither sent nor reset.
             bool ignoreEmail = _clientPolicy.Settings.ServerUnavailableBehavior == SERVER_UNAVAILABLE.SEND;
             bool promptUser = _clientPolicy.Settings.ServerUnavailableBehavior == SERVER_UNAVAILABLE.PROMPT;
@@ -787,10 +787,10 @@ namespace OutlookAddIn.Processors
             pIgnoreEmail = (result == DialogResult.No);
 
             // The choice is saved to the client policy only when the dialog was not cancelled and
-            // AskAgain returned false. Yes is saved as SEND and anything else as CANCEL.
+            // AskAgain returned false. Yes is saved as SEND and anything else as QUEUE.
             if (DialogResult.Cancel != result && !checkBoxValue)
             {
-                SERVER_UNAVAILABLE selectedChoice = (result == DialogResult.Yes) ? SERVER_UNAVAILABLE.SEND : SERVER_UNAVAILABLE.CANCEL;
+                SERVER_UNAVAILABLE selectedChoice = (result == DialogResult.Yes) ? SERVER_UNAVAILABLE.SEND : SERVER_UNAVAILABLE.QUEUE;
                 _clientPolicy.Settings.ServerUnavailableBehavior = selectedChoice;
                 _clientPolicy.Serialize();
             }

@@ -1,5 +1,4 @@
 using Microsoft.Office.Interop.Outlook;
-using OutlookAddIn.Data;
 using OutlookAddIn.Entity;
 using OutlookAddIn.Extensions;
 using OutlookAddIn.GUI.UserControls;

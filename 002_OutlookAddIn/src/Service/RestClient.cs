@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using Encoding = System.Text.Encoding;
 
 namespace OutlookAddIn.Service
 {
@@ -114,7 +115,7 @@ namespace OutlookAddIn.Service
             pRequest.Timeout = RequestTimeoutInMilliseconds;
             pRequest.UserAgent = "EFT-Outlook-Addin";
 
-            if (_connectionParams.AuthType == AuthenticationType.Windows)
+            if (_connectionParams.AuthType == Settings.AUTH_TYPE.IWA)
             {
                 // Negotiate is registered only for this URI, using the signed-in Windows user's
                 // credentials.

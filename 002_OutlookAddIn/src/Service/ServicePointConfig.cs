@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using log4net;
 using Microsoft.Office.Interop.Outlook;
 using OutlookAddIn.Entity;
-using OutlookAddIn.Exception;
 using OutlookAddIn.GUI;
 using OutlookAddIn.GUI.Forms;
 using OutlookAddIn.Log;

@@ -3,6 +3,7 @@ using OutlookAddIn.Log;
 using System;
 using System.IO;
 using System.Text;
+using Encoding = System.Text.Encoding;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;

@@ -268,10 +268,10 @@ namespace OutlookAddIn.Settings
             // Compare if the use has chosen a longer expiration time than the server has enforced
             // If so then override with servers settings.
             int clientSettingInSeconds = 0;
-            // Count passed to the conversion: 0 for NONE, the server's count for MAX_ALLOWED, and
+            // Count passed to the conversion: 0 for IMMEDIATELY, the server's count for MAX_ALLOWED, and
             // 1 for any other unit. So only one of the user's unit is compared with the server
             // limit.
-            if (Settings.ExpirationUnit == EXPIRATION_UNIT.NONE)
+            if (Settings.ExpirationUnit == EXPIRATION_UNIT.IMMEDIATELY)
             {
                 clientSettingInSeconds = 0;
             }

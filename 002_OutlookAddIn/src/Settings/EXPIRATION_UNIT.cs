@@ -10,6 +10,10 @@ namespace OutlookAddIn.Settings
         WEEK,
         MONTH,
         YEAR,
-        MAX_ALLOWED
+        MAX_ALLOWED,
+        /// <summary>
+        /// Links that never expire.
+        /// </summary>
+        FOREVER
     }
 }

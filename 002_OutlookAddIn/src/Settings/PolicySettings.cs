@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.Xml;
 using System.IO;
 using System.Text;
+using Encoding = System.Text.Encoding;
 using OutlookAddIn.Util;
 using Logger = OutlookAddIn.Log.Logger;
 

@@ -2,7 +2,6 @@ using log4net;
 using Newtonsoft.Json;
 using OutlookAddIn.Entity;
 using OutlookAddIn.Log;
-using OutlookAddIn.Properties;
 using OutlookAddIn.Service;
 using OutlookAddIn.Util;
 using System;
@@ -233,9 +232,9 @@ namespace OutlookAddIn.Settings
             result.MessageSizeLimitInMegabytes = pConfiguration.WorkspacesConfig.MessageSizeLimitInMegabytes;
             result.ExpirationUnit = pConfiguration.WorkspacesConfig.MaxDuration.GetExpirationUnit();
             result.Expiration = pConfiguration.WorkspacesConfig.MaxDuration.Value;
-            // This maps a nullable bool to three states: true gives Required, false gives
-            // Disallowed, and null gives NotSet.
-            result.SecureMessageBody = pConfiguration.WorkspacesConfig.SecureMessageBody.HasValue ? pConfiguration.WorkspacesConfig.SecureMessageBody.Value ? SECURE_MESSAGE_BODY_POLICY.Required : SECURE_MESSAGE_BODY_POLICY.Disallowed : SECURE_MESSAGE_BODY_POLICY.NotSet;
+            // This maps a nullable bool to three states: true gives FORCE_SECURE, false gives
+            // FORCE_NOT_SECURE, and null gives LET_USER_CHOOSE.
+            result.SecureMessageBody = pConfiguration.WorkspacesConfig.SecureMessageBody.HasValue ? pConfiguration.WorkspacesConfig.SecureMessageBody.Value ? SECURE_MESSAGE_BODY_POLICY.FORCE_SECURE : SECURE_MESSAGE_BODY_POLICY.FORCE_NOT_SECURE : SECURE_MESSAGE_BODY_POLICY.LET_USER_CHOOSE;
             return result;
         }
 
