@@ -34,6 +34,19 @@ namespace CaldaVel.EFTServices
         static Thread HealthThread = new Thread(HealthWorking);
         static Process CurrentProcess = Process.GetCurrentProcess();
 
+        /// <summary>
+        /// Creates the counters' category where no installer has created it.
+        /// </summary>
+        static void CreateCounterCategory()
+        {
+            CounterCreationDataCollection counters = new CounterCreationDataCollection();
+            foreach (string name in new string[] { "NumberofPooledConnections", "NumberofActiveConnections", "NumberofInactiveConnections", "NumberofDeadConnections" })
+            {
+                counters.Add(new CounterCreationData(name, name, PerformanceCounterType.NumberOfItems64));
+            }
+            PerformanceCounterCategory.Create("EFT$SFTPCOMINTERFACE:Connections", "Pooled connections to the EFT Server", PerformanceCounterCategoryType.MultiInstance, counters);
+        }
+
         static void StartHealthProcess()
         {
             HealthThread.Priority = ThreadPriority.AboveNormal;
@@ -47,7 +60,7 @@ namespace CaldaVel.EFTServices
             {
                 // Checked on each pass so the loop does no work while the thread is in any state
                 // other than running.
-                if (Thread.CurrentThread.ThreadState == System.Threading.ThreadState.Running)
+                if ((Thread.CurrentThread.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.Running)
                 {
                     checkHealth();
                 }
@@ -97,7 +110,7 @@ namespace CaldaVel.EFTServices
                                 // Drops every reference to the runtime callable wrapper, so the
                                 // COM server object is freed now rather than when the finaliser
                                 // runs.
-                                while (System.Runtime.InteropServices.Marshal.ReleaseComObject(connection.IServer) > 0) { }
+                                while (System.Runtime.InteropServices.Marshal.IsComObject(connection.IServer) && System.Runtime.InteropServices.Marshal.ReleaseComObject(connection.IServer) > 0) { }
                                 connection.IServer = null;
                                 connection._State = ServerStateTypes.Disconnected;
                                 
@@ -179,6 +192,10 @@ namespace CaldaVel.EFTServices
         {
             lock (typeof(ConnectionManager))
             {
+                if (HealthThread.ThreadState == System.Threading.ThreadState.Unstarted && !PerformanceCounterCategory.Exists("EFT$SFTPCOMINTERFACE:Connections"))
+                {
+                    CreateCounterCategory();
+                }
                 PerformanceCounter NumberofPooledConnections = new PerformanceCounter("EFT$SFTPCOMINTERFACE:Connections", "NumberofPooledConnections", CurrentProcess.ProcessName, false);
                 Connection retVal;
                 // The first call in the process resets the counters before starting the health
@@ -199,6 +216,8 @@ namespace CaldaVel.EFTServices
 
                     HealthThread.Priority = ThreadPriority.AboveNormal;
                     HealthThread.Name = "ConnectionManagerHealth";
+                    // A background thread, so that its endless loop does not keep the process alive.
+                    HealthThread.IsBackground = true;
                     HealthThread.Start();
                 }
 

@@ -206,7 +206,9 @@ namespace CaldaVel.EFTServices
 										{
 											// The first attempt's failure is only logged. The
 											// second attempt below runs after a reconnect, and its
-											// exception reaches the outer catch.
+											// exception reaches the outer catch. The lookup's
+											// reconnect may have left a connection without the site.
+											Connection.ISite = Connection.GetISite(SiteName);
 											Connection.ISite.CreateUserEx(UserName, _Password, (int)_PasswordType,
 																			  Description, "", false, false,
 																			  Configuration.Adhoc.SettingsLevel,
@@ -227,6 +229,7 @@ namespace CaldaVel.EFTServices
 					
 											// retry if it is fail the first time
 											Connect();
+											Connection.ISite = Connection.GetISite(SiteName);
 											Connection.ISite.CreateUserEx(UserName, _Password, (int)_PasswordType,
 																			  Description, "", false, false,
 																			  Configuration.Adhoc.SettingsLevel,

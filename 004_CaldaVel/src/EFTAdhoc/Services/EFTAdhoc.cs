@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CaldaVel.EFTAdhoc.Common.Configuration;
+using static CaldaVel.EFTAdhoc.Common.Configuration;
 using CaldaVel.EFTAdhoc.Common;
 using CaldaVel.EFTServices;
-using CaldaVel.EFTAdhoc.ExceptionHandling;
 using System.Security.Principal;
 using System.Web.Security;
 
@@ -105,7 +104,7 @@ namespace CaldaVel.EFTAdhoc.Services
                 GlobalFunction.Log("START -> ReportProblem", LogLevelTypes.Events);
                 //Let the GUI know how we did...
                 String MessageContent;
-                if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateFormatType.HTML)
+                if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateTypes.HTML)
                 {
                     MessageContent = mailHelper.GetMailContentFromTemplate(MailContent.ErrorReportTemplate);
                 }
@@ -143,7 +142,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     foreach (EFTFileInfo tempFile in TemporaryUploadedFiles)
                     {
 
-                        if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateFormatType.HTML)
+                        if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateTypes.HTML)
                         {
                             strFiles += tempFile.Filename + "<BR>";
                         }
@@ -157,7 +156,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     MailHelper mailHelper = new MailHelper();
                     mailHelper.MailValues = new Hashtable();
 
-                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateFormatType.HTML)
+                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateTypes.HTML)
                     {
                         mailHelper.MailValues.Add("\\%NOTES\\%", System.Web.HttpUtility.HtmlEncode(Body).Replace("\n", "<BR>"));
                         mailHelper.MailValues.Add("\\%SUBJECT\\%", System.Web.HttpUtility.HtmlEncode(Subject));
@@ -193,7 +192,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     String singleClickURLParameter = System.Web.HttpUtility.UrlEncode(CaldaVel.EFTAdhoc.Common.GlobalFunction.Encode64(TemporaryUserName + ":" + TemporaryPassword));
                     mailHelper.MailValues.Add("\\%SINGLE_CLICK_URL\\%", (URL + "/?wtcQID=" + singleClickURLParameter));
                     mailHelper.MailValues.Add("\\%USERNAME\\%", TemporaryUserName);
-                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateFormatType.HTML)
+                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateTypes.HTML)
                     {
                         mailHelper.MailValues.Add("\\%PASSWORD\\%", System.Web.HttpUtility.HtmlEncode(TemporaryPassword));
                     }
@@ -201,7 +200,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     {
                         mailHelper.MailValues.Add("\\%PASSWORD\\%", TemporaryPassword);
                     }
-                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateFormatType.HTML)
+                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateTypes.HTML)
                     {
                         if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.RemoveImageLogoAttachment)
                         {
@@ -223,7 +222,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     mailHelper.ImageLogoFile = new System.IO.FileInfo(MailContent.ImageLogoPath + MailContent.ImageLogoFileName);
                     string mailbody;
 
-                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateFormatType.HTML)
+                    if (CaldaVel.EFTAdhoc.Common.Configuration.MailContent.EmailTemplateFormat == Common.EmailTemplateTypes.HTML)
                     {
                         switch (Adhoc.EmailBehavior)
                         {

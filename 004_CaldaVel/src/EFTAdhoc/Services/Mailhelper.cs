@@ -30,7 +30,7 @@ namespace CaldaVel.EFTAdhoc.Services
         {
             string sMailBody = "";
 
-            if (Configuration.MailContent.EmailTemplateFormat == MailContentFormat.HTML)
+            if (Configuration.MailContent.EmailTemplateFormat == EmailTemplateTypes.HTML)
             {
                 if (type == EmailNotificationTemplateTypes.UsernamePasswordTemplate)
                 {
@@ -331,7 +331,7 @@ namespace CaldaVel.EFTAdhoc.Services
                 string LogoID = "Logo";
 
 
-                if (Configuration.MailContent.EmailTemplateFormat == MailContentFormat.HTML)
+                if (Configuration.MailContent.EmailTemplateFormat == EmailTemplateTypes.HTML)
                 {
                     AlternateViewMsg = AlternateView.CreateAlternateViewFromString(Convert.ToString(p_message), new System.Net.Mime.ContentType("text/html"));
 
@@ -419,7 +419,7 @@ namespace CaldaVel.EFTAdhoc.Services
                 if (p_SendmeCopy)
                     objMail.Bcc.Add(p_From.Trim());
 
-                if (Configuration.MailContent.EmailTemplateFormat == MailContentFormat.HTML)
+                if (Configuration.MailContent.EmailTemplateFormat == EmailTemplateTypes.HTML)
                     objMail.IsBodyHtml = true;
                 else
                     objMail.IsBodyHtml = false;
