@@ -26,6 +26,7 @@ namespace ServerHost
                 case "registry": return Print("Registry", new TelemetryUtils().Registry(rest[0]));
                 case "eventlogs": return EventLogs(rest);
                 case "script": return Script(rest);
+                case "icap": return IcapCommand.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: ServerHost collect <source> <target> [days] | zip <folder> <zipfile>"
                         + " | manifest <cfg> <stat> <site>=<file>[,<file>...] ... | sysinfo <file> | registry <file>"
