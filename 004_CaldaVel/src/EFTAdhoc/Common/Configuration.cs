@@ -170,12 +170,12 @@ namespace CaldaVel.EFTAdhoc.Common
               
                 if (string.IsNullOrEmpty(ActiveDirectoryExtensions.QuerySetting.Attributes))
                 {
-                    errorMessage.Add("The ActiveDirectoryExtensions.ConnectionSetting.Attributes setting cannot be null or empty");
+                    errorMessage.Add("The ActiveDirectoryExtensions.QuerySetting.Attributes setting cannot be null or empty");
                 }
                 
                 if (string.IsNullOrEmpty(ActiveDirectoryExtensions.QuerySetting.Scope))
                 {
-                    errorMessage.Add("The ActiveDirectoryExtensions.ConnectionSetting.Scope setting cannot be null or empty");
+                    errorMessage.Add("The ActiveDirectoryExtensions.QuerySetting.Scope setting cannot be null or empty");
                 }
                 
             }
@@ -227,6 +227,99 @@ namespace CaldaVel.EFTAdhoc.Common
             return true;
 
 
+        }
+
+        /// <summary>
+        /// Load SAT Configuration from the application's configuration file (appSettings)
+        /// </summary>
+        public static void LoadConfiguration()
+        {
+            LoadConfiguration(System.Configuration.ConfigurationManager.AppSettings);
+        }
+
+        /// <summary>
+        /// Load SAT Configuration from settings whose keys are the field names, e.g. "Adhoc.SiteName".
+        /// A missing number or bool reads as 0 or false, which ValidateConfiguration reports.
+        /// Passwords stay base64 encoded, as the code decodes them where they are used.
+        /// </summary>
+        /// <param name="settings"></param>
+        public static void LoadConfiguration(System.Collections.Specialized.NameValueCollection settings)
+        {
+            EFTServerRemoteAdministration.Server = settings["EFTServerRemoteAdministration.Server"];
+            EFTServerRemoteAdministration.Port = Convert.ToInt32(settings["EFTServerRemoteAdministration.Port"]);
+            EFTServerRemoteAdministration.AdminUsername = settings["EFTServerRemoteAdministration.AdminUsername"];
+            EFTServerRemoteAdministration.UseImpersonation = Convert.ToBoolean(settings["EFTServerRemoteAdministration.UseImpersonation"]);
+            EFTServerRemoteAdministration.AdminPassword = settings["EFTServerRemoteAdministration.AdminPassword"];
+
+            Adhoc.SiteName = settings["Adhoc.SiteName"];
+            Adhoc.SettingsLevel = settings["Adhoc.SettingsLevel"];
+            Adhoc.Expirydays = Convert.ToInt16(settings["Adhoc.Expirydays"]);
+            Adhoc.TempUserNameLength = Convert.ToInt16(settings["Adhoc.TempUserNameLength"]);
+            Adhoc.UseLogFiles = Convert.ToBoolean(settings["Adhoc.UseLogFiles"]);
+            Adhoc.LogPath = settings["Adhoc.LogPath"];
+            Adhoc.LogLevel = ParseEnum<LogLevelTypes>(settings["Adhoc.LogLevel"]);
+            Adhoc.FileServerHostURL = settings["Adhoc.FileServerHostURL"];
+            Adhoc.EnableEmailFiltering = Convert.ToBoolean(settings["Adhoc.EnableEmailFiltering"]);
+            Adhoc.WhiteListDestinationDomain = settings["Adhoc.WhiteListDestinationDomain"];
+            Adhoc.BlackListDestinationDomain = settings["Adhoc.BlackListDestinationDomain"];
+            Adhoc.EmailBehavior = ParseEnum<EmailBehaviorTypes>(settings["Adhoc.EmailBehavior"]);
+            Adhoc.PasswordEmailOffset = Convert.ToInt32(settings["Adhoc.PasswordEmailOffset"]);
+            Adhoc.SystemEmail = settings["Adhoc.SystemEmail"];
+            Adhoc.AdminsitratorEmail = settings["Adhoc.AdminsitratorEmail"];
+            // Masks are stored as "xX-" and used as "10" (see TryParsePermissionMask).
+            TryParsePermissionMask(settings["Adhoc.DefaultPermissionMask"] ?? "", out Adhoc.DefaultPermissionMask);
+            TryParsePermissionMask(settings["Adhoc.UploadPermissionMask"] ?? "", out Adhoc.UploadPermissionMask);
+            Adhoc.PermissionOperator = ParseEnum<CaldaVel.EFTServices.PermissionOperatorTypes>(settings["Adhoc.PermissionOperator"]);
+            Adhoc.LockFromField = Convert.ToBoolean(settings["Adhoc.LockFromField"]);
+            Adhoc.UseSmartEmailTextBoxes = Convert.ToBoolean(settings["Adhoc.UseSmartEmailTextBoxes"]);
+            Adhoc.SmartEmailUsersSites = settings["Adhoc.SmartEmailUsersSites"];
+            Adhoc.CacheDurationnEFTUsersMins = Convert.ToInt32(settings["Adhoc.CacheDurationnEFTUsersMins"]);
+
+            MailContent.EmailTemplateFormat = ParseEnum<EmailTemplateTypes>(settings["MailContent.EmailTemplateFormat"]);
+            MailContent.UsernamePasswordTemplate = settings["MailContent.UsernamePasswordTemplate"];
+            MailContent.SingleClickAuthMessageTemplate = settings["MailContent.SingleClickAuthMessageTemplate"];
+            MailContent.UsernameMessageTemplate = settings["MailContent.UsernameMessageTemplate"];
+            MailContent.PasswordMessageTemplate = settings["MailContent.PasswordMessageTemplate"];
+            MailContent.UploadNotificationTemplate = settings["MailContent.UploadNotificationTemplate"];
+            MailContent.ErrorReportTemplate = settings["MailContent.ErrorReportTemplate"];
+            MailContent.UsernamePasswordTemplateTextPlain = settings["MailContent.UsernamePasswordTemplateTextPlain"];
+            MailContent.SingleClickAuthMessageTemplateTextPlain = settings["MailContent.SingleClickAuthMessageTemplateTextPlain"];
+            MailContent.UsernameMessageTemplateTextPlain = settings["MailContent.UsernameMessageTemplateTextPlain"];
+            MailContent.PasswordMessageTemplateTextPlain = settings["MailContent.PasswordMessageTemplateTextPlain"];
+            MailContent.UploadNotificationTemplateTextPlain = settings["MailContent.UploadNotificationTemplateTextPlain"];
+            MailContent.ErrorReportTemplateTextPlain = settings["MailContent.ErrorReportTemplateTextPlain"];
+            MailContent.ImageLogoFileName = settings["MailContent.ImageLogoFileName"];
+            MailContent.ImageLogoPath = settings["MailContent.ImageLogoPath"];
+            MailContent.RemoveImageLogoAttachment = Convert.ToBoolean(settings["MailContent.RemoveImageLogoAttachment"]);
+            MailContent.URLPattern = settings["MailContent.URLPattern"];
+
+            SMTP.Server = settings["SMTP.Server"];
+            SMTP.Port = Convert.ToInt32(settings["SMTP.Port"]);
+            SMTP.AuthenticateMethod = ParseEnum<SMTPAuthenticateTypes>(settings["SMTP.AuthenticateMethod"]);
+            SMTP.SendUserName = settings["SMTP.SendUserName"];
+            SMTP.SendPassword = settings["SMTP.SendPassword"];
+            SMTP.Domain = settings["SMTP.Domain"];
+
+            ActiveDirectoryExtensions.SetFromFieldWithEmail = Convert.ToBoolean(settings["ActiveDirectoryExtensions.SetFromFieldWithEmail"]);
+            ActiveDirectoryExtensions.ValidateEmailAddressesFromAD = Convert.ToBoolean(settings["ActiveDirectoryExtensions.ValidateEmailAddressesFromAD"]);
+            ActiveDirectoryExtensions.ConnectionSettingEnabled = Convert.ToBoolean(settings["ActiveDirectoryExtensions.ConnectionSettingEnabled"]);
+            ActiveDirectoryExtensions.ConnectionSetting.Path = settings["ActiveDirectoryExtensions.ConnectionSetting.Path"];
+            ActiveDirectoryExtensions.ConnectionSetting.AuthenticationMethod = settings["ActiveDirectoryExtensions.ConnectionSetting.AuthenticationMethod"];
+            ActiveDirectoryExtensions.ConnectionSetting.DomainAdminUser = settings["ActiveDirectoryExtensions.ConnectionSetting.DomainAdminUser"];
+            ActiveDirectoryExtensions.ConnectionSetting.DomainAdminPass = settings["ActiveDirectoryExtensions.ConnectionSetting.DomainAdminPass"];
+            ActiveDirectoryExtensions.QuerySetting.Attributes = settings["ActiveDirectoryExtensions.QuerySetting.Attributes"];
+            ActiveDirectoryExtensions.QuerySetting.SearchFilter = settings["ActiveDirectoryExtensions.QuerySetting.SearchFilter"];
+            ActiveDirectoryExtensions.QuerySetting.SenderEmailDisplayAttribute = settings["ActiveDirectoryExtensions.QuerySetting.SenderEmailDisplayAttribute"];
+            ActiveDirectoryExtensions.QuerySetting.Scope = settings["ActiveDirectoryExtensions.QuerySetting.Scope"];
+        }
+
+        /// <summary>
+        /// Enums are set by name; a missing value leaves the first member
+        /// </summary>
+        private static T ParseEnum<T>(string value)
+        {
+            if (string.IsNullOrEmpty(value)) return default(T);
+            return (T)Enum.Parse(typeof(T), value, true);
         }
         #endregion
 

@@ -215,7 +215,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     {
                         mailHelper.MailValues.Add("\\%IMAGE_LOGO\\%", "");
                     }
-                    mailHelper.MailValues.Add("\\%EXPIRY_DAYS\\%", DateTime.Today.AddDays(Adhoc.Expirydays));
+                    mailHelper.MailValues.Add("\\%EXPIRY_DAYS\\%", Adhoc.Expirydays);
                     mailHelper.MailValues.Add("\\%FROM\\%", From);
                     mailHelper.MailValues.Add("\\%SERVER_TIME\\%", Convert.ToString(DateTime.Now));
                     mailHelper.MailValues.Add("\\%TO_USER_EMAIL\\%", To);
