@@ -646,6 +646,8 @@ namespace DBUtility
         {
             Assembly iAssembly = Assembly.GetExecutingAssembly();
             ResourceManager iResourceManager = new ResourceManager("DBUtility.Resources.DBUtilityStrings", iAssembly);
+            // The usage of RefreshFactTables is stored as Usage_RefreshFACTTables.
+            iResourceManager.IgnoreCase = true;
             // The resource key depends on the action, for example Usage_CheckVersion, and
             // Usage_None when no action was given. If the key is missing, nothing is printed.
             string iUsageKey = String.Format(CultureInfo.InvariantCulture, "Usage_{0}", _currentAction);

@@ -177,9 +177,10 @@ namespace DBUtility.Tests
         }
 
         [Fact]
-        public void UpgradeSchema_RefusesUninitializedDatabase()
+        public void UpgradeSchema_RefusesEmptyDatabase()
         {
-            string db = MakeDatabase("CREATE TABLE Other (ID INTEGER)");
+            string db = P("test.db");
+            File.WriteAllBytes(db, new byte[0]);
 
             var run = Run("-action=UpgradeSchema", "-databasetype=SQLite", "-sqlitefilepath=" + db, "-scriptdir=" + ScriptsDir);
 
