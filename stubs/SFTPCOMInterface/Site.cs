@@ -249,6 +249,8 @@ namespace SFTPCOMINTERFACELib
             if (pFolder == null)
                 throw new Exception(FolderNotFound);
             string path = "/" + pFolder.Replace('\\', '/').Trim('/');
+            if (path.Split('/').Contains(".."))
+                throw new Exception(FolderNotFound);
             return path;
         }
 
@@ -307,6 +309,8 @@ namespace SFTPCOMINTERFACELib
             lock (ServerState.Lock)
             {
                 string path = Normalize(pFolder);
+                if (path == "/")
+                    throw new Exception("The root folder cannot be removed");
                 if (!VirtualFolders.Remove(path))
                     Directory.Delete(ResolveExisting(path), true);
                 foreach (string key in Permissions.Keys.Where(k => string.Equals(k, path, StringComparison.OrdinalIgnoreCase) || k.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase)).ToList())
