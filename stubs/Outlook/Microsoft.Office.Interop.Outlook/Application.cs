@@ -1,8 +1,6 @@
 // Stand-in for Outlook's object model (Microsoft.Office.Interop.Outlook), not the real interop
 // assembly: the application, its windows and the session, with only the members the add-in calls.
 // Events sit on the *Events_*_Event interfaces (Events.cs), as in the real interop assembly.
-using System.Collections;
-
 namespace Microsoft.Office.Interop.Outlook
 {
     public interface Application : ApplicationEvents_11_Event
@@ -27,7 +25,7 @@ namespace Microsoft.Office.Interop.Outlook
         string Caption { get; }
     }
 
-    public interface Explorers : IEnumerable
+    public interface Explorers
     {
         int Count { get; }
     }
@@ -38,7 +36,7 @@ namespace Microsoft.Office.Interop.Outlook
         object CurrentItem { get; }
     }
 
-    public interface Inspectors : InspectorsEvents_Event, IEnumerable
+    public interface Inspectors : InspectorsEvents_Event
     {
         int Count { get; }
     }

@@ -7,7 +7,6 @@ namespace Microsoft.Office.Interop.Outlook
     public delegate void ItemsEvents_ItemAddEventHandler(object Item);
     public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
     public delegate void InspectorEvents_10_ActivateEventHandler();
-    public delegate void InspectorEvents_10_CloseEventHandler();
     public delegate void ItemEvents_10_CloseEventHandler(ref bool Cancel);
     public delegate void ItemEvents_10_BeforeAttachmentReadEventHandler(Attachment Attachment, ref bool Cancel);
     public delegate void ItemEvents_10_BeforeAttachmentAddEventHandler(Attachment Attachment, ref bool Cancel);
@@ -34,7 +33,6 @@ namespace Microsoft.Office.Interop.Outlook
     public interface InspectorEvents_10_Event
     {
         event InspectorEvents_10_ActivateEventHandler Activate;
-        event InspectorEvents_10_CloseEventHandler Close;
     }
 
     public interface ItemEvents_10_Event

@@ -60,7 +60,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Attachment
     {
-        string DisplayName { get; set; }
+        string DisplayName { get; }
         OlAttachmentType Type { get; }
         OlAttachmentBlockLevel BlockLevel { get; }
         /// <summary>The item the attachment belongs to.</summary>

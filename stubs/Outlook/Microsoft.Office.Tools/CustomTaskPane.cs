@@ -6,7 +6,7 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Tools
 {
-    public interface CustomTaskPane : IDisposable
+    public interface CustomTaskPane
     {
         bool Visible { get; set; }
         int Width { get; set; }
@@ -16,7 +16,7 @@ namespace Microsoft.Office.Tools
         event EventHandler VisibleChanged;
     }
 
-    public interface CustomTaskPaneCollection : IDisposable
+    public interface CustomTaskPaneCollection
     {
         /// <summary>Shows the control in a new pane of the given Explorer or Inspector.</summary>
         CustomTaskPane Add(UserControl control, string title, object window);

@@ -1,7 +1,6 @@
 // Stand-in for Redemption (the extended MAPI library), not the real library: the session, message
 // and attachment views the add-in reads, and the loader it creates sessions through.
 using System;
-using System.Collections;
 
 namespace Redemption
 {
@@ -14,7 +13,7 @@ namespace Redemption
         RDOAttachments Attachments { get; }
     }
 
-    public interface RDOAttachments : IEnumerable
+    public interface RDOAttachments
     {
         int Count { get; }
         RDOAttachment this[object Index] { get; }
