@@ -73,9 +73,15 @@ namespace OutlookAddIn {
     }
 
     /// <summary>
-    /// Hooks the pre-send checks onto Outlook's ItemSend and starts the state timers.
+    /// The monitors and recovery that shutdown disposes are built with this object; a monitor
+    /// missing for an account is reported here. Then hooks the pre-send checks onto Outlook's
+    /// ItemSend and starts the state timers.
     /// </summary>
     public void AddIn_Startup() {
+      if (!_monitorManager.ProperlyInitialized()) {
+        _monitorManager.HandleImproperInitialization();
+      }
+
       ((Microsoft.Office.Interop.Outlook.ApplicationEvents_11_Event)_application).ItemSend += Application_ItemSend;
       StartTimers();
     }

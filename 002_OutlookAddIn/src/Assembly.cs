@@ -5,9 +5,9 @@ namespace OutlookAddIn {
     public static string AssemblyPath { get; private set; }
 
     static Assembly() {
-      // CodeBase is a URI, and GetDirectoryName returns "file:\C:\dir", so the prefix is stripped
-      // to leave "C:\dir".
-      AssemblyPath = System.IO.Path.GetDirectoryName(GetExecutingAssembly().GetName().CodeBase);
+      // CodeBase is a URI ("file:///C:/dir/a.dll", or "file:///dir/a.dll" under Mono); its local
+      // path gives the folder in both forms.
+      AssemblyPath = System.IO.Path.GetDirectoryName(new System.Uri(GetExecutingAssembly().GetName().CodeBase).LocalPath);
       AssemblyPath = AssemblyPath.Replace(PATH_FILE_PREFIX, string.Empty);
     }
 

@@ -85,6 +85,7 @@ namespace OutlookAddIn.Log
 
             // Log is created only after the config is updated; until then it is null, and callers
             // must check for that.
+            log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(_configurationPath));
             Log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);            
         }
 
