@@ -1,6 +1,7 @@
 // Stand-in for Outlook's object model (Microsoft.Office.Interop.Outlook), not the real interop
 // assembly: the enumerations the add-in uses, with only the members it uses, each with the value
-// the real object model gives it.
+// the real object model gives it. The in-memory host (InMemory*.cs) also uses a few more: the IMAP
+// account type, the unblocked attachment level, SMTP and distribution-list entries and plain users.
 namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlDefaultFolders
@@ -37,6 +38,7 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlAccountType
     {
         olExchange = 0,
+        olImap = 1,
         olPop3 = 2
     }
 
@@ -56,17 +58,21 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlAttachmentBlockLevel
     {
+        olAttachmentBlockLevelNone = 0,
         olAttachmentBlockLevelOpen = 1
     }
 
     public enum OlAddressEntryUserType
     {
         olExchangeUserAddressEntry = 0,
-        olExchangeRemoteUserAddressEntry = 5
+        olExchangeDistributionListAddressEntry = 1,
+        olExchangeRemoteUserAddressEntry = 5,
+        olSmtpAddressEntry = 30
     }
 
     public enum OlDisplayType
     {
+        olUser = 0,
         olDistList = 1,
         olPrivateDistList = 5
     }

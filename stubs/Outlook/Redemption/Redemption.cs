@@ -1,6 +1,5 @@
 // Stand-in for Redemption (the extended MAPI library), not the real library: the session, message
 // and attachment views the add-in reads, and the loader it creates sessions through.
-using System;
 
 namespace Redemption
 {
@@ -30,13 +29,13 @@ namespace Redemption
 
     /// <summary>
     /// Creates Redemption sessions without the registry. Redemption's native library does not exist
-    /// here, so no session can be made until the in-memory store provides one.
+    /// here: the session is the in-memory host's, which logs on to its store (InMemoryRedemption.cs).
     /// </summary>
     public static class RedemptionLoader
     {
         public static RDOSession new_RDOSession()
         {
-            throw new NotSupportedException("Redemption's library is not available.");
+            return new InMemoryRDOSession();
         }
     }
 }
