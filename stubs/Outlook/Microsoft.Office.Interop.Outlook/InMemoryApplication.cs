@@ -327,7 +327,7 @@ namespace Microsoft.Office.Interop.Outlook
             AccountType = pAccountType;
             ExchangeConnectionMode = pAccountType == OlAccountType.olExchange
                 ? OlExchangeConnectionMode.olCachedConnectedFull : OlExchangeConnectionMode.olNoExchange;
-            DeliveryStore = new InMemoryStore(pSmtpAddress);
+            DeliveryStore = new InMemoryStore();
             CurrentUser = new InMemoryRecipient(pSession, null, string.Format("\"{0}\" <{1}>", pDisplayName, pSmtpAddress));
         }
 
@@ -353,9 +353,8 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class InMemoryStore : Store
     {
-        internal InMemoryStore(string pDisplayName)
+        internal InMemoryStore()
         {
-            DisplayName = pDisplayName;
             StoreID = "00000000" + Guid.NewGuid().ToString("N").ToUpperInvariant();
             Outbox = new InMemoryFolder(this, "Outbox");
             SentItems = new InMemoryFolder(this, "Sent Items");
@@ -363,7 +362,6 @@ namespace Microsoft.Office.Interop.Outlook
             Folders = new[] { Outbox, SentItems, Drafts };
         }
 
-        public string DisplayName { get; private set; }
         public string StoreID { get; private set; }
         public InMemoryFolder Outbox { get; private set; }
         public InMemoryFolder SentItems { get; private set; }
