@@ -24,9 +24,10 @@ namespace OutlookAddIn.Entity
         NO_POLICY = 0x20,
         CERTIFICATE_UNTRUSTED = 0x40,
         /// <summary>
-        /// The client policy clears this bit once the server policy has been loaded or changed.
+        /// The add-in starts without a policy; the client policy clears this bit once the server
+        /// policy has been loaded or changed.
         /// </summary>
-        POLICY_LOADING = 0x80,
+        POLICY_LOADING = NO_POLICY,
         /// <summary>
         /// DISCONNECTED is left out, so losing the connection alone does not mark the add-in
         /// disabled.

@@ -22,7 +22,7 @@ namespace OutlookAddIn.GUI
         {
             string caption = pInspector.Caption;
 
-            Handle = NativeMethods.FindWindowW(CLASS_NAME_STANDARD, caption);
+            Handle = FindWindow(caption);
         }
 
 
@@ -30,7 +30,23 @@ namespace OutlookAddIn.GUI
         {
             string caption = pExplorer.Caption;
 
-            Handle = NativeMethods.FindWindowW(CLASS_NAME_STANDARD, caption);
+            Handle = FindWindow(caption);
+        }
+
+
+        /// <summary>
+        /// Where user32 is not there (Mono off Windows) no native Outlook window can match either.
+        /// </summary>
+        private static IntPtr FindWindow (string pCaption)
+        {
+            try
+            {
+                return NativeMethods.FindWindowW(CLASS_NAME_STANDARD, pCaption);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                return IntPtr.Zero;
+            }
         }
     }
 }

@@ -44,15 +44,15 @@ namespace OutlookAddIn.Service
             try
             {
                 WriteObjectToRequestStream(httpRequest, pInput);
-                var httpResponse = (HttpWebResponse)httpRequest.GetResponse();
-                return ReadFromResponseStream(httpRequest, httpResponse);
+                using (var httpResponse = (HttpWebResponse)httpRequest.GetResponse())
+                    return ReadFromResponseStream(httpRequest, httpResponse);
             }
             catch (WebException webEx)
             {
                 // HttpWebRequest throws for non-2xx statuses. A JSON error body is still parsed so
                 // that server error details reach the caller.
-                var httpResponse = webEx.Response as HttpWebResponse;
-
+                using (var httpResponse = webEx.Response as HttpWebResponse)
+                {
                 if (httpResponse != null && httpResponse.ContentType.IsJsonBody())
                 {
                     return ReadFromResponseStream(httpRequest, httpResponse);
@@ -64,6 +64,7 @@ namespace OutlookAddIn.Service
                 httpResponse.LogResponse(string.Empty);
                 HttpUtils.LogError(pUri, pMethod.ToString(), httpStatusCode, webEx.Message); 
                 return new HttpServiceResult<TResponse>(webEx.Message, httpStatusCode, webEx);
+                }
             }
             catch (Exception ex)
             {
@@ -149,7 +150,8 @@ namespace OutlookAddIn.Service
             httpRequest.LogRequest(string.Empty);
             WriteFileDataToRequestStream(httpRequest, pPackage, pPackageFile.Path);
 
-            var httpResponse = (HttpWebResponse) httpRequest.GetResponseWithTimeout(ResponseTimeoutInMilliseconds);
+            using (var httpResponse = (HttpWebResponse) httpRequest.GetResponseWithTimeout(ResponseTimeoutInMilliseconds))
+            {
             var data = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
             httpResponse.LogResponse(data);
 
@@ -161,6 +163,7 @@ namespace OutlookAddIn.Service
             }
 
             return new HttpServiceResult<TResponse>();
+            }
         }
 
         private void WriteFileDataToRequestStream(HttpWebRequest pRequest, IPackage pPackage, string pFilePath)
