@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using OutlookAddIn.Entity;
+using OutlookAddIn.GUI;
+using OutlookHost;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("OutlookAddIn.Tests.UiThreadTestFramework", "OutlookAddIn.Tests")]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace OutlookAddIn.Tests
+{
+    /// <summary>
+    /// Before any test the one UI thread of the process starts (HOME, with Mono's registry and key
+    /// store, is the test's own: test.runsettings). Mono's WinForms synchronization
+    /// contexts all hand their work to the thread that made the first of them, which must therefore
+    /// be this thread, pumping messages for the whole run. Tests run one at a time: the add-in's
+    /// statics are per process.
+    /// </summary>
+    public sealed class UiThreadTestFramework : XunitTestFramework
+    {
+        public UiThreadTestFramework(IMessageSink pMessageSink) : base(pMessageSink)
+        {
+            var started = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                Context = new WindowsFormsSynchronizationContext();
+                var watcher = new System.Windows.Forms.Timer { Interval = 50 };
+                watcher.Tick += (s, e) =>
+                {
+                    try { Tick?.Invoke(); }
+                    catch (Exception) { } // a form that closed meanwhile is answered
+                };
+                watcher.Start();
+                started.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            started.Wait();
+        }
+
+        public static SynchronizationContext Context { get; private set; }
+
+        /// <summary>Runs on the UI thread every 50 ms, inside modal dialogs' loops too.</summary>
+        public static event Action Tick;
+    }
+
+    /// <summary>
+    /// The add-in started by the Outlook host stand-in on a UI thread that pumps messages, with a
+    /// Workspaces server in-process on 127.0.0.1 and the add-in's settings saved in Mono's registry
+    /// under an isolated HOME. Message boxes the add-in shows are recorded and closed; a file dialog
+    /// it opens gets the files queued in FilesToChoose.
+    /// </summary>
+    public sealed class HostHarness : IDisposable
+    {
+        public const string USER = "alice";
+        public const string PASSWORD = "secret";
+        private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(60);
+
+        private readonly SynchronizationContext _ui;
+
+        /// <param name="pSettings">Changes to the server's settings (User, Password, Versions, WorkspacesOAIConfig).</param>
+        public HostHarness(Action<JObject> pSettings = null, string pPassword = PASSWORD)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "OutlookAddIn.Tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            int port = FreePort();
+            JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "settings.json")));
+            settings["WorkspacesOAIConfig"]["BaseUrl"] = $"http://127.0.0.1:{port}/";
+            pSettings?.Invoke(settings);
+            File.WriteAllText(Path.Combine(Folder, "settings.json"), settings.ToString());
+            Server = new WorkspacesServer.Server($"http://127.0.0.1:{port}/", Path.Combine(Folder, "settings.json"), Path.Combine(Folder, "server"));
+            Server.Start();
+
+            // A fresh add-in: no cached policy, settings or packages from an earlier one.
+            string config = Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "config");
+            if (Directory.Exists(config)) Directory.Delete(config, true);
+            Program.SaveSettings("http://127.0.0.1", port, USER, pPassword);
+            ThisAddIn.ApplicationExiting.Reset();
+
+            _ui = UiThreadTestFramework.Context;
+            UiThreadTestFramework.Tick += AnswerDialogs;
+            try
+            {
+                Ui(() =>
+                {
+                    Host = new Host();
+                    Host.Start();
+                });
+            }
+            catch (Exception)
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public string Folder { get; private set; }
+        public WorkspacesServer.Server Server { get; private set; }
+        public Host Host { get; private set; }
+
+        /// <summary>Caption and text of each message box the add-in showed, in order.</summary>
+        public List<string[]> MessageBoxes { get; } = new List<string[]>();
+
+        /// <summary>What the next file dialogs the add-in opens return; an empty queue cancels them.</summary>
+        public Queue<string[]> FilesToChoose { get; } = new Queue<string[]>();
+
+        /// <summary>The add-in's state object, as its ribbon holds it.</summary>
+        public IAddinState State
+        {
+            get { return (IAddinState)typeof(RibbonExtensibility).GetField("_addinState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Ribbon); }
+        }
+
+        /// <summary>Runs on the UI thread, as Outlook's own calls into the add-in do.</summary>
+        public T Ui<T>(Func<T> pFunc)
+        {
+            T result = default(T);
+            Exception failure = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                _ui.Post(s =>
+                {
+                    try { result = pFunc(); }
+                    catch (Exception e) { failure = e; }
+                    done.Set();
+                }, null);
+                Assert.True(done.Wait(TIMEOUT), "the UI thread did not answer");
+            }
+
+            if (failure != null) throw failure;
+            return result;
+        }
+
+        public void Ui(Action pAction)
+        {
+            Ui(() => { pAction(); return 0; });
+        }
+
+        /// <summary>Polls (on the UI thread) until the condition holds; fails the test after the timeout.</summary>
+        public void WaitFor(Func<bool> pCondition, string pWhat)
+        {
+            DateTime end = DateTime.UtcNow + TIMEOUT;
+            while (!Ui(pCondition))
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out waiting until " + pWhat);
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Connected, and the server's policy loaded.</summary>
+        public void WaitUntilEnabled()
+        {
+            WaitFor(() => State.IsConnected() && !State.IsDisabled(), "the add-in is connected and has the server's policy");
+        }
+
+        /// <summary>A file of pSize bytes in the harness folder.</summary>
+        public string CreateFile(string pName, int pSize)
+        {
+            string path = Path.Combine(Folder, pName);
+            var bytes = new byte[pSize];
+            new Random(pSize).NextBytes(bytes);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            UiThreadTestFramework.Tick -= AnswerDialogs;
+            Ui(() => Host?.Dispose());
+
+            Server.Dispose();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Modal dialogs run their own message loop on this thread, where this timer keeps ticking.
+        /// </summary>
+        private void AnswerDialogs()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
+                {
+                    string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    lock (MessageBoxes) MessageBoxes.Add(new[] { form.Text, text });
+                    form.DialogResult = DialogResult.OK;
+                }
+                else if (form.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
+                {
+                    var dialog = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    string[] files = FilesToChoose.Count > 0 ? FilesToChoose.Dequeue() : null;
+                    if (files == null)
+                    {
+                        form.DialogResult = DialogResult.Cancel;
+                        continue;
+                    }
+
+                    // As if typed into the dialog's file name box, then Open pressed.
+                    var fileName = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                    fileName.Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+                    typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { this, EventArgs.Empty });
+                }
+            }
+        }
+    }
+}
