@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -59,8 +60,8 @@ namespace OutlookAddIn.Tests
     /// <summary>
     /// The add-in started by the Outlook host stand-in on a UI thread that pumps messages, with a
     /// Workspaces server in-process on 127.0.0.1 and the add-in's settings saved in Mono's registry
-    /// under an isolated HOME. Message boxes the add-in shows are recorded and closed; a file dialog
-    /// it opens gets the files queued in FilesToChoose.
+    /// under an isolated HOME. The add-in's own dialogs are answered from DialogAnswers, a file
+    /// dialog it opens gets the files queued in FilesToChoose.
     /// </summary>
     public sealed class HostHarness : IDisposable
     {
@@ -69,9 +70,11 @@ namespace OutlookAddIn.Tests
         private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(60);
 
         private readonly SynchronizationContext _ui;
+        private readonly string _prefix;
+        private readonly long _logStart;
 
         /// <param name="pSettings">Changes to the server's settings (User, Password, Versions, WorkspacesOAIConfig).</param>
-        public HostHarness(Action<JObject> pSettings = null, string pPassword = PASSWORD)
+        public HostHarness(Action<JObject> pSettings = null)
         {
             Folder = Path.Combine(Path.GetTempPath(), "OutlookAddIn.Tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
@@ -79,15 +82,16 @@ namespace OutlookAddIn.Tests
             JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "settings.json")));
             settings["WorkspacesOAIConfig"]["BaseUrl"] = $"http://127.0.0.1:{port}/";
             pSettings?.Invoke(settings);
-            File.WriteAllText(Path.Combine(Folder, "settings.json"), settings.ToString());
-            Server = new WorkspacesServer.Server($"http://127.0.0.1:{port}/", Path.Combine(Folder, "settings.json"), Path.Combine(Folder, "server"));
-            Server.Start();
+            _prefix = $"http://127.0.0.1:{port}/";
+            StartServer(settings);
 
             // A fresh add-in: no cached policy, settings or packages from an earlier one.
             string config = Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "config");
             if (Directory.Exists(config)) Directory.Delete(config, true);
-            Program.SaveSettings("http://127.0.0.1", port, USER, pPassword);
+            if (Directory.Exists(PackagesFolder)) Directory.Delete(PackagesFolder, true);
+            Program.SaveSettings("http://127.0.0.1", port, USER, PASSWORD);
             ThisAddIn.ApplicationExiting.Reset();
+            _logStart = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
 
             _ui = UiThreadTestFramework.Context;
             UiThreadTestFramework.Tick += AnswerDialogs;
@@ -106,12 +110,47 @@ namespace OutlookAddIn.Tests
             }
         }
 
+        /// <summary>Where the add-in keeps its packages (the default FileStorePath, under the tests' HOME).</summary>
+        public static string PackagesFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CaldaVel", "EFT Outlook Add-in", "Packages"); }
+        }
+
+        /// <summary>The add-in's log (Logger.Load's default folder).</summary>
+        public static string LogPath
+        {
+            get { return Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "logs", OutlookAddIn.Log.Logger.LogFileName); }
+        }
+
         public string Folder { get; private set; }
         public WorkspacesServer.Server Server { get; private set; }
         public Host Host { get; private set; }
 
-        /// <summary>Caption and text of each message box the add-in showed, in order.</summary>
-        public List<string[]> MessageBoxes { get; } = new List<string[]>();
+        /// <summary>
+        /// The texts of the message boxes the add-in showed since the harness started. Under Mono
+        /// they cannot be shown (no Outlook window to own them), and OutlookMessageBox logs each
+        /// instead.
+        /// </summary>
+        public string[] MessageBoxes
+        {
+            get
+            {
+                string log;
+                using (var reader = new StreamReader(new FileStream(LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    reader.BaseStream.Seek(_logStart, SeekOrigin.Begin);
+                    log = reader.ReadToEnd();
+                }
+
+                return Regex.Matches(log, "Displaying modal dialog with message \"(.*)\"\r?$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            }
+        }
+
+        /// <summary>Captions of the add-in's own dialogs (Yes/No/Cancel questions) so far.</summary>
+        public List<string> Dialogs { get; } = new List<string>();
+
+        /// <summary>How the next of those dialogs are answered; an empty queue cancels them.</summary>
+        public Queue<DialogResult> DialogAnswers { get; } = new Queue<DialogResult>();
 
         /// <summary>What the next file dialogs the add-in opens return; an empty queue cancels them.</summary>
         public Queue<string[]> FilesToChoose { get; } = new Queue<string[]>();
@@ -183,6 +222,22 @@ namespace OutlookAddIn.Tests
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 
+        /// <summary>The server starts again on the same port with other settings, its workspaces gone.</summary>
+        public void RestartServer(Action<JObject> pSettings)
+        {
+            Server.Dispose();
+            JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(Folder, "settings.json")));
+            pSettings(settings);
+            StartServer(settings);
+        }
+
+        private void StartServer(JObject pSettings)
+        {
+            File.WriteAllText(Path.Combine(Folder, "settings.json"), pSettings.ToString());
+            Server = new WorkspacesServer.Server(_prefix, Path.Combine(Folder, "settings.json"), Path.Combine(Folder, "server"));
+            Server.Start();
+        }
+
         private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -199,11 +254,10 @@ namespace OutlookAddIn.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
+                if (form is OutlookAddIn.GUI.Forms.AbstractMessageBox)
                 {
-                    string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                    lock (MessageBoxes) MessageBoxes.Add(new[] { form.Text, text });
-                    form.DialogResult = DialogResult.OK;
+                    lock (Dialogs) Dialogs.Add(form.Text);
+                    form.DialogResult = DialogAnswers.Count > 0 ? DialogAnswers.Dequeue() : DialogResult.Cancel;
                 }
                 else if (form.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
                 {
