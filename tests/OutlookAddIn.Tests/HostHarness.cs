@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -71,7 +70,7 @@ namespace OutlookAddIn.Tests
 
         private readonly SynchronizationContext _ui;
         private readonly string _prefix;
-        private readonly long _logStart;
+        private readonly List<string> _messageBoxes = new List<string>();
 
         /// <param name="pSettings">Changes to the server's settings (User, Password, Versions, WorkspacesOAIConfig).</param>
         public HostHarness(Action<JObject> pSettings = null)
@@ -91,7 +90,6 @@ namespace OutlookAddIn.Tests
             if (Directory.Exists(PackagesFolder)) Directory.Delete(PackagesFolder, true);
             Program.SaveSettings("http://127.0.0.1", port, USER, PASSWORD);
             ThisAddIn.ApplicationExiting.Reset();
-            _logStart = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
 
             _ui = UiThreadTestFramework.Context;
             UiThreadTestFramework.Tick += AnswerDialogs;
@@ -127,24 +125,16 @@ namespace OutlookAddIn.Tests
         public Host Host { get; private set; }
 
         /// <summary>
-        /// The texts of the message boxes the add-in showed since the harness started. Under Mono
-        /// they cannot be shown (no Outlook window to own them), and OutlookMessageBox logs each
-        /// instead.
+        /// The texts of the message boxes the add-in showed (OutlookMessageBox) since the harness
+        /// started; each is answered from MessageBoxAnswers.
         /// </summary>
         public string[] MessageBoxes
         {
-            get
-            {
-                string log;
-                using (var reader = new StreamReader(new FileStream(LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                {
-                    reader.BaseStream.Seek(_logStart, SeekOrigin.Begin);
-                    log = reader.ReadToEnd();
-                }
-
-                return Regex.Matches(log, "Displaying modal dialog with message \"(.*)\"\r?$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-            }
+            get { lock (_messageBoxes) return _messageBoxes.ToArray(); }
         }
+
+        /// <summary>How the next message boxes are answered; an empty queue answers Cancel.</summary>
+        public Queue<DialogResult> MessageBoxAnswers { get; } = new Queue<DialogResult>();
 
         /// <summary>Captions of the add-in's own dialogs (Yes/No/Cancel questions) so far.</summary>
         public List<string> Dialogs { get; } = new List<string>();
@@ -258,6 +248,11 @@ namespace OutlookAddIn.Tests
                 {
                     lock (Dialogs) Dialogs.Add(form.Text);
                     form.DialogResult = DialogAnswers.Count > 0 ? DialogAnswers.Dequeue() : DialogResult.Cancel;
+                }
+                else if (form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
+                {
+                    lock (_messageBoxes) _messageBoxes.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                    form.DialogResult = MessageBoxAnswers.Count > 0 ? MessageBoxAnswers.Dequeue() : DialogResult.Cancel;
                 }
                 else if (form.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
                 {

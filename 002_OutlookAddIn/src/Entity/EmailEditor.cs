@@ -101,7 +101,7 @@ namespace OutlookAddIn.Entity
                 }
 
                 _outlookMessageBox.ShowModal(
-                    InspectorButtons.MaxAttachmentsExceededMessage,
+                    string.Format(InspectorButtons.MaxAttachmentsExceededMessage, "EFT Outlook Add-in"),
                     InspectorButtons.MaxAttachmentsExceededCaption,
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);

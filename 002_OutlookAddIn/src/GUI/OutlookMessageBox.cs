@@ -60,7 +60,8 @@ namespace OutlookAddIn.GUI
                     SendOrPostCallback sendAction = delegate (object a)
                     {
                         string displayCaption = string.Format("{0} - {1}", pCaption, "EFT Outlook Add-in");
-                        result = MessageBox.Show(parentWindow, pMessage, displayCaption, pButtons, pIcon);
+                        // A window that was not found (zero handle) owns nothing: the box shows unowned.
+                        result = MessageBox.Show(parentWindow?.Handle == System.IntPtr.Zero ? null : parentWindow, pMessage, displayCaption, pButtons, pIcon);
                     };
 
                     // Send blocks until the box is closed, so ShowModal stays modal for the caller

@@ -37,7 +37,7 @@ namespace Microsoft.Office.Interop.Outlook
             _application.WindowClosed(this);
         }
 
-        public void OpenInlineResponse(MailItem pMailItem)
+        public void OpenInlineResponse(InMemoryMailItem pMailItem)
         {
             ActiveInlineResponse = pMailItem;
             InlineResponse?.Invoke(pMailItem);
