@@ -53,7 +53,9 @@ namespace OutlookHost
             var newMail = new Button { Text = "New Email", AutoSize = true };
             newMail.Click += (s, e) => new ComposeForm(_host, _host.Compose(null, null, null)).Show(this);
             _ribbon.Controls.Add(newMail);
-            foreach (XElement control in _host.Controls(Host.EXPLORER_RIBBON_ID))
+            // A built-in tab (idMso) the add-in extends here is the reading pane's compose tab,
+            // shown by Outlook only during an inline response, which this host has not.
+            foreach (XElement control in _host.Controls(Host.EXPLORER_RIBBON_ID).Where(c => c.Ancestors().Any(a => a.Name.LocalName == "tab" && a.Attribute("id") != null)))
             {
                 _ribbon.Controls.Add(RibbonButton.Create(_host, control, _host.Application.Explorer, ShowRibbon));
             }
@@ -81,7 +83,7 @@ namespace OutlookHost
                 text.AppendFormat("{0} ({1})\r\n", folder.Name, folder.Items.Count);
                 foreach (InMemoryMailItem mail in folder.Items)
                 {
-                    text.AppendFormat("    To: {0}  Subject: {1}  Attachments: {2}\r\n", mail.To, mail.Subject,
+                    text.AppendFormat("    To: {0}  Cc: {1}  Subject: {2}  Attachments: {3}\r\n", mail.To, mail.CC, mail.Subject,
                         string.Join(", ", mail.Attachments.Cast<InMemoryAttachment>().Select(a => a.DisplayName)));
                 }
             }
@@ -142,7 +144,7 @@ namespace OutlookHost
         private void ShowRibbon()
         {
             _ribbon.Controls.Clear();
-            var attach = new Button { Text = "Attach File...", AutoSize = true };
+            var attach = new Button { Text = "Attach File (Outlook)", AutoSize = true };
             attach.Click += (s, e) => Act(() => _host.AttachFileCommand(_inspector, ChooseFiles));
             _ribbon.Controls.Add(attach);
             foreach (XElement control in _host.Controls(Host.COMPOSE_RIBBON_ID))

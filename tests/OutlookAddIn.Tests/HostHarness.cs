@@ -71,6 +71,7 @@ namespace OutlookAddIn.Tests
         private readonly SynchronizationContext _ui;
         private readonly string _prefix;
         private readonly List<string> _messageBoxes = new List<string>();
+        private readonly long _logStart;
 
         /// <param name="pSettings">Changes to the server's settings (User, Password, Versions, WorkspacesOAIConfig).</param>
         public HostHarness(Action<JObject> pSettings = null)
@@ -87,9 +88,14 @@ namespace OutlookAddIn.Tests
             // A fresh add-in: no cached policy, settings or packages from an earlier one.
             string config = Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "config");
             if (Directory.Exists(config)) Directory.Delete(config, true);
-            if (Directory.Exists(PackagesFolder)) Directory.Delete(PackagesFolder, true);
             Program.SaveSettings("http://127.0.0.1", port, USER, PASSWORD);
+            // Packages of this test's add-in only: an earlier one may still be finishing its own.
+            var addinSettings = new OutlookAddIn.Settings.AddinSettings();
+            addinSettings.LoadAllSettings();
+            addinSettings.FileStorePath = Path.Combine(Folder, "store");
+            addinSettings.SaveRegistryDestinedSettings();
             ThisAddIn.ApplicationExiting.Reset();
+            _logStart = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
 
             _ui = UiThreadTestFramework.Context;
             UiThreadTestFramework.Tick += AnswerDialogs;
@@ -108,10 +114,10 @@ namespace OutlookAddIn.Tests
             }
         }
 
-        /// <summary>Where the add-in keeps its packages (the default FileStorePath, under the tests' HOME).</summary>
-        public static string PackagesFolder
+        /// <summary>Where the add-in keeps its packages (FileStorePath\Packages).</summary>
+        public string PackagesFolder
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CaldaVel", "EFT Outlook Add-in", "Packages"); }
+            get { return Path.Combine(Folder, "store", "Packages"); }
         }
 
         /// <summary>The add-in's log (Logger.Load's default folder).</summary>
@@ -131,6 +137,19 @@ namespace OutlookAddIn.Tests
         public string[] MessageBoxes
         {
             get { lock (_messageBoxes) return _messageBoxes.ToArray(); }
+        }
+
+        /// <summary>What the add-in logged since the harness started.</summary>
+        public string Log
+        {
+            get
+            {
+                using (var reader = new StreamReader(new FileStream(LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    reader.BaseStream.Seek(_logStart, SeekOrigin.Begin);
+                    return reader.ReadToEnd();
+                }
+            }
         }
 
         /// <summary>How the next message boxes are answered; an empty queue answers Cancel.</summary>
@@ -182,7 +201,7 @@ namespace OutlookAddIn.Tests
             DateTime end = DateTime.UtcNow + TIMEOUT;
             while (!Ui(pCondition))
             {
-                Assert.True(DateTime.UtcNow < end, "timed out waiting until " + pWhat);
+                Assert.True(DateTime.UtcNow < end, "timed out waiting until " + pWhat + "; the add-in logged:\n" + Log);
                 Thread.Sleep(100);
             }
         }

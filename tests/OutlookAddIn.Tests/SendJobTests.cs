@@ -37,7 +37,7 @@ namespace OutlookAddIn.Tests
                 };
                 harness.Ui(() => mail.Send());
                 InMemoryFolder sentItems = harness.Host.Application.DefaultAccount.DeliveryStore.SentItems;
-                harness.WaitFor(() => sentItems.Items.Count == 1 && !Directory.EnumerateDirectories(HostHarness.PackagesFolder).Any(),
+                harness.WaitFor(() => sentItems.Items.Count == 1 && !(Directory.Exists(harness.PackagesFolder) && Directory.EnumerateDirectories(harness.PackagesFolder).Any()),
                     "the sent item is rewritten and the package removed");
 
                 WorkspacesServer.StoredWorkspace workspace = harness.Server.Workspaces.Single();
