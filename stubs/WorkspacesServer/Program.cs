@@ -12,7 +12,7 @@ namespace WorkspacesServer
         {
             if (pArgs.Length < 2)
             {
-                Console.Error.WriteLine("usage: WorkspacesServer.exe <port|http://127.0.0.1:port/> <settings.json> [data folder]");
+                Console.Error.WriteLine("usage: WorkspacesServer.exe <port|http(s)://127.0.0.1:port/> <settings.json> [data folder]");
                 return 1;
             }
 

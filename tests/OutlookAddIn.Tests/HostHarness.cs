@@ -74,21 +74,24 @@ namespace OutlookAddIn.Tests
         private readonly long _logStart;
 
         /// <param name="pSettings">Changes to the server's settings (User, Password, Versions, WorkspacesOAIConfig).</param>
-        public HostHarness(Action<JObject> pSettings = null)
+        /// <param name="pHttps">The server speaks https with a self-signed certificate (InstallCertificate).</param>
+        public HostHarness(Action<JObject> pSettings = null, bool pHttps = false)
         {
             Folder = Path.Combine(Path.GetTempPath(), "OutlookAddIn.Tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             int port = FreePort();
+            string scheme = pHttps ? "https" : "http";
             JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "settings.json")));
-            settings["WorkspacesOAIConfig"]["BaseUrl"] = $"http://127.0.0.1:{port}/";
+            settings["WorkspacesOAIConfig"]["BaseUrl"] = $"{scheme}://127.0.0.1:{port}/";
             pSettings?.Invoke(settings);
-            _prefix = $"http://127.0.0.1:{port}/";
+            _prefix = $"{scheme}://127.0.0.1:{port}/";
+            if (pHttps) InstallCertificate(port);
             StartServer(settings);
 
             // A fresh add-in: no cached policy, settings or packages from an earlier one.
             string config = Path.Combine(OutlookAddIn.Assembly.AssemblyPath, "config");
             if (Directory.Exists(config)) Directory.Delete(config, true);
-            Program.SaveSettings("http://127.0.0.1", port, USER, PASSWORD);
+            Program.SaveSettings(scheme + "://127.0.0.1", port, USER, PASSWORD);
             // Packages of this test's add-in only: an earlier one may still be finishing its own.
             var addinSettings = new OutlookAddIn.Settings.AddinSettings();
             addinSettings.LoadAllSettings();
@@ -245,6 +248,43 @@ namespace OutlookAddIn.Tests
             File.WriteAllText(Path.Combine(Folder, "settings.json"), pSettings.ToString());
             Server = new WorkspacesServer.Server(_prefix, Path.Combine(Folder, "settings.json"), Path.Combine(Folder, "server"));
             Server.Start();
+        }
+
+        /// <summary>
+        /// Mono's HttpListener serves https on a port with the certificate and private key it finds
+        /// in ~/.config/.mono/httplistener/{port}.cer and {port}.pvk: one self-signed certificate
+        /// for 127.0.0.1, made by openssl once per test run, which the machine does not trust.
+        /// </summary>
+        private static void InstallCertificate(int pPort)
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
+            string certificate = Path.Combine(folder, "self-signed.cer"), key = Path.Combine(folder, "self-signed.pem");
+            lock (typeof(HostHarness))
+            {
+                if (!_certificateMade)
+                {
+                    Directory.CreateDirectory(folder);
+                    Openssl($"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -keyout \"{key}\" -outform DER -out \"{certificate}\"");
+                    Openssl($"rsa -in \"{key}\" -outform PVK -pvk-none -out \"{Path.ChangeExtension(key, ".pvk")}\"");
+                    _certificateMade = true;
+                }
+            }
+
+            File.Copy(certificate, Path.Combine(folder, pPort + ".cer"), true);
+            File.Copy(Path.ChangeExtension(key, ".pvk"), Path.Combine(folder, pPort + ".pvk"), true);
+        }
+
+        private static bool _certificateMade;
+
+        private static void Openssl(string pArguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("openssl", pArguments) { UseShellExecute = false, RedirectStandardError = true };
+            using (var openssl = System.Diagnostics.Process.Start(start))
+            {
+                string errors = openssl.StandardError.ReadToEnd();
+                openssl.WaitForExit();
+                Assert.True(openssl.ExitCode == 0, "openssl " + pArguments + ": " + errors);
+            }
         }
 
         private static int FreePort()

@@ -36,7 +36,16 @@ namespace OutlookAddIn.Service
             // The size must be set after the struct is filled, and it must match the native
             // layout. Field order in the struct below must therefore not change.
             structObj.dwSize = Marshal.SizeOf(structObj);
-            var result = CryptUIDlgViewCertificate(ref structObj, ref isPropertiesChanged);
+            bool result;
+            try
+            {
+                result = CryptUIDlgViewCertificate(ref structObj, ref isPropertiesChanged);
+            }
+            catch (DllNotFoundException)
+            {
+                // Without CryptUI (a system other than Windows) the dialog fails like any other.
+                result = false;
+            }
 
             if (!result)
             {
