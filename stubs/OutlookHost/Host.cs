@@ -150,23 +150,30 @@ namespace OutlookHost
         }
 
         /// <summary>
-        /// Outlook's Attach File command in a compose window: the add-in's repurposing callback
-        /// when it has one (the add-in then asks for the files), else Outlook's own file dialog's
-        /// choice is attached.
+        /// Outlook's Attach File command in a compose window (an inspector) or an inline response
+        /// (the explorer): the add-in's repurposing callback when it has one (the add-in then asks
+        /// for the files), else Outlook's own file dialog's choice is attached.
         /// </summary>
-        public void AttachFileCommand(InMemoryInspector pInspector, Func<string[]> pChooseFiles)
+        public void AttachFileCommand(object pContext, Func<string[]> pChooseFiles)
         {
-            string action = CommandAction(COMPOSE_RIBBON_ID, ATTACH_FILE_COMMAND);
+            string action = CommandAction(pContext is InMemoryExplorer ? EXPLORER_RIBBON_ID : COMPOSE_RIBBON_ID, ATTACH_FILE_COMMAND);
             if (action != null)
             {
-                Call(action, new InMemoryRibbonControl(ATTACH_FILE_COMMAND, pInspector), new object[] { false });
+                Call(action, new InMemoryRibbonControl(ATTACH_FILE_COMMAND, pContext), new object[] { false });
                 return;
             }
 
+            var mail = (InMemoryMailItem)((pContext as InMemoryInspector)?.CurrentItem ?? ((InMemoryExplorer)pContext).ActiveInlineResponse);
             foreach (string file in pChooseFiles() ?? new string[0])
             {
-                ((InMemoryMailItem)pInspector.CurrentItem).Attachments.Add(file, OlAttachmentType.olByValue);
+                mail.Attachments.Add(file, OlAttachmentType.olByValue);
             }
+        }
+
+        /// <summary>A control of the explorer's Compose Tools contextual tabs, which Outlook shows only for an inline response.</summary>
+        public static bool InComposeTools(XElement pControl)
+        {
+            return pControl.Ancestors(CUSTOM_UI + "tabSet").Any(t => (string)t.Attribute("idMso") == "TabComposeTools");
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 // Outlook host stand-in, not Outlook: the host's windows. The explorer window shows the add-in's
 // explorer ribbon as buttons, the folders' mails and the add-in's visible task panes; the compose
-// window edits a mail (to, cc, subject, body, attachments), shows the compose ribbon and sends.
+// window edits a mail (to, cc, subject, body, attachments), shows the compose ribbon and sends. An
+// inline response (a reply written in the explorer's reading pane) is edited in the same window,
+// with the explorer's Compose Tools controls.
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -52,13 +54,25 @@ namespace OutlookHost
             _ribbon.Controls.Clear();
             var newMail = new Button { Text = "New Email", AutoSize = true };
             newMail.Click += (s, e) => new ComposeForm(_host, _host.Compose(null, null, null)).Show(this);
-            _ribbon.Controls.Add(newMail);
-            // A built-in tab (idMso) the add-in extends here is the reading pane's compose tab,
-            // shown by Outlook only during an inline response, which this host has not.
-            foreach (XElement control in _host.Controls(Host.EXPLORER_RIBBON_ID).Where(c => c.Ancestors().Any(a => a.Name.LocalName == "tab" && a.Attribute("id") != null)))
+            var inline = new Button { Text = "Reply Inline", AutoSize = true, Enabled = _host.Application.Explorer.ActiveInlineResponse == null };
+            inline.Click += (s, e) => ReplyInline();
+            _ribbon.Controls.AddRange(new Control[] { newMail, inline });
+            foreach (XElement control in _host.Controls(Host.EXPLORER_RIBBON_ID).Where(c => !Host.InComposeTools(c)))
             {
                 _ribbon.Controls.Add(RibbonButton.Create(_host, control, _host.Application.Explorer, ShowRibbon));
             }
+        }
+
+        /// <summary>A new mail in the reading pane: Explorer.InlineResponse.</summary>
+        private void ReplyInline()
+        {
+            InMemoryExplorer explorer = _host.Application.Explorer;
+            InMemoryMailItem mail = _host.Application.CreateMailItem();
+            explorer.OpenInlineResponse(mail);
+            var form = new ComposeForm(_host, mail, explorer);
+            form.FormClosed += (s, e) => ShowRibbon();
+            form.Show(this);
+            ShowRibbon();
         }
 
         private void ShowPane(InMemoryCustomTaskPane pPane)
@@ -100,6 +114,8 @@ namespace OutlookHost
         private readonly Host _host;
         private readonly InMemoryMailItem _mail;
         private readonly InMemoryInspector _inspector;
+        private readonly InMemoryExplorer _inline;
+        private readonly object _context;
         private readonly TextBox _to = new TextBox { Width = 600 };
         private readonly TextBox _cc = new TextBox { Width = 600 };
         private readonly TextBox _subject = new TextBox { Width = 600 };
@@ -107,12 +123,15 @@ namespace OutlookHost
         private readonly ListBox _attachments = new ListBox { Width = 600, Height = 80 };
         private readonly FlowLayoutPanel _ribbon = new FlowLayoutPanel { Width = 900, AutoSize = true };
 
-        public ComposeForm(Host pHost, InMemoryMailItem pMail)
+        /// <param name="pInline">The explorer when the mail is its inline response, else null (the mail's inspector).</param>
+        public ComposeForm(Host pHost, InMemoryMailItem pMail, InMemoryExplorer pInline = null)
         {
             _host = pHost;
             _mail = pMail;
             _inspector = pMail.Inspector;
-            Text = _inspector.Caption;
+            _inline = pInline;
+            _context = (object)_inline ?? _inspector;
+            Text = _inline == null ? _inspector.Caption : "Inline response - " + _inline.Caption;
             Width = 920;
             Height = 620;
             var layout = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
@@ -127,7 +146,7 @@ namespace OutlookHost
         protected override void OnActivated(EventArgs e)
         {
             base.OnActivated(e);
-            if (_mail.Inspector == _inspector)
+            if (_inline == null && IsOpen)
             {
                 _inspector.ActivateWindow();
             }
@@ -135,9 +154,21 @@ namespace OutlookHost
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            // A window the user closes raises the mail's Close, which may cancel it.
-            e.Cancel = _mail.Inspector == _inspector && !_inspector.CloseWindow();
+            // A window the user closes raises the mail's Close, which may cancel it; an inline
+            // response closes (InlineResponseClose).
+            if (_inline != null && IsOpen)
+            {
+                _inline.CloseInlineResponse();
+            }
+
+            e.Cancel = _inline == null && IsOpen && !_inspector.CloseWindow();
             base.OnFormClosing(e);
+        }
+
+        /// <summary>The mail is still in this window (a send closes it).</summary>
+        private bool IsOpen
+        {
+            get { return _inline == null ? _mail.Inspector == _inspector : _inline.ActiveInlineResponse == _mail; }
         }
 
         /// <summary>Outlook's Attach File first, then the add-in's compose ribbon.</summary>
@@ -145,11 +176,12 @@ namespace OutlookHost
         {
             _ribbon.Controls.Clear();
             var attach = new Button { Text = "Attach File (Outlook)", AutoSize = true };
-            attach.Click += (s, e) => Act(() => _host.AttachFileCommand(_inspector, ChooseFiles));
+            attach.Click += (s, e) => Act(() => _host.AttachFileCommand(_context, ChooseFiles));
             _ribbon.Controls.Add(attach);
-            foreach (XElement control in _host.Controls(Host.COMPOSE_RIBBON_ID))
+            var controls = _inline == null ? _host.Controls(Host.COMPOSE_RIBBON_ID) : _host.Controls(Host.EXPLORER_RIBBON_ID).Where(Host.InComposeTools);
+            foreach (XElement control in controls)
             {
-                _ribbon.Controls.Add(RibbonButton.Create(_host, control, _inspector, () => Act(ShowRibbon)));
+                _ribbon.Controls.Add(RibbonButton.Create(_host, control, _context, () => Act(ShowRibbon)));
             }
         }
 
@@ -178,7 +210,7 @@ namespace OutlookHost
             try
             {
                 Act(_mail.Send);
-                if (_mail.Inspector == null)
+                if (!IsOpen)
                 {
                     Close();
                 }
@@ -190,7 +222,10 @@ namespace OutlookHost
         }
     }
 
-    /// <summary>A ribbon control as a button; toggle buttons and check boxes show their pressed state.</summary>
+    /// <summary>
+    /// A ribbon control as a button; toggle buttons and check boxes show their pressed state, a
+    /// menu's items its label, its enabled state too. A control the add-in hides is not shown.
+    /// </summary>
     internal static class RibbonButton
     {
         public static Button Create(Host pHost, XElement pControl, object pContext, Action pAfterClick)
@@ -201,7 +236,19 @@ namespace OutlookHost
                 label = (pHost.Get(pControl, "getPressed", pContext) as bool? == true ? "[x] " : "[ ] ") + label;
             }
 
-            var button = new Button { Text = label, AutoSize = true, Enabled = pHost.Get(pControl, "getEnabled", pContext) as bool? ?? true };
+            XElement menu = pControl.Parent.Name.LocalName == "menu" ? pControl.Parent : null;
+            if (menu != null)
+            {
+                label = pHost.Get(menu, "getLabel", pContext) + ": " + label;
+            }
+
+            var button = new Button
+            {
+                Text = label,
+                AutoSize = true,
+                Enabled = (pHost.Get(pControl, "getEnabled", pContext) as bool? ?? true) && (menu == null || (pHost.Get(menu, "getEnabled", pContext) as bool? ?? true)),
+                Visible = pHost.Get(pControl, "getVisible", pContext) as bool? ?? true
+            };
             button.Click += (s, e) =>
             {
                 pHost.Click(pControl, pContext);

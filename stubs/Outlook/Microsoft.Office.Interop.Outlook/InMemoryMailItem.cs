@@ -1,7 +1,7 @@
 // Outlook host stand-in, not Outlook: an in-memory mail item and the property bag behind its
 // PropertyAccessor. The first Save puts a new mail into its folder (Drafts) and gives it an
 // EntryID. Send resolves the recipients, raises Application.ItemSend and, unless a handler cancels,
-// closes the mail's inspector and moves the mail to its account's Outbox (ItemAdd); once the work
+// closes the mail's inspector (or inline response) and moves the mail to its account's Outbox (ItemAdd); once the work
 // in hand is done, the transport takes a mail that is due (no deferred delivery time, or one that
 // has passed) on to Sent Items (ItemAdd), or deletes it when DeleteAfterSubmit is set.
 using System;
@@ -216,6 +216,10 @@ namespace Microsoft.Office.Interop.Outlook
             }
 
             Inspector?.CloseWindow(true);
+            if (_application.Explorer.ActiveInlineResponse == this)
+            {
+                _application.Explorer.CloseInlineResponse();
+            }
 
             InMemoryStore store = (SendUsingAccount as InMemoryAccount)?.DeliveryStore ?? _folder.Store;
             if (_saved && _folder == store.Outbox)
