@@ -111,11 +111,12 @@ namespace OutlookAddIn.Tests
             SaveSettings(s => s.LogFileLocation = folder);
             try
             {
-                using (new HostHarness())
+                using (var harness = new HostHarness())
                 {
+                    harness.WaitUntilEnabled(); // its settings saved with the policy's digest, before they are reset
                 }
 
-                Assert.Contains("Using Outlook 2016 theme", File.ReadAllText(Path.Combine(folder, Logger.LogFileName)));
+                Assert.Contains("The policy has been loaded", File.ReadAllText(Path.Combine(folder, Logger.LogFileName)));
             }
             finally
             {

@@ -204,7 +204,7 @@ namespace OutlookAddIn.Tests
             DateTime end = DateTime.UtcNow + TIMEOUT;
             while (!Ui(pCondition))
             {
-                Assert.True(DateTime.UtcNow < end, "timed out waiting until " + pWhat + "; the add-in logged:\n" + Log);
+                if (DateTime.UtcNow >= end) Assert.Fail("timed out waiting until " + pWhat + "; the add-in logged:\n" + Log); // read only then: the log may be elsewhere
                 Thread.Sleep(100);
             }
         }
