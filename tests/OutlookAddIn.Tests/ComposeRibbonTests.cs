@@ -29,6 +29,9 @@ namespace OutlookAddIn.Tests
                     Assert.True((bool)harness.Ui(() => harness.Host.Get(harness.Host.Control(Host.COMPOSE_RIBBON_ID, id), "getPressed", mail.Inspector)));
                 }
 
+                InMemoryMailItem other = harness.Ui(() => harness.Host.Compose("carol@example.com", "Other", "Text."));
+                Assert.False((bool)harness.Ui(() => harness.Host.Get(harness.Host.Control(Host.COMPOSE_RIBBON_ID, "cbExpireInDay"), "getPressed", other.Inspector)));
+
                 harness.FilesToChoose.Enqueue(new[] { harness.CreateFile("report.bin", 1000) });
                 harness.Ui(() => harness.Host.Click(Host.COMPOSE_RIBBON_ID, "btnAttachFile", mail.Inspector));
                 harness.Ui(() => mail.Send());
@@ -45,7 +48,7 @@ namespace OutlookAddIn.Tests
         }
 
         [Fact]
-        public void AServerPolicyThatFixesAnOptionDisablesItsControl()
+        public void TheServerPolicyDisablesAndHidesTheOptionsItFixes()
         {
             using (var harness = new HostHarness(settings => settings["WorkspacesOAIConfig"]["AllowAnonymousAccessToDelivery"] = false))
             {
@@ -56,6 +59,9 @@ namespace OutlookAddIn.Tests
                 Assert.False((bool)harness.Ui(() => harness.Host.Get(authentication, "getEnabled", mail.Inspector)));
                 Assert.False((bool)harness.Ui(() => harness.Host.Get(harness.Host.Control(Host.COMPOSE_RIBBON_ID, "btnSecureMessageBody"), "getEnabled", mail.Inspector)));
                 Assert.True((bool)harness.Ui(() => harness.Host.Get(harness.Host.Control(Host.COMPOSE_RIBBON_ID, "btnAttachFile"), "getEnabled", mail.Inspector)));
+                // The server allows two weeks: a week's link may be chosen, a month's not.
+                Assert.True((bool)harness.Ui(() => harness.Host.Get(harness.Host.Control(Host.COMPOSE_RIBBON_ID, "cbExpireInWeek"), "getVisible", mail.Inspector)));
+                Assert.False((bool)harness.Ui(() => harness.Host.Get(harness.Host.Control(Host.COMPOSE_RIBBON_ID, "cbExpireInMonth"), "getVisible", mail.Inspector)));
             }
         }
 
