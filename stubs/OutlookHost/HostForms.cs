@@ -30,6 +30,9 @@ namespace OutlookHost
             Controls.Add(_folders);
             Controls.Add(_ribbon);
             _host.TaskPanes.PaneAdded += pane => pane.VisibleChanged += (s, e) => ShowPane(pane);
+            // Every inspector gets a window: new mails, and drafts the add-in opens again.
+            _host.Application.Inspectors.NewInspector += inspector => BeginInvoke((MethodInvoker)(() =>
+                new ComposeForm(_host, (InMemoryMailItem)((InMemoryInspector)inspector).CurrentItem).Show(this)));
             _refresh.Tick += (s, e) => ShowFolders();
         }
 
@@ -53,7 +56,7 @@ namespace OutlookHost
         {
             _ribbon.Controls.Clear();
             var newMail = new Button { Text = "New Email", AutoSize = true };
-            newMail.Click += (s, e) => new ComposeForm(_host, _host.Compose(null, null, null)).Show(this);
+            newMail.Click += (s, e) => _host.Compose(null, null, null);
             var inline = new Button { Text = "Reply Inline", AutoSize = true, Enabled = _host.Application.Explorer.ActiveInlineResponse == null };
             inline.Click += (s, e) => ReplyInline();
             _ribbon.Controls.AddRange(new Control[] { newMail, inline });
@@ -140,7 +143,11 @@ namespace OutlookHost
             layout.Controls.AddRange(new Control[] { _ribbon, send, new Label { Text = "To" }, _to, new Label { Text = "Cc" }, _cc,
                 new Label { Text = "Subject" }, _subject, _body, new Label { Text = "Attachments" }, _attachments });
             Controls.Add(layout);
-            ShowRibbon();
+            _to.Text = pMail.To;
+            _cc.Text = pMail.CC;
+            _subject.Text = pMail.Subject;
+            _body.Text = pMail.Body;
+            Act(ShowRibbon);
         }
 
         protected override void OnActivated(EventArgs e)
