@@ -60,7 +60,8 @@ namespace OutlookHost
             var inline = new Button { Text = "Reply Inline", AutoSize = true, Enabled = _host.Application.Explorer.ActiveInlineResponse == null };
             inline.Click += (s, e) => ReplyInline();
             _ribbon.Controls.AddRange(new Control[] { newMail, inline });
-            foreach (XElement control in _host.Controls(Host.EXPLORER_RIBBON_ID).Where(c => !Host.InComposeTools(c)))
+            // A group whose getVisible says false is hidden with its controls.
+            foreach (XElement control in _host.Controls(Host.EXPLORER_RIBBON_ID).Where(c => !Host.InComposeTools(c) && _host.Get(c.Parent, "getVisible", _host.Application.Explorer) as bool? != false))
             {
                 _ribbon.Controls.Add(RibbonButton.Create(_host, control, _host.Application.Explorer, ShowRibbon));
             }

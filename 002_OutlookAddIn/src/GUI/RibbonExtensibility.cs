@@ -85,6 +85,7 @@ namespace OutlookAddIn.GUI
 
             _statusTaskPane = new StatusTaskPane(pPackageViewer, pAddinSettings, Globals.ThisAddIn.CustomTaskPanes, _explorer);
             _statusTaskPane.Pane.VisibleChanged += StatusTaskPane_VisibleChanged;
+            pPackageViewer.TransmissionErrorCountUpdated += TransmissionErrorCountUpdated;
 
             ((ExplorerEvents_10_Event)_explorer).Close += ExplorerRibbon_Close;
             _serverPolicy.PolicyChanged += ServerPolicy_PolicyChanged;

@@ -494,9 +494,11 @@ namespace OutlookAddIn.Processors
         private bool HandleWebRequestResult<T>(HttpServiceResult<T> pResult, IEmail pEmail, IPackage pPackage)
         {
             // A recoverable result returns false but does not reset the email, so the package
-            // stays in its current saved state.
+            // keeps its state, saved with its transmission error for the recovery to retry.
             if (pResult.IsRecoverable())
             {
+                pPackage.TransmissionError = true;
+                pPackage.Serialize();
                 return false;
             }
 

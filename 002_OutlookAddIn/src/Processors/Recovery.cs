@@ -388,6 +388,8 @@ namespace OutlookAddIn.Processors
 
 		private void HandleUnrecoverableError(IPackage pPackage)
 		{
+			// The view shows the package's state and offers to recover its email.
+			pPackage.View.UpdateView();
 		}
 
 		#endregion Instance Methods

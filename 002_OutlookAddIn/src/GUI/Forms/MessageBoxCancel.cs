@@ -18,5 +18,16 @@ namespace OutlookAddIn.GUI.Forms
         {
             this.Text = pCaption;
         }
+
+        /// <summary>
+        /// Hiding the dialog ends its ShowDialog, as on Windows; Mono would keep its modal loop
+        /// running behind the hidden form.
+        /// </summary>
+        protected override void OnVisibleChanged(System.EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (!this.Visible && this.Modal && this.DialogResult == DialogResult.None)
+                this.DialogResult = DialogResult.Cancel;
+        }
     }
 }

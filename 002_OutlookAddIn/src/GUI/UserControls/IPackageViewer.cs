@@ -15,6 +15,12 @@ namespace OutlookAddIn.GUI.UserControls
 
         AbstractTheme OfficeTheme { get; }
 
+        /// <summary>
+        /// Raised on the add-in's UI thread with a TransmissionErrorEventArgs when the number of
+        /// shown packages that had a transmission error changes.
+        /// </summary>
+        event EventHandler TransmissionErrorCountUpdated;
+
         void CreateControl();
 
         void Dispose();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using OutlookAddIn.Entity;
+using OutlookAddIn.Service;
 using OutlookAddIn.Settings;
 
 namespace OutlookAddIn.GUI.UserControls
@@ -18,6 +19,7 @@ namespace OutlookAddIn.GUI.UserControls
         private readonly TransferStatus _transferStatus;
         private readonly Panel _pnlPackageViews;
         private readonly List<PackageView> _packageViews = new List<PackageView>();
+        private readonly HashSet<string> _transmissionErrors = new HashSet<string>();
 
         private readonly IPackageStore _packageStore;
         private readonly IAddinSettings _addinSettings;
@@ -26,6 +28,8 @@ namespace OutlookAddIn.GUI.UserControls
         private readonly IOutlookMessageBox _outlookMessageBox;
 
         public AbstractTheme OfficeTheme { get; private set; }
+
+        public event EventHandler TransmissionErrorCountUpdated;
 
         public PackageViewer(IAddinState pAddinState, IPackageStore pPackageStore, IAddinSettings pAddinSettings,
             IFolderManager pFolderManager, IEntityFactory pEntityFactory, IOutlookMessageBox pOutlookMessageBox)
@@ -95,6 +99,7 @@ namespace OutlookAddIn.GUI.UserControls
 
             if (packageView != null)
             {
+                UpdateTransmissionErrors(pPackage.GUID, pAdd && pPackage.TransmissionError);
                 RunOnControlThread(() =>
                 {
                     if (pAdd && !_pnlPackageViews.Controls.Contains(packageView))
@@ -117,6 +122,8 @@ namespace OutlookAddIn.GUI.UserControls
             {
                 _packageViews.Remove(packageView);
             }
+
+            UpdateTransmissionErrors(packageView.Name, false);
 
             RunOnControlThread(() =>
             {
@@ -148,6 +155,27 @@ namespace OutlookAddIn.GUI.UserControls
             }
 
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Counts the shown packages whose transmission failed (a view's name is its package's
+        /// GUID) and tells the ribbon when the count changes.
+        /// </summary>
+        private void UpdateTransmissionErrors(string pGuid, bool pTransmissionError)
+        {
+            int count;
+
+            lock (_transmissionErrors)
+            {
+                if (!(pTransmissionError ? _transmissionErrors.Add(pGuid) : _transmissionErrors.Remove(pGuid)))
+                {
+                    return;
+                }
+
+                count = _transmissionErrors.Count;
+            }
+
+            ThisAddIn.SyncContext.Post(a => TransmissionErrorCountUpdated?.Invoke(this, new TransmissionErrorEventArgs(count)), null);
         }
 
         /// <summary>
