@@ -145,41 +145,46 @@ namespace OutlookAddIn.Tests
                 Assert.Equal("SetupClassicOffline", harness.Ui(statusImage));
                 var window = harness.Ui(() => new Form());
                 harness.Ui(() => { window.Controls.Add(pane.Control); window.Show(); });
-
-                harness.Server.Dispose();
-                InMemoryMailItem mail = harness.Ui(() => harness.Host.Compose("bob@example.com", "Stuck", "Body."));
-                harness.FilesToChoose.Enqueue(new[] { harness.CreateFile("report.bin", 1000) });
-                harness.Ui(() => harness.Host.Click(Host.COMPOSE_RIBBON_ID, "btnAttachFile", mail.Inspector));
-                harness.Ui(() => mail.Send());
-                PackageView view = null;
-                harness.WaitFor(() => (view = All(pane.Control).OfType<PackageView>().SingleOrDefault()) != null, "the package is listed");
-                Assert.Equal("Stuck", harness.Ui(() => view.Controls.Find("lblSubject", true).Single().Text));
-                harness.RestartServer(settings => { });
-                harness.WaitFor(() => harness.State.IsConnected(), "the add-in reconnects");
-                harness.Server.Dispose();
-
-                var store = (OutlookAddIn.Entity.IPackageStore)typeof(PackageViewer).GetField("_packageStore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane.Control);
-                var folder = (DirectoryInfo)store.GetPackageFolderListCopy().Cast<object>().Single();
-                string packageXml = Path.Combine(folder.FullName, "Package.xml");
-                harness.WaitFor(() => File.ReadAllText(packageXml).Contains("<TransmissionError>true</TransmissionError>"), "the upload fails");
-                lock (folder)
+                try
                 {
-                    File.WriteAllText(packageXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(packageXml), "<State>.*</State>", "<State>PACKAGE_UNRECOVERABLE</State>"));
-                }
+                    harness.Server.Dispose();
+                    InMemoryMailItem mail = harness.Ui(() => harness.Host.Compose("bob@example.com", "Stuck", "Body."));
+                    harness.FilesToChoose.Enqueue(new[] { harness.CreateFile("report.bin", 1000) });
+                    harness.Ui(() => harness.Host.Click(Host.COMPOSE_RIBBON_ID, "btnAttachFile", mail.Inspector));
+                    harness.Ui(() => mail.Send());
+                    PackageView view = null;
+                    harness.WaitFor(() => (view = All(pane.Control).OfType<PackageView>().SingleOrDefault()) != null, "the package is listed");
+                    Assert.Equal("Stuck", harness.Ui(() => view.Controls.Find("lblSubject", true).Single().Text));
+                    harness.RestartServer(settings => { });
+                    harness.WaitFor(() => harness.State.IsConnected(), "the add-in reconnects");
+                    harness.Server.Dispose();
 
-                harness.RestartServer(settings => { });
-                Button recover = (Button)view.Controls.Find("btnRecoverEmail", true).Single();
-                harness.WaitFor(() => errorShown() && recover.Visible, "the error group shows and the view offers to recover the mail");
-                Assert.Equal("TraceError", harness.Ui(statusImage));
-                harness.Ui(() => recover.PerformClick());
-                InMemoryFolder drafts = harness.Host.Application.DefaultAccount.DeliveryStore.Drafts;
-                harness.WaitFor(() => drafts.Items.Count == 1 && !errorShown(), "the mail is back in Drafts and the error group hides");
-                Assert.Equal("Stuck", harness.Ui(() => drafts.Items.Cast<InMemoryMailItem>().Single().Subject));
-                Assert.Equal(0, harness.Host.Application.DefaultAccount.DeliveryStore.Outbox.Items.Count);
-                Assert.Empty(harness.Ui(() => All(pane.Control).OfType<PackageView>().ToArray()));
-                Assert.Contains(PackageViewResources.EmailMovedToDrafts, harness.MessageBoxes);
-                Assert.Equal("SetupClassicOffline", harness.Ui(statusImage));
-                harness.Ui(() => { window.Controls.Clear(); window.Dispose(); });
+                    var store = (OutlookAddIn.Entity.IPackageStore)typeof(PackageViewer).GetField("_packageStore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane.Control);
+                    var folder = (DirectoryInfo)store.GetPackageFolderListCopy().Cast<object>().Single();
+                    string packageXml = Path.Combine(folder.FullName, "Package.xml");
+                    harness.WaitFor(() => File.ReadAllText(packageXml).Contains("<TransmissionError>true</TransmissionError>"), "the upload fails");
+                    lock (folder)
+                    {
+                        File.WriteAllText(packageXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(packageXml), "<State>.*</State>", "<State>PACKAGE_UNRECOVERABLE</State>"));
+                    }
+
+                    harness.RestartServer(settings => { });
+                    Button recover = (Button)view.Controls.Find("btnRecoverEmail", true).Single();
+                    harness.WaitFor(() => errorShown() && recover.Visible, "the error group shows and the view offers to recover the mail");
+                    Assert.Equal("TraceError", harness.Ui(statusImage));
+                    harness.Ui(() => recover.PerformClick());
+                    InMemoryFolder drafts = harness.Host.Application.DefaultAccount.DeliveryStore.Drafts;
+                    harness.WaitFor(() => drafts.Items.Count == 1 && !errorShown(), "the mail is back in Drafts and the error group hides");
+                    Assert.Equal("Stuck", harness.Ui(() => drafts.Items.Cast<InMemoryMailItem>().Single().Subject));
+                    Assert.Equal(0, harness.Host.Application.DefaultAccount.DeliveryStore.Outbox.Items.Count);
+                    Assert.Empty(harness.Ui(() => All(pane.Control).OfType<PackageView>().ToArray()));
+                    Assert.Contains(PackageViewResources.EmailMovedToDrafts, harness.MessageBoxes);
+                    Assert.Equal("SetupClassicOffline", harness.Ui(statusImage));
+                }
+                finally
+                {
+                    harness.Ui(() => { window.Controls.Clear(); window.Dispose(); });
+                }
             }
 
             // Closing the explorer saved the pane's visibility and size.
