@@ -69,7 +69,7 @@ namespace OutlookHost
         }
 
         /// <summary>
-        /// The add-in's XML for the ribbon; the first time, its onLoad gets a ribbon UI. Null when
+        /// The add-in's XML for the ribbon; the first time, its onLoad gets the ribbon UI. Null when
         /// the add-in has no custom UI for it.
         /// </summary>
         public XElement LoadRibbon(string pRibbonId)
@@ -83,7 +83,8 @@ namespace OutlookHost
                 string onLoad = (string)customUI?.Attribute("onLoad");
                 if (onLoad != null)
                 {
-                    var ribbonUI = new InMemoryRibbonUI();
+                    // One ribbon UI serves all the add-in's ribbons, as in Outlook: an invalidation reaches every window.
+                    InMemoryRibbonUI ribbonUI = RibbonUIs.Values.FirstOrDefault() ?? new InMemoryRibbonUI();
                     RibbonUIs[pRibbonId] = ribbonUI;
                     Ribbon.GetType().GetMethod(onLoad).Invoke(Ribbon, new object[] { ribbonUI });
                 }

@@ -172,6 +172,7 @@ namespace OutlookAddIn.Tests
                     Button recover = (Button)view.Controls.Find("btnRecoverEmail", true).Single();
                     harness.WaitFor(() => errorShown() && recover.Visible, "the error group shows and the view offers to recover the mail");
                     Assert.Equal("TraceError", harness.Ui(statusImage));
+                    Assert.Contains("groupError", harness.Host.RibbonUIs[Host.EXPLORER_RIBBON_ID].Invalidations);
                     harness.Ui(() => recover.PerformClick());
                     InMemoryFolder drafts = harness.Host.Application.DefaultAccount.DeliveryStore.Drafts;
                     harness.WaitFor(() => drafts.Items.Count == 1 && !errorShown(), "the mail is back in Drafts and the error group hides");
