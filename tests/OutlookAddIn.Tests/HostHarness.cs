@@ -234,6 +234,24 @@ namespace OutlookAddIn.Tests
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 
+        /// <summary>
+        /// Outlook closes and starts again on the same mail store: the add-in shuts down (its
+        /// ItemSend handler goes with it), pWhileStopped runs, then a new add-in starts. The
+        /// explorer stays open.
+        /// </summary>
+        public void RestartAddIn(Action pWhileStopped)
+        {
+            Ui(() => Host.AddIn.OnShutdown());
+            typeof(Microsoft.Office.Interop.Outlook.InMemoryApplication).GetField("ItemSend", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Host.Application, null);
+            pWhileStopped();
+            ThisAddIn.ApplicationExiting.Reset();
+            Ui(() =>
+            {
+                Host = new Host(Host.Application);
+                Host.Start();
+            });
+        }
+
         /// <summary>The server starts again on the same port with other settings, its workspaces gone.</summary>
         public void RestartServer(Action<JObject> pSettings)
         {
