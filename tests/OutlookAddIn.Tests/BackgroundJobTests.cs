@@ -42,7 +42,7 @@ namespace OutlookAddIn.Tests
 
                 harness.RestartAddIn(() => harness.RestartServer(settings => { }));
                 InMemoryFolder sentItems = harness.Host.Application.DefaultAccount.DeliveryStore.SentItems;
-                harness.WaitFor(() => sentItems.Items.Count == 1 && !Directory.EnumerateDirectories(HostHarness.PackagesFolder).Any(),
+                harness.WaitFor(() => sentItems.Items.Count == 1 && !Directory.EnumerateDirectories(harness.PackagesFolder).Any(),
                     "the package is sent and removed");
 
                 WorkspacesServer.StoredWorkspace workspace = harness.Server.Workspaces.Single();
@@ -143,7 +143,7 @@ namespace OutlookAddIn.Tests
                 InMemoryFolder sentItems = harness.Host.Application.DefaultAccount.DeliveryStore.SentItems;
                 if (pBehavior == SERVER_UNAVAILABLE.QUEUE)
                 {
-                    harness.WaitFor(() => Directory.EnumerateFiles(HostHarness.PackagesFolder, "Package.xml", SearchOption.AllDirectories)
+                    harness.WaitFor(() => Directory.EnumerateFiles(harness.PackagesFolder, "Package.xml", SearchOption.AllDirectories)
                         .Any(f => File.ReadAllText(f).Contains("PENDING_WORKSPACE_INITIATE")), "the mail waits for the server");
                     Assert.Equal(0, harness.Ui(() => sentItems.Items.Count));
                     harness.RestartServer(settings => { });
