@@ -112,10 +112,13 @@ namespace OutlookAddIn.Tests
                 Assert.NotEmpty(about.AssemblyDescription);
                 harness.Ui(() => ((IButtonControl)about.AcceptButton).PerformClick());
 
-                long logLength = File.Exists(HostHarness.LogPath) ? new FileInfo(HostHarness.LogPath).Length : 0;
+                var settings = new AddinSettings();
+                settings.LoadAllSettings(); // the log is where the settings say (an earlier test may have moved it)
+                string logPath = settings.LogFileLocation.Length > 0 ? Path.Combine(settings.LogFileLocation, OutlookAddIn.Log.Logger.LogFileName) : HostHarness.LogPath;
+                long logLength = File.Exists(logPath) ? new FileInfo(logPath).Length : 0;
                 harness.Ui(() => harness.Host.Click(Host.EXPLORER_RIBBON_ID, "btnHelpGuide", harness.Host.Application.Explorer));
                 harness.Ui(() => harness.Host.Click(Host.EXPLORER_RIBBON_ID, "btnKnowledgebase", harness.Host.Application.Explorer));
-                string log = ReadLog(logLength);
+                string log = ReadLog(logPath, logLength);
                 Assert.Contains("ERROR OutlookAddIn.Log.Logger - Launching help guide", log);
                 Assert.Contains("ERROR OutlookAddIn.Log.Logger - Launching knowledgebase", log);
             }
@@ -208,9 +211,9 @@ namespace OutlookAddIn.Tests
             return pControl.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
-        private static string ReadLog(long pFrom)
+        private static string ReadLog(string pPath, long pFrom)
         {
-            using (var reader = new StreamReader(new FileStream(HostHarness.LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            using (var reader = new StreamReader(new FileStream(pPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 reader.BaseStream.Seek(pFrom, SeekOrigin.Begin);
                 return reader.ReadToEnd();
