@@ -299,11 +299,18 @@ namespace CaldaVel.Tests
             Assert.Equal(new[] { "The SMTP.Server setting cannot be null or empty." }, errors);
         }
 
+        /// <summary>
+        /// Points the look-ups at slapd, bound anonymously. Mono's System.DirectoryServices closes a
+        /// connection that is bound with a DN racily: Novell's Connection.shutdown sends the unbind and
+        /// closes the socket before it aborts its reader thread, which meanwhile ends by itself (a
+        /// NullReferenceException from DirectorySearcher.Dispose, or an ObjectDisposedException on the
+        /// reader thread or a runtime abort that ends the test host). An anonymous or failed bind is
+        /// closed without that race, so the credentials are checked with a failing bind.
+        /// </summary>
         private void UseDirectory()
         {
+            Configuration.ActiveDirectoryExtensions.ConnectionSettingEnabled = false;
             Configuration.ActiveDirectoryExtensions.ConnectionSetting.Path = "LDAP://127.0.0.1:" + _slapd.Port + "/" + SlapdFixture.BaseDN;
-            Configuration.ActiveDirectoryExtensions.ConnectionSetting.DomainAdminUser = SlapdFixture.AdminDN;
-            Configuration.ActiveDirectoryExtensions.ConnectionSetting.DomainAdminPass = SlapdFixture.AdminPassword;
         }
 
         private static adUser LoadedDirectory()
@@ -323,6 +330,17 @@ namespace CaldaVel.Tests
             Assert.False(LoadedDirectory().IsUserMemberOfGroup("EXAMPLE\\jdoe", "Admins"));
             Assert.True(LoadedDirectory().IsUserMemberOf("jdoe", new[] { "Admins", "Senders" }));
             Assert.Contains(LoadedDirectory().GetUserMemberOfGroup("jdoe"), g => g.Contains("Senders"));
+        }
+
+        [Fact]
+        public void DirectoryBindsWithTheAdminCredentialsWhenEnabled()
+        {
+            UseDirectory();
+            Configuration.ActiveDirectoryExtensions.ConnectionSettingEnabled = true;
+            Configuration.ActiveDirectoryExtensions.ConnectionSetting.DomainAdminUser = SlapdFixture.AdminDN;
+            Configuration.ActiveDirectoryExtensions.ConnectionSetting.DomainAdminPass = "wrong";
+            Exception refused = Assert.ThrowsAny<Exception>(() => LoadedDirectory().GetUserProperty("EXAMPLE\\jdoe", "mail"));
+            Assert.Contains("Invalid Credentials", refused.Message);
         }
 
         [Fact]
