@@ -789,10 +789,10 @@ namespace OutlookAddIn.Processors
             pIgnoreEmail = (result == DialogResult.No);
 
             // The choice is saved to the client policy only when the dialog was not cancelled and
-            // AskAgain returned false. Yes is saved as SEND and anything else as QUEUE.
+            // AskAgain returned false. No, which sends the email now, is saved as SEND and Yes as QUEUE.
             if (DialogResult.Cancel != result && !checkBoxValue)
             {
-                SERVER_UNAVAILABLE selectedChoice = (result == DialogResult.Yes) ? SERVER_UNAVAILABLE.SEND : SERVER_UNAVAILABLE.QUEUE;
+                SERVER_UNAVAILABLE selectedChoice = (result == DialogResult.No) ? SERVER_UNAVAILABLE.SEND : SERVER_UNAVAILABLE.QUEUE;
                 _clientPolicy.Settings.ServerUnavailableBehavior = selectedChoice;
                 _clientPolicy.Serialize();
             }
