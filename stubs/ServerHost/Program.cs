@@ -28,7 +28,7 @@ namespace ServerHost
                 case "script": return Script(rest);
                 case "icap": return IcapCommand.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: ServerHost collect <source> <target> [days] | zip <folder> <zipfile>"
+                    Console.Error.WriteLine("usage: ServerHost collect <source> <target> [days] | zip <folder> [zipfile]"
                         + " | manifest <cfg> <stat> <site>=<file>[,<file>...] ... | sysinfo <file> | registry <file>"
                         + " | eventlogs <folder> | script <file.ps1> [name=value ...]");
                     return 2;
@@ -52,6 +52,13 @@ namespace ServerHost
         private static int Collect(string[] args)
         {
             var utils = new TelemetryUtils();
+            if (args.Length > 2 && !Directory.Exists(args[0]))
+            {
+                // A file mask, split into folder and mask as CollectPath does.
+                string mask = Path.GetFileName(args[0]);
+                return Print("CollectFiles", utils.CollectFiles(args[0].Substring(0, args[0].Length - mask.Length), args[1], mask,
+                    int.Parse(args[2]), ConsoleProgress()));
+            }
             if (args.Length > 2)
             {
                 return Print("CollectFolder", utils.CollectFolder(args[0], args[1], int.Parse(args[2]), ConsoleProgress()));
@@ -61,8 +68,14 @@ namespace ServerHost
 
         private static int Zip(string[] args)
         {
-            string name = new TelemetryUtils().CompressFolder(args[0], args[1], ConsoleProgress());
+            var utils = new TelemetryUtils();
+            string zipfile = args.Length > 1 ? args[1] : utils.GenerateDefaultPath(Environment.MachineName);
+            string name = utils.CompressFolder(args[0], zipfile, ConsoleProgress());
             Print("CompressFolder", name);
+            if (args.Length == 1)
+            {
+                Console.WriteLine("Archive: " + zipfile);
+            }
             return name.Length == 0 ? 1 : 0;
         }
 

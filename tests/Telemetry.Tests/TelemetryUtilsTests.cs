@@ -55,6 +55,16 @@ namespace Telemetry.Tests
         }
 
         [Fact]
+        public void ServerHostCollect_MaskWithDaysCopiesRecentMatchingFilesOnly()
+        {
+            string old = Path.Combine(_dir, "src", "old.log");
+            File.WriteAllText(old, "old");
+            File.SetCreationTime(old, DateTime.Now.AddDays(-3));
+            Assert.Equal(0, Program.Main(new[] { "collect", Path.Combine(_dir, "src", "*.log"), Path.Combine(_dir, "out"), "1" }));
+            Assert.Equal(new[] { "b.log" }, Files("out"));
+        }
+
+        [Fact]
         public void CompressFolder_ReportsProgressToFullAndKeepsRelativeEntries()
         {
             string zip = Path.Combine(_dir, "s.zip");
