@@ -245,13 +245,28 @@ namespace CaldaVel.Tests
         [Fact]
         public void ReportProblemMailsTheAdministrator()
         {
-            Assert.True(EFTAdhoc.ReportProblem("Upload of report.txt failed"));
+            // The sample's relative log folder, taken from the current folder as in the example.
+            string current = System.Environment.CurrentDirectory;
+            System.Environment.CurrentDirectory = _env.Folder;
+            Configuration.Adhoc.LogPath = "logs";
+            try
+            {
+                Assert.True(EFTAdhoc.ReportProblem("Upload of report.txt failed"));
+            }
+            finally
+            {
+                System.Environment.CurrentDirectory = current;
+            }
 
             SmtpSink.Message mail = _env.Smtp.Take().Single();
             Assert.Equal("sat@example.test", mail.From);
             Assert.Equal(new[] { "admin@example.test" }, mail.Recipients);
             Assert.Equal("SAT Error Report system", mail.Subject);
             Assert.Contains("Upload of report.txt failed", mail.Body);
+            // The day's log keeps every line of the report.
+            string log = File.ReadAllText(Path.Combine(_env.Folder, "logs", "SAT_" + DateTime.Now.Day + "_" + DateTime.Now.Month + "_" + DateTime.Now.Year + ".log"));
+            Assert.Contains("START -> ReportProblem", log);
+            Assert.Contains("END -> ReportProblem", log);
         }
 
         [Fact]

@@ -554,7 +554,7 @@ namespace CaldaVel.EFTAdhoc.Common
                     }
                     else
                     {
-                        LogName = LogName + @"\" + "SAT_" + DateTime.Now.Day + "_" + DateTime.Now.Month + "_" + DateTime.Now.Year + ".log";
+                        LogName = System.IO.Path.Combine(LogName, "SAT_" + DateTime.Now.Day + "_" + DateTime.Now.Month + "_" + DateTime.Now.Year + ".log");
                     }
 
                     //If the log file does not exist then create it
