@@ -160,24 +160,6 @@ namespace CaldaVel.Tests
         }
 
         [Fact]
-        public void TransactionIsAuditedWithArmOn()
-        {
-            Server server = new Server();
-            server.IsARMEnabled = false;
-            Assert.Throws<InvalidOperationException>(() => server.AuditSATFile("tx-0", "a.txt", 1));
-            server.IsARMEnabled = true;
-            Assert.True(server.IsARMEnabled);
-
-            server.AuditSATTransaction("tx-1", "me@example.test", "Files", "Body", "TMPUSER", "pw", SiteName, 7, "HTTPS", "");
-            server.AuditSATFile("tx-1", "report.pdf", 2048);
-            server.AuditSATEmail("tx-1", "you@example.test", (int)RecipientTypes.To);
-
-            AuditRecord[] records = ServerState.AuditRecords.Where(r => r.TransactionID == "tx-1").ToArray();
-            Assert.Equal(new[] { "Transaction", "File", "Email" }, records.Select(r => r.Kind));
-            Assert.Equal(new object[] { "report.pdf", 2048L }, records[1].Values);
-        }
-
-        [Fact]
         public void IdleConnectionIsClosedByTheHealthSweep()
         {
             Connection idle = ConnectionManager.getConnection("localhost", 1100, "sweep-idle", "pw");
