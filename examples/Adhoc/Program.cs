@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using CaldaVel.EFTAdhoc.Common;
 using CaldaVel.EFTAdhoc.Services;
 using CaldaVel.EFTServices;
@@ -16,6 +17,43 @@ namespace Adhoc
     {
         static int Main(string[] args)
         {
+            try
+            {
+                return Run(args);
+            }
+            catch (ApplicationException e)
+            {
+                // The code's own errors, such as Error Code 10020 for an SMTP server that cannot be
+                // reached: the page would show the message.
+                Console.WriteLine(e.Message);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// The stand-in server starts without users: adds Jane Roe and Mark Smith to each settings
+        /// level that Adhoc.SmartEmailUsersSites names on the site, as its administrator would, for
+        /// the address book to find.
+        /// </summary>
+        static void AddAddressBookUsers(SFTPCOMINTERFACELib.CISiteClass pSite)
+        {
+            foreach (string siteLevel in Configuration.Adhoc.SmartEmailUsersSites.Split(','))
+            {
+                string[] parts = siteLevel.Split(':');
+                if (parts[0].Trim() == pSite.Name)
+                {
+                    string level = parts[1].Trim();
+                    pSite.CreateSettingsLevel(level, level, false);
+                    pSite.CreateUserEx("jroe", "Roe-Pass1", 0, "", "Jane Roe", false, false, level, SFTPCOMINTERFACELib.SFTPAdvBool.abInherited);
+                    pSite.GetUserSettings("jroe").Email = "jane.roe@example.test";
+                    pSite.CreateUserEx("msmith", "Smith-Pass1", 0, "", "Mark Smith", false, false, level, SFTPCOMINTERFACELib.SFTPAdvBool.abInherited);
+                    pSite.GetUserSettings("msmith").Email = "mark.smith@example.test";
+                }
+            }
+        }
+
+        static int Run(string[] args)
+        {
             if (args.Length == 2 && args[0] == "report")
             {
                 Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -23,10 +61,22 @@ namespace Adhoc
                 Console.WriteLine("ReportProblem: " + EFTAdhoc.ReportProblem(args[1]));
                 return 0;
             }
+            if (args.Length == 2 && args[0] == "names")
+            {
+                Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                Configuration.LoadConfiguration();
+                AddAddressBookUsers(SFTPCOMINTERFACELib.ServerState.AddSite(Configuration.Adhoc.SiteName, Path.GetFullPath("EFTRoot")));
+                // What the page's address field becomes: the names, then the mail addresses.
+                string[] names = EFTAdhoc.GetFriendlyName(args[1]);
+                Console.WriteLine("GetFriendlyName: " + names[0]);
+                Console.WriteLine("                 " + names[1]);
+                return 0;
+            }
             if (args.Length < 7 || args[0] != "send")
             {
                 Console.WriteLine("usage: Adhoc.exe send <to> <from> <cc> <bcc> <subject> <body> [file ...]");
                 Console.WriteLine("       Adhoc.exe report <text>");
+                Console.WriteLine("       Adhoc.exe names <addresses or names>");
                 return 2;
             }
             string to = args[1], from = args[2], cc = args[3], bcc = args[4], subject = args[5], body = args[6];
@@ -39,8 +89,10 @@ namespace Adhoc
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
             Configuration.LoadConfiguration();
-            // The stand-in server starts empty: add the configured site, as its administrator would.
+            // The stand-in server starts empty: add the configured site and turn auditing (ARM) on,
+            // as its administrator would.
             SFTPCOMINTERFACELib.ServerState.AddSite(Configuration.Adhoc.SiteName, Path.GetFullPath("EFTRoot"));
+            SFTPCOMINTERFACELib.ServerState.EnableARM = true;
 
             Registration.DataFile = Path.GetFullPath("SAT.dat");
             Registration.Initiate();
@@ -93,6 +145,16 @@ namespace Adhoc
 
             bool logged = EFTAdhoc.logTransactionToDatabase("127.0.0.1", user, password, EFTAdhoc.GetExpirationDays(), from, to, cc, bcc, subject, body, sent);
             Console.WriteLine("logTransactionToDatabase: " + logged);
+            // The stand-in server started without records: all of them are this transaction's.
+            Console.WriteLine("audit records: " + SFTPCOMINTERFACELib.ServerState.AuditRecords.Count);
+
+            if (Configuration.Adhoc.PasswordEmailOffset > 0)
+            {
+                // The password mail is sent on a pool thread after PasswordEmailOffset seconds; it
+                // would die with this program, where the page's process lives on.
+                Console.WriteLine("waiting " + (Configuration.Adhoc.PasswordEmailOffset + 5) + " s for the delayed password mail");
+                Thread.Sleep((Configuration.Adhoc.PasswordEmailOffset + 5) * 1000);
+            }
             return 0;
         }
     }
