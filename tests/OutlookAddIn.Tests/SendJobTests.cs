@@ -60,6 +60,26 @@ namespace OutlookAddIn.Tests
             }
         }
 
+        /// <summary>A file of 100 MB or more is not copied into the package: it is uploaded from its place, which the add-in holds open.</summary>
+        [Fact]
+        public void AFileAtTheSurrogateSizeThresholdGoesToACommittedWorkspace()
+        {
+            using (var harness = new HostHarness())
+            {
+                harness.WaitUntilEnabled();
+                string large = Path.Combine(harness.Folder, "large.bin");
+                using (var file = new FileStream(large, FileMode.Create)) file.SetLength(104857600); // sparse
+                InMemoryMailItem mail = harness.Ui(() => harness.Host.Compose("bob@example.com", "Large", "Here it is."));
+                AttachFiles(harness, mail, large);
+                harness.Ui(() => mail.Send());
+                harness.WaitFor(() => harness.Host.Application.DefaultAccount.DeliveryStore.SentItems.Items.Count == 1, "the sent item is rewritten");
+
+                WorkspacesServer.StoredWorkspace workspace = harness.Server.Workspaces.Single();
+                Assert.True(workspace.Committed);
+                Assert.Equal(104857600, new FileInfo(workspace.UploadedFiles["large.bin"]).Length);
+            }
+        }
+
         [Fact]
         public void AMailWithoutAttachmentsIsSentUntouched()
         {

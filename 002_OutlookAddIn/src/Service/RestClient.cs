@@ -170,7 +170,7 @@ namespace OutlookAddIn.Service
         {
             using (var stream = pRequest.GetRequestStreamWithTimeout(RequestTimeoutInMilliseconds))
             {
-                using (var fs = File.Open(pFilePath, FileMode.Open, FileAccess.Read))
+                using (var fs = File.Open(pFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     var bytes = new byte[BUFFER_SIZE];
                     int count;
