@@ -126,8 +126,9 @@ namespace OutlookAddIn.Tests
 
         /// <summary>
         /// A mail queued while the server was away is retried by the recovery once the add-in
-        /// reconnected, but the server went again: a transmission error. The package then ends up
-        /// unrecoverable (nothing here makes one: its saved state is set) and its mail is recovered.
+        /// reconnected, but the server went again: a transmission error. The package, saved as
+        /// pending upload with as many uploads as PACKAGE_FAULT_LIMIT (5), is not uploaded again by
+        /// the recovery but made unrecoverable, and its mail is recovered.
         /// </summary>
         [Fact]
         public void TheStatusPaneListsAPackageWithATransmissionErrorAndRecoversItsMailToDrafts()
@@ -168,13 +169,17 @@ namespace OutlookAddIn.Tests
                     harness.WaitFor(() => File.ReadAllText(packageXml).Contains("<TransmissionError>true</TransmissionError>"), "the upload fails");
                     lock (folder)
                     {
-                        File.WriteAllText(packageXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(packageXml), "<State>.*</State>", "<State>PACKAGE_UNRECOVERABLE</State>"));
+                        XElement package = XElement.Load(packageXml);
+                        package.Element("State").Value = "PENDING_PACKAGE_UPLOAD";
+                        package.Element("UploadAttempts").Value = "5";
+                        package.Save(packageXml);
                     }
 
                     harness.RestartServer(settings => { });
                     Button recover = (Button)view.Controls.Find("btnRecoverEmail", true).Single();
                     harness.WaitFor(() => errorShown() && recover.Visible, "the error group shows and the view offers to recover the mail");
                     Assert.Equal("TraceError", harness.Ui(statusImage));
+                    Assert.Equal("5", harness.Ui(() => view.Controls.Find("lblUploadAttempts", true).Single().Text));
                     Assert.Contains("groupError", harness.Host.RibbonUIs[Host.EXPLORER_RIBBON_ID].Invalidations);
                     harness.Ui(() => recover.PerformClick());
                     InMemoryFolder drafts = harness.Host.Application.DefaultAccount.DeliveryStore.Drafts;

@@ -14,7 +14,7 @@ namespace OutlookAddIn.Processors
         /// <summary>
         /// Attempt to upload a package this many times
         /// </summary>
-        private const int PACKAGE_FAULT_LIMIT = 5;
+        protected const int PACKAGE_FAULT_LIMIT = 5;
 
         /// <summary>
         /// Package store to record and retrive Packages

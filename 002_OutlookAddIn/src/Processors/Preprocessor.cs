@@ -253,6 +253,14 @@ namespace OutlookAddIn.Processors
 
         public void UploadPackage(IPackage pPackage, IEmail pEmail)
         {
+            // A package uploaded PACKAGE_FAULT_LIMIT times is not uploaded again: it is left
+            // unrecoverable, for the user to recover its email.
+            if (pPackage.UploadAttempts >= PACKAGE_FAULT_LIMIT)
+            {
+                UpdatePackageState(pPackage, PACKAGE_STATE.PACKAGE_UNRECOVERABLE);
+                return;
+            }
+
             // The count goes up on each call, retries included, and is saved with the state change
             // on the next line.
             pPackage.UploadAttempts++;
