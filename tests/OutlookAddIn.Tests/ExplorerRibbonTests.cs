@@ -159,8 +159,11 @@ namespace OutlookAddIn.Tests
                     PackageView view = null;
                     harness.WaitFor(() => (view = All(pane.Control).OfType<PackageView>().SingleOrDefault()) != null, "the package is listed");
                     Assert.Equal("Stuck", harness.Ui(() => view.Controls.Find("lblSubject", true).Single().Text));
+                    harness.WaitFor(() => !harness.State.IsConnected(), "the add-in finds the server gone");
+                    bool refreshed = false; // the reconnected add-in's ribbon refresh, which comes after its policy fetch
+                    harness.Host.RibbonUIs[Host.EXPLORER_RIBBON_ID].Invalidated += id => refreshed |= id == "groupFeatures" && harness.State.IsConnected();
                     harness.RestartServer(settings => { });
-                    harness.WaitFor(() => harness.State.IsConnected(), "the add-in reconnects");
+                    harness.WaitFor(() => refreshed, "the add-in reconnects and fetches the policy");
                     harness.Server.Dispose();
 
                     var store = (OutlookAddIn.Entity.IPackageStore)typeof(PackageViewer).GetField("_packageStore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane.Control);
