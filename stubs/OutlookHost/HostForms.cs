@@ -54,7 +54,7 @@ namespace OutlookHost
 
         private void ShowRibbon()
         {
-            _ribbon.Controls.Clear();
+            RibbonButton.DisposeAll(_ribbon);
             var newMail = new Button { Text = "New Email", AutoSize = true };
             newMail.Click += (s, e) => _host.Compose(null, null, null);
             var inline = new Button { Text = "Reply Inline", AutoSize = true, Enabled = _host.Application.Explorer.ActiveInlineResponse == null };
@@ -182,7 +182,7 @@ namespace OutlookHost
         /// <summary>Outlook's Attach File first, then the add-in's compose ribbon.</summary>
         private void ShowRibbon()
         {
-            _ribbon.Controls.Clear();
+            RibbonButton.DisposeAll(_ribbon);
             var attach = new Button { Text = "Attach File (Outlook)", AutoSize = true };
             attach.Click += (s, e) => Act(() => _host.AttachFileCommand(_context, ChooseFiles));
             _ribbon.Controls.Add(attach);
@@ -263,6 +263,15 @@ namespace OutlookHost
                 pAfterClick();
             };
             return button;
+        }
+
+        /// <summary>The buttons of the last refresh go with their handles (Clear would only remove them).</summary>
+        public static void DisposeAll(Control pRibbon)
+        {
+            while (pRibbon.Controls.Count > 0)
+            {
+                pRibbon.Controls[0].Dispose();
+            }
         }
     }
 }
