@@ -143,8 +143,8 @@ namespace Microsoft.Office.Interop.Outlook
     }
 
     /// <summary>
-    /// The session: accounts, their stores, and an address book of Exchange users and distribution
-    /// lists that names resolve against; any other name@domain resolves to an SMTP entry.
+    /// The session: accounts, their stores, and an address book of Exchange users that names
+    /// resolve against; any other name@domain resolves to an SMTP entry.
     /// </summary>
     public class InMemoryNameSpace : NameSpace
     {
@@ -207,19 +207,6 @@ namespace Microsoft.Office.Interop.Outlook
         {
             AddToAddressBook(new InMemoryAddressEntry(pName, LegacyDN(pSmtpAddress), "EX", OlAddressEntryUserType.olExchangeUserAddressEntry,
                 OlDisplayType.olUser, pSmtpAddress, null, null));
-        }
-
-        /// <summary>An Exchange distribution list whose members are resolved names.</summary>
-        public void AddDistributionList(string pName, string pSmtpAddress, params string[] pMembers)
-        {
-            var members = new InMemoryAddressEntries();
-            foreach (string member in pMembers)
-            {
-                members.Append(ResolveEntry(member, members) ?? throw new ArgumentException("Unknown member " + member));
-            }
-
-            AddToAddressBook(new InMemoryAddressEntry(pName, LegacyDN(pSmtpAddress), "EX", OlAddressEntryUserType.olExchangeDistributionListAddressEntry,
-                OlDisplayType.olDistList, pSmtpAddress, members, null));
         }
 
         public Recipient CreateRecipient(string pRecipientName)

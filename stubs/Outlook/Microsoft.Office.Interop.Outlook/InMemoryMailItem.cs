@@ -234,14 +234,6 @@ namespace Microsoft.Office.Interop.Outlook
             _application.Submit(this, store);
         }
 
-        /// <summary>Returns true when a handler cancelled reading the attachment.</summary>
-        public bool RaiseBeforeAttachmentRead(Attachment pAttachment)
-        {
-            bool cancel = false;
-            BeforeAttachmentRead?.Invoke(pAttachment, ref cancel);
-            return cancel;
-        }
-
         internal bool RaiseClose()
         {
             bool cancel = false;
