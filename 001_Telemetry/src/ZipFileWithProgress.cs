@@ -36,7 +36,7 @@ namespace Telemetry
                 {
 
                     //Make sure we are using the entry names are set to be proper relative paths in case we are working with sub directories
-                    string entryName = file.FullName.Substring(sourceDirectoryName.Length + 1);
+                    string entryName = file.FullName.Substring(sourceDirectoryName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
 
                     //Create our new entry in the archive
                     ZipArchiveEntry archiveEntry = archive.CreateEntry(entryName);
