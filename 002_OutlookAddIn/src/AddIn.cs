@@ -341,6 +341,9 @@ namespace OutlookAddIn {
       }
       else {
         _preprocessor.RestoreAttachments(pEmail.MailItem, pEmail, null);
+        if (signed || encrypted) {
+          _securityManager.UpdateSignedAndEncryptedProperties(pEmail.MailItem, signed, encrypted);
+        }
       }
     }
 
