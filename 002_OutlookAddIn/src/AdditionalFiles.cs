@@ -76,7 +76,7 @@ namespace OutlookAddIn
         /// Retrieves the name of the class to which the specified window belongs.
         /// </summary>
         [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Auto, SetLastError = true)]
-        internal static extern int GetClassName([In] IntPtr hWnd, [In] StringBuilder lpClassName, [In] int nMaxCount);
+        internal static extern int GetClassName([In] IntPtr hWnd, [Out] StringBuilder lpClassName, [In] int nMaxCount);
 
         /// <summary>
         /// <see href="http://msdn.microsoft.com/en-us/library/windows/desktop/ms633515(v=vs.85).aspx"/>
