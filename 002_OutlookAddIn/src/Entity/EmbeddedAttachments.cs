@@ -24,11 +24,11 @@ namespace OutlookAddIn.Entity
                 var attachment = pAttachment as Attachment;
 
                 var attachmentPropertyAccessor = attachment.PropertyAccessor;
-                // GetProperty throws when a property is absent, and the catch turns that into "not
-                // embedded", even if a later check would have matched.
-                var pr_attach_content_id = attachmentPropertyAccessor.GetProperty(PR_ATTACH_CONTENT_ID) as string;
-                var pr_attach_content_location = attachmentPropertyAccessor.GetProperty(PR_ATTACH_CONTENT_LOCATION) as string;
-                var pr_attachment_hidden = attachmentPropertyAccessor.GetProperty(PR_ATTACHMENT_HIDDEN) as bool?;
+                // GetProperty throws when a property is absent, so an absent property is read as null
+                // and the later checks still apply.
+                var pr_attach_content_id = GetPropertyOrNull(attachmentPropertyAccessor, PR_ATTACH_CONTENT_ID) as string;
+                var pr_attach_content_location = GetPropertyOrNull(attachmentPropertyAccessor, PR_ATTACH_CONTENT_LOCATION) as string;
+                var pr_attachment_hidden = GetPropertyOrNull(attachmentPropertyAccessor, PR_ATTACHMENT_HIDDEN) as bool?;
 
                 if (attachment.Type == OlAttachmentType.olByValue &&
                     pr_attachment_hidden != null && (bool)pr_attachment_hidden)
@@ -52,6 +52,18 @@ namespace OutlookAddIn.Entity
             }
 
             return isEmbedded;
+        }
+
+        private static object GetPropertyOrNull(Microsoft.Office.Interop.Outlook.PropertyAccessor accessor, string schemaName)
+        {
+            try
+            {
+                return accessor.GetProperty(schemaName);
+            }
+            catch (System.Exception)
+            {
+                return null;
+            }
         }
     }
 }
