@@ -88,15 +88,25 @@ namespace OutlookAddIn.Entity
         /// </summary>
         private void _exchangeConnectionStateTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            bool exchangeConnectionState = IsPrimaryAccountConnectedToExchange();
-            // StateChanged is raised only on a real transition. Repeated ticks that give the same
-            // result stay silent.
-            if (_connectedToExchange != exchangeConnectionState)
+            try
             {
-                _connectedToExchange = exchangeConnectionState;
-                OnStateChanged(EventArgs.Empty);
+                bool exchangeConnectionState = IsPrimaryAccountConnectedToExchange();
+                // StateChanged is raised only on a real transition. Repeated ticks that give the same
+                // result stay silent.
+                if (_connectedToExchange != exchangeConnectionState)
+                {
+                    _connectedToExchange = exchangeConnectionState;
+                    OnStateChanged(EventArgs.Empty);
+                }
             }
-            _exchangeConnectionStateTimer.Start();
+            catch (Exception ex)
+            {
+                Logger.Log.Error(@"Getting exchange connection state", ex);
+            }
+            finally
+            {
+                _exchangeConnectionStateTimer.Start();
+            }
         }
 
 
