@@ -81,7 +81,7 @@ namespace OutlookAddIn.Entity
                     }
                 }
             }
-            else if (pAddressEntry.Type == "FAX")
+            else if (pAddressEntry.Type == "SMTP")
             {
                 LogDebug("pAddressEntry.Address", pAddressEntry.Address);
                 emailAddress = pAddressEntry.Address;
