@@ -83,7 +83,7 @@ namespace OutlookAddIn.Entity
 
             using (ComObjectWrapper<Microsoft.Office.Interop.Outlook.Recipients> recips = _email.MailItem.Recipients.WithComCleanup())
             {
-                if (!Resolves(pRecipient.DisplayName))
+                if (pRecipient.DisplayName == null || !Resolves(pRecipient.DisplayName))
                 {
                     rfc822Address = pRecipient.Rfc822Address;
                 }
