@@ -42,11 +42,12 @@ namespace OutlookAddIn.Entity
 
         public void ReadXml(System.Xml.XmlReader pReader)
         {
-            // An empty element such as <x/> has no end tag to consume, so reading past it would
-            // take the parent's content.
+            // An empty element such as <x/> has no end tag to consume, so a single read moves
+            // past it.
             if (pReader.IsEmptyElement)
             {
                 // case when the element is an empty element.
+                pReader.Read();
                 return;
             }
             if (pReader.Read())
