@@ -250,7 +250,7 @@ namespace OutlookAddIn.Entity
                                        .Where(p => string.Compare(p.Email, pEmail, StringComparison.CurrentCultureIgnoreCase) == 0);
 
             //if participant with user selected email address doesn't exist in workspace, use default participant
-            if(!participants.Any())
+            if(participants == null || !participants.Any())
                 return pPackage.Workspace?.Participants?.First();
 
             return participants.First();
