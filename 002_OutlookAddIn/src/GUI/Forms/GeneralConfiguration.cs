@@ -171,8 +171,11 @@ namespace OutlookAddIn.GUI.Forms {
       }
       catch (Exception ex) {
         // Exceptions are caught here and logged at Info level, so when a test throws, the
-        // completion handler receives a null result.
+        // completion handler receives a failed result carrying the exception message.
         Logger.Log.Info("Testing connection settings", ex);
+        HttpServiceResult<Configuration> failedResult = new HttpServiceResult<Configuration>();
+        failedResult.FailureDetails.Add(ex.Message);
+        pEventArgs.Result = new ConnectionTestResult(failedResult, (ConnectionParams)pEventArgs.Argument);
       }
     }
 
