@@ -145,7 +145,7 @@ namespace OutlookAddIn.Tests
             }
         }
 
-        /// <summary>The add-in asks whether to send without it; the answer No sends the plain mail.</summary>
+        /// <summary>The add-in asks whether to send without it; the answer Yes sends the plain mail.</summary>
         [Fact]
         public void RefusedCredentialsLeaveTheMailWithItsFilesRestored()
         {
@@ -156,7 +156,7 @@ namespace OutlookAddIn.Tests
                 InMemoryMailItem mail = harness.Ui(() => harness.Host.Compose("bob@example.com", "Files", "Here they are."));
                 AttachFiles(harness, mail, first, second);
                 harness.RestartServer(settings => settings["Password"] = "changed");
-                harness.DialogAnswers.Enqueue(DialogResult.No);
+                harness.DialogAnswers.Enqueue(DialogResult.Yes);
                 harness.Ui(() => mail.Send());
                 InMemoryFolder sentItems = harness.Host.Application.DefaultAccount.DeliveryStore.SentItems;
                 harness.WaitFor(() => sentItems.Items.Count == 1, "the mail is sent without the add-in");

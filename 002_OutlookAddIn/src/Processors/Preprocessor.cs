@@ -786,7 +786,7 @@ namespace OutlookAddIn.Processors
 
         private long GetAggregateSurrogateSize(IPackage pPackage)
         {
-            return ((from file in pPackage.Files where (file.IsSurrogate || file.WasSurrogate) select file.Size).Sum());
+            return ((from file in (pPackage.Files ?? new PackageFile[0]) where (file.IsSurrogate || file.WasSurrogate) select file.Size).Sum());
         }
 
         private void DisplayServerUnavailableDialog(ref bool pIgnoreEmail)
@@ -794,13 +794,13 @@ namespace OutlookAddIn.Processors
             DialogResult result = _mbServerUnavailable.Show();
             bool checkBoxValue = _mbServerUnavailable.AskAgain();
 
-            pIgnoreEmail = (result == DialogResult.No);
+            pIgnoreEmail = (result == DialogResult.Yes);
 
             // The choice is saved to the client policy only when the dialog was not cancelled and
-            // AskAgain returned false. No, which sends the email now, is saved as SEND and Yes as QUEUE.
+            // AskAgain returned false. Yes is saved as SEND and anything else as QUEUE.
             if (DialogResult.Cancel != result && !checkBoxValue)
             {
-                SERVER_UNAVAILABLE selectedChoice = (result == DialogResult.No) ? SERVER_UNAVAILABLE.SEND : SERVER_UNAVAILABLE.QUEUE;
+                SERVER_UNAVAILABLE selectedChoice = (result == DialogResult.Yes) ? SERVER_UNAVAILABLE.SEND : SERVER_UNAVAILABLE.QUEUE;
                 _clientPolicy.Settings.ServerUnavailableBehavior = selectedChoice;
                 _clientPolicy.Serialize();
             }
