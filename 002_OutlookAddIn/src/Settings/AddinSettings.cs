@@ -480,6 +480,8 @@ namespace OutlookAddIn.Settings
         {
             AttachFileDirPath = DEFAULT_ATTACH_FILE_DIR_PATH;
             DisableRedemption = (DEFAULT_DISABLE_REDEMPTION > 0);
+            UnsafeAttachmentCheck = (DEFAULT_UNSAFE_ATTACHMENT_CHECK > 0);
+            SupportedAccountCheck = (DEFAULT_SUPPORTED_ACCOUNT_CHECK > 0);
             LogFileLocation = DEFAULT_LOG_FILE_LOCATION;
             FileStorePath = DEFAULT_FILE_STORE_PATH;
             AuthType = DEFAULT_AUTH_TYPE;
