@@ -170,9 +170,10 @@ namespace OutlookAddIn.Util {
             string ebUnit = (pUseCurrentCulture ? FILE_SIZE_UNIT_EXABYTES_LOCALIZED : FILE_SIZE_UNIT_EXABYTES_DEFAULT);
             string zbUnit = (pUseCurrentCulture ? FILE_SIZE_UNIT_ZETTABYTES_LOCALIZED : FILE_SIZE_UNIT_ZETTABYTES_DEFAULT);
 
-            // decimal.TryParse uses the thread's current culture whichever unit set was chosen. If
-            // it fails, it sets sizeInBytes to 0.
-            if (formattedFileSizeParts.Length == 2 && decimal.TryParse(formattedFileSizeParts[0], out sizeInBytes)) {
+            // decimal.TryParse uses the Office UI culture for the localized unit set and the
+            // thread's current culture otherwise, matching FormatFileSize. If it fails, it sets
+            // sizeInBytes to 0.
+            if (formattedFileSizeParts.Length == 2 && decimal.TryParse(formattedFileSizeParts[0], NumberStyles.Number, (pUseCurrentCulture ? _cultureInfoLocalized : CultureInfo.CurrentCulture), out sizeInBytes)) {
                 if (formattedFileSizeParts[1].Equals(kbUnit, StringComparison.OrdinalIgnoreCase)) {
                     sizeInBytes *= 1024m;
                 }
