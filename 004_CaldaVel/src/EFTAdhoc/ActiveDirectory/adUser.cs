@@ -43,10 +43,13 @@ namespace CaldaVel.EFTAdhoc.ActiveDirectory
                 }
 
 
-                // SearchFilter is overwritten with the filled filter. A second call on the same
-                // instance finds no tokens left to replace and searches for the first user again.
+                // SearchFilter holds the filled filter during the search and the template is
+                // restored afterwards, so later calls on the same instance start from the tokens.
+                string templateFilter = SearchFilter;
                 SearchFilter = newFilter;                
-                SearchResult oSearchResult = FindOne();
+                SearchResult oSearchResult;
+                try { oSearchResult = FindOne(); }
+                finally { SearchFilter = templateFilter; }
 
                 if (oSearchResult != null)
                 {
@@ -131,9 +134,10 @@ namespace CaldaVel.EFTAdhoc.ActiveDirectory
             {
                 foreach (string group in groups)
                 {
-                    // This is a substring test on the full DN, so the group "Sales" also matches
-                    // "CN=SalesAdmins,...".
-                    if (group.Contains(groupName))
+                    // Matches the full DN or the first RDN's CN value exactly, so the group "Sales"
+                    // does not match "CN=SalesAdmins,...".
+                    string groupCn = group.StartsWith("CN=", StringComparison.OrdinalIgnoreCase) ? group.Split(',')[0].Substring(3) : group;
+                    if (string.Equals(group, groupName, StringComparison.OrdinalIgnoreCase) || string.Equals(groupCn, groupName, StringComparison.OrdinalIgnoreCase))
                     {
                         return true;
                     }
