@@ -691,10 +691,8 @@ namespace CaldaVel.EFTAdhoc.Common
                 intUppercaseLength = strUppercase.Length;
                 intNumbersLength = strNumbers.Length;
 
-                // The index is floor(r*26)+1, which ranges from 1 to 26. An index of 26 is past
-                // the end and throws, and the catch then returns null; index 0 ('A') is never
-                // picked.
-                strRand = strUppercase[Convert.ToInt32(Math.Floor((NextRandomDouble() * intUppercaseLength) + 1))].ToString();
+                // The index is floor(r*26), which ranges from 0 to 25.
+                strRand = strUppercase[Convert.ToInt32(Math.Floor(NextRandomDouble() * intUppercaseLength))].ToString();
                 // If intPassLength is 0 or less, the length never matches and this loop does not
                 // end.
                 while ((strRand.Length != intPassLength))
@@ -703,11 +701,11 @@ namespace CaldaVel.EFTAdhoc.Common
                     // comes from strNumbers.
                     if (Math.Floor((NextRandomDouble() * 10)) > 8)
                     {
-                        chrNext = strNumbers[Convert.ToInt32(Math.Floor((NextRandomDouble() * intNumbersLength) + 1))];
+                        chrNext = strNumbers[Convert.ToInt32(Math.Floor(NextRandomDouble() * intNumbersLength))];
                     }
                     else
                     {
-                        chrNext = strUppercase[Convert.ToInt32(Math.Floor((NextRandomDouble() * intUppercaseLength) + 1))];
+                        chrNext = strUppercase[Convert.ToInt32(Math.Floor(NextRandomDouble() * intUppercaseLength))];
                     }
 
                     strRand = strRand + chrNext.ToString();
@@ -795,7 +793,7 @@ namespace CaldaVel.EFTAdhoc.Common
             int nPrevSource = -1;
             nSource = -1;
 
-            // If every minimum is 0, the merged source is empty and the loop never ends. It also
+            // If every minimum is 0, the merged source is empty and the lookup throws. It also
             // never ends if intPassLength is below the sum of the minimums, once the length
             // already reaches intPassLength.
             while (strSource.Length < intPassLength)
@@ -805,10 +803,8 @@ namespace CaldaVel.EFTAdhoc.Common
                 // position is never used twice in a row.
                 while (nSource == nPrevSource)
                 {
-                    // The index is floor(r*n)-1 and ranges from -1 to n-2; the +1 at the lookup
-                    // maps it back to 0 to n-1. A -1 counts as uppercase only while nUpperLength
-                    // is above 0.
-                    nSource = (int)(NextRandomDouble() * nMergedLength) - 1;
+                    // The index is floor(r*n) and ranges from 0 to n-1.
+                    nSource = (int)(NextRandomDouble() * nMergedLength);
                 }
 
                 bool Ok = false;
@@ -840,7 +836,7 @@ namespace CaldaVel.EFTAdhoc.Common
      
                 if (Ok)
                 {
-                    char ch = strMergedSource[nSource + 1];
+                    char ch = strMergedSource[nSource];
                     strSource += ch.ToString();
                     nPrevSource = nSource;
                 }
@@ -949,7 +945,7 @@ namespace CaldaVel.EFTAdhoc.Common
                 // Each key is used as a regular expression, not literal text. Keys are applied in
                 // hashtable order, so a value that contains another key can itself be replaced.
                 System.Text.RegularExpressions.Regex objRegex = new System.Text.RegularExpressions.Regex(objEnumerator.Key.ToString(), objRegexOptions);
-                strFilledIn = objRegex.Replace(strFilledIn, objEnumerator.Value.ToString());
+                strFilledIn = objRegex.Replace(strFilledIn, objEnumerator.Value.ToString().Replace("$", "$$"));
             }
 
             return strFilledIn;
