@@ -948,9 +948,11 @@ namespace CaldaVel.EFTAdhoc.Services
             }
             else if (blackList.Trim() == "*")
             {
+                string domain = emailAddress.Substring(emailAddress.LastIndexOf('@') + 1).Trim();
                 foreach (String s in whiteList.Split(new char[] { ',', ';' }))
                 {
-                    if (emailAddress.Contains(s.Trim()))
+                    string allowed = s.Trim().TrimStart('@');
+                    if (allowed != "" && (domain.Equals(allowed, StringComparison.OrdinalIgnoreCase) || domain.EndsWith("." + allowed, StringComparison.OrdinalIgnoreCase)))
                     {
                         return true;
                     }
