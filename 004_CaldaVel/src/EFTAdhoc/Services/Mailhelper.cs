@@ -286,8 +286,8 @@ namespace CaldaVel.EFTAdhoc.Services
 
         /// <summary>
         /// Queues the send on the thread pool and returns at once. Any failure, including the
-        /// ApplicationException thrown by SendMessage, is raised on the pool thread and never
-        /// reaches the caller.
+        /// ApplicationException thrown by SendMessage, is caught and traced on the pool thread and
+        /// never reaches the caller.
         /// </summary>
         public void SendMessageAsync(string p_From, string p_to, string p_cc, string p_bcc, string p_subject, string p_message, bool p_SendmeCopy, bool SavetoDisk)
         {
@@ -305,7 +305,14 @@ namespace CaldaVel.EFTAdhoc.Services
             // 5000 ms. This spaces an asynchronously sent mail after one sent synchronously.
             System.Threading.Thread.Sleep(Configuration.Adhoc.PasswordEmailOffset * 1000);
 
-            SendMessage(list[0], list[1], list[2], list[3], list[4], list[5], bool.Parse(list[6]), bool.Parse(list[7]));
+            try
+            {
+                SendMessage(list[0], list[1], list[2], list[3], list[4], list[5], bool.Parse(list[6]), bool.Parse(list[7]));
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceInformation(string.Format("   Failed to send Message asynchronously. Error: {0}", ex.Message), LogLevelTypes.Error);
+            }
         }
 
         /// <summary>
