@@ -176,8 +176,8 @@ namespace CaldaVel.EFTServices
 
         /// <summary>
         /// If the site does not load on the first try, server settings are refreshed and the load
-        /// is retried once. After that, the site interface is fetched by Name whether or not either
-        /// load succeeded, so the outcome depends on GetISite for that name.
+        /// is retried once. If neither
+        /// load succeeded, false is returned; otherwise the loaded site validates the password.
         /// </summary>
         public bool ValidatePassword(string username, string Password)
         {
@@ -194,12 +194,13 @@ namespace CaldaVel.EFTServices
                 {
                     this.Connection.IServer.RefreshSettings();
                     if (!LoadInterface())
-                        valid = false;
+                        return false;
                 }
 
-                // This runs even after both loads fail, and it always looks up by Name, never by
-                // ID.
-                this.Connection.ISite = this.Connection.GetISite(this.Name);
+                // This runs only after a load succeeds; a site identified by Name is looked up by
+                // Name, otherwise the interface loaded by ID is used.
+                if (!String.IsNullOrEmpty(this.Name))
+                    this.Connection.ISite = this.Connection.GetISite(this.Name);
                 valid = this.Connection.ISite.ValidatePassword(username, Password);
             }
 
