@@ -102,9 +102,8 @@ namespace CaldaVel.EFTServices
 					// counts as inherited.
 					object ExpDate=new object();
 					this.Expire.SetValue(this.Connection.IUserSetting.GetExpirationDate(out ExpDate), ExpDate != null);
-					// Unboxing throws if the server returned a null date, so the inherited case
-					// fails here.
-					this.ExpirationDate = (System.DateTime)ExpDate;
+					// A null date from the server, the inherited case, leaves the default date.
+					this.ExpirationDate = ExpDate != null ? (System.DateTime)ExpDate : default(DateTime);
 
 					//More Information
 					this.FullName = this.Connection.IUserSetting.FullName;
@@ -176,8 +175,7 @@ namespace CaldaVel.EFTServices
 		
 		/// <summary>
 		/// Creates the user when it does not exist, then writes the general fields. Any exception
-		/// after Connect is logged and swallowed, so a caller cannot tell whether the save
-		/// succeeded.
+		/// after Connect is logged and passed on to the caller.
 		/// </summary>
 		public void SaveGeneralSettings()
 		{
@@ -355,9 +353,10 @@ namespace CaldaVel.EFTServices
 				}
 
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
-				GlobalFunction.Log(string.Format("User.SaveGeneralSettings "), LogLevelTypes.Error);
+				GlobalFunction.Log(string.Format("User.SaveGeneralSettings {0}", ex.ToString()), LogLevelTypes.Error);
+				throw;
 			}
 			finally
 			{
