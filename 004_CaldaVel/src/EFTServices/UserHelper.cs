@@ -70,16 +70,16 @@ namespace CaldaVel.EFTServices
 
 		public static void UpdateDetail(string SiteName, bool? Active, string Name, string Description, bool HasHomeFolder, string HomeFolder, bool IsHomeFolderRoot, bool CanExpire, DateTime ExpirationDate, string Password, string FullName, string Email, bool EnableHTTP, bool EnableHTTPS, bool EnableFTP, bool EnableWTC, bool EnableFTPS, bool EnableSFTP, bool ValidHomeFolder, string CustomField1, string CustomField2, string CustomField3)
 		{
-			// A single instance is reused, so each TransformValue call returns the inherited flag
-			// left by the previous call. The first call in each branch therefore decides the flag
-			// carried by the next argument.
+			// A single instance is reused in the explicit branch, so each TransformValue call there
+			// returns the inherited flag left by the previous call. The other branch passes Active
+			// as inherited and every other flag as its own explicit value.
 			EFTAdvBool v = new EFTAdvBool();
 
 
 			if (Active != null)
 				UpdateDetail(SiteName, v.TransformValue((bool)Active, false), Name, Description, v.TransformValue(HasHomeFolder, false), HomeFolder, v.TransformValue(IsHomeFolderRoot, false), v.TransformValue(CanExpire, false), ExpirationDate, Password, FullName, Email, v.TransformValue(EnableHTTP, false), v.TransformValue(EnableHTTPS, false), v.TransformValue(EnableFTP, false), v.TransformValue(EnableWTC, false), v.TransformValue(EnableFTPS, false), v.TransformValue(EnableSFTP, false), ValidHomeFolder, CustomField1, CustomField2, CustomField3);
 			else
-				UpdateDetail(SiteName, v.TransformValue(true, true), Name, Description, v.TransformValue(HasHomeFolder, false), HomeFolder, v.TransformValue(IsHomeFolderRoot, false), v.TransformValue(CanExpire, false), ExpirationDate, Password, FullName, Email, v.TransformValue(EnableHTTP, false), v.TransformValue(EnableHTTPS, false), v.TransformValue(EnableFTP, false), v.TransformValue(EnableWTC, false), v.TransformValue(EnableFTPS, false), v.TransformValue(EnableSFTP, false), ValidHomeFolder, CustomField1, CustomField2, CustomField3);
+				UpdateDetail(SiteName, new EFTAdvBool(true, true), Name, Description, new EFTAdvBool(HasHomeFolder, false), HomeFolder, new EFTAdvBool(IsHomeFolderRoot, false), new EFTAdvBool(CanExpire, false), ExpirationDate, Password, FullName, Email, new EFTAdvBool(EnableHTTP, false), new EFTAdvBool(EnableHTTPS, false), new EFTAdvBool(EnableFTP, false), new EFTAdvBool(EnableWTC, false), new EFTAdvBool(EnableFTPS, false), new EFTAdvBool(EnableSFTP, false), ValidHomeFolder, CustomField1, CustomField2, CustomField3);
 		}
 
 		/// <summary>
