@@ -95,6 +95,7 @@ namespace SFTPCOMINTERFACELib
         public void SetSFTP(SFTPAdvBool pValue) { Set("SFTP", pValue); }
         public bool GetAppletEnabled(out object pInherited) { return Get("AppletEnabled", out pInherited); }
         public void SetAppletEnabled(SFTPAdvBool pValue) { Set("AppletEnabled", pValue); }
+        public bool GetChangePwd(out object pInherited) { return Get("ChangePwd", out pInherited); }
         public void SetChangePwd(SFTPAdvBool pValue) { Set("ChangePwd", pValue); }
     }
 }

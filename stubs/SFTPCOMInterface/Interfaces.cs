@@ -106,6 +106,7 @@ namespace SFTPCOMINTERFACELib
         void SetSFTP(SFTPAdvBool pValue);
         bool GetAppletEnabled(out object pInherited);
         void SetAppletEnabled(SFTPAdvBool pValue);
+        bool GetChangePwd(out object pInherited);
         void SetChangePwd(SFTPAdvBool pValue);
     }
 

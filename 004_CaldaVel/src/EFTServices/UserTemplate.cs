@@ -93,6 +93,7 @@ namespace CaldaVel.EFTServices
                     this.HasHomeFolder = Connection.IUserSettingTemplate.GetHomeDir(out arg);
                     this.HomeFolder = Connection.IUserSettingTemplate.GetHomeDirString();
                     this.IsHomeFolderRoot = Connection.IUserSettingTemplate.GetHomeDirIsRoot(out arg);
+                    this.AllowChangePassword = Connection.IUserSettingTemplate.GetChangePwd(out arg);
                     //load Connection Setting
                     this.LoadConnectionSettings();
                 }
@@ -172,10 +173,11 @@ namespace CaldaVel.EFTServices
                     Connection.IUserSettingTemplate.SetEnableAccount(SFTPAdvBool.abTrue);
                 else
                     Connection.IUserSettingTemplate.SetEnableAccount(SFTPAdvBool.abFalse);
-                // Only true is ever written here, so a template that already has the home folder
-                // as root keeps that setting when IsHomeFolderRoot is false.
+                // The home-folder-as-root setting is written from IsHomeFolderRoot, true or false.
                 if (this.IsHomeFolderRoot)
                     Connection.IUserSettingTemplate.SetHomeDirIsRoot(SFTPAdvBool.abTrue);
+                else
+                    Connection.IUserSettingTemplate.SetHomeDirIsRoot(SFTPAdvBool.abFalse);
                 
                 if (this.HasHomeFolder)
                     Connection.IUserSettingTemplate.SetHomeDir(SFTPAdvBool.abTrue);
