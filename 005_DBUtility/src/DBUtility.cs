@@ -368,11 +368,11 @@ namespace DBUtility
                 iRefreshTime = iRefreshTime.AddMilliseconds(iWaitDelay);
             }
             // If files are still present, the action stops without connecting and writes no result
-            // file. It still returns success, because this path does not throw.
+            // file. It ends with a general error.
             if (iFiles.Length != 0)
             {
                 Logger.Error("EFT audit logging has failed.");
-                return;
+                throw new DBUtilityException(DBUtilityErrorType.GeneralError, "EFT audit logging has failed.");
             }
 
             iDatabaseHandler.InitializeProperties(pOptions, iDatabaseHandler.DatabaseType);
@@ -628,17 +628,17 @@ namespace DBUtility
                 }
             }
 
-            using (StreamWriter wr = new StreamWriter(_errorFilename))
+            try
             {
-                try
+                using (StreamWriter wr = new StreamWriter(_errorFilename))
                 {
                     wr.WriteLine(pError);
                 }
-                catch (IOException e)
-                {
-                    Logger.Error("Failed to write error \"" + pError + "\" to error file \"" + iErrorFile.FullName + "\"", e);
-                    return;
-                }
+            }
+            catch (System.Exception e)
+            {
+                Logger.Error("Failed to write error \"" + pError + "\" to error file \"" + iErrorFile.FullName + "\"", e);
+                return;
             }
         }
 
