@@ -132,7 +132,7 @@ namespace DBUtility
             JavaProperties iProperties = new JavaProperties();
             try
             {
-                using (FileStream iFileStream = new FileStream(iFile, FileMode.Open))
+                using (FileStream iFileStream = new FileStream(iFile, FileMode.Open, FileAccess.Read))
                 {
                     iProperties.Load(iFileStream);
                 }
