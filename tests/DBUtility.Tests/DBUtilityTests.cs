@@ -86,12 +86,17 @@ namespace DBUtility.Tests
             Assert.Equal(0L, Query(db, "SELECT COUNT(*) FROM sqlite_master WHERE name = 'SchemaVersion'"));
         }
 
-        [Fact]
-        public void CleanSchema_RebuildsParticipationWithCascadingForeignKeyAfterBackup()
+        /// <summary>A table-level foreign key, one inline in its column, and one over two columns.</summary>
+        [Theory]
+        [InlineData("\"UserID\" INTEGER, FOREIGN KEY(\"UserID\") REFERENCES \"User\"(\"ID\")", "5, 1")]
+        [InlineData("\"UserID\" INTEGER NOT NULL CONSTRAINT \"FK_PART_USER_ID\" REFERENCES \"User\" (\"ID\")", "5, 1")]
+        [InlineData("\"UserID\" INTEGER, \"SiteID\" INTEGER, FOREIGN KEY(\"UserID\", \"SiteID\") REFERENCES \"Member\"(\"UserID\", \"SiteID\")", "5, 1, 1")]
+        public void CleanSchema_RebuildsParticipationWithCascadingForeignKeyAfterBackup(string pColumns, string pRow)
         {
             string db = MakeDatabase("CREATE TABLE Site (ID INTEGER PRIMARY KEY); CREATE TABLE \"User\" (\"ID\" INTEGER PRIMARY KEY);" +
-                "CREATE TABLE \"Participation\" (\"ID\" INTEGER PRIMARY KEY, \"UserID\" INTEGER, FOREIGN KEY(\"UserID\") REFERENCES \"User\"(\"ID\"));" +
-                "CREATE INDEX IX_Participation_User ON Participation (UserID); INSERT INTO User VALUES (1); INSERT INTO Participation VALUES (5, 1);");
+                "CREATE TABLE Member (UserID INTEGER, SiteID INTEGER, PRIMARY KEY (UserID, SiteID)); INSERT INTO Member VALUES (1, 1);" +
+                "CREATE TABLE \"Participation\" (\"ID\" INTEGER PRIMARY KEY, " + pColumns + ");" +
+                "CREATE INDEX IX_Participation_User ON Participation (UserID); INSERT INTO User VALUES (1); INSERT INTO Participation VALUES (" + pRow + ");");
 
             var run = Run("-action=CleanSchema", "-databasetype=SQLite", "-sqlitefilepath=" + db);
 

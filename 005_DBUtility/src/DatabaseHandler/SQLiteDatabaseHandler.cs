@@ -226,7 +226,7 @@ namespace DBUtility.DatabaseHandler
                     string.Format("SELECT SQL FROM sqlite_master WHERE tbl_name = '{0}' AND type = 'index' AND SQL NOT NULL", tableName));
 
                 long foreignKeysPragma = (long)GetDBValue(pDatabaseConnection, "PRAGMA foreign_keys;");
-                if (foreignKeysPragma == 0)
+                if (foreignKeysPragma != 0)
                     ExecuteDBTransaction(pDatabaseConnection, "PRAGMA foreign_keys = false;");
 
                 // construct and execute script to change the table in a TRANSACTION. the script contains
@@ -246,11 +246,12 @@ namespace DBUtility.DatabaseHandler
 
                 script += "COMMIT TRANSACTION;" + Environment.NewLine;
 
-                // The result is ignored; a failed script is only logged, and the consistency check
+                // A failed script is logged and rolled back, and the consistency check
                 // below is what detects it.
-                ExecuteDBTransaction(pDatabaseConnection, script);
+                if (!ExecuteDBTransaction(pDatabaseConnection, script))
+                    ExecuteDBTransaction(pDatabaseConnection, "ROLLBACK TRANSACTION;");
 
-                if (foreignKeysPragma == 0)
+                if (foreignKeysPragma != 0)
                     ExecuteDBTransaction(pDatabaseConnection, "PRAGMA foreign_keys = true;");
 
                 // consistency check: check that the updated table constructs right create statement 
@@ -370,9 +371,9 @@ namespace DBUtility.DatabaseHandler
             List<string> newForeignKeyStatements = new List<string>();
 
             string fixed_text = createStatement.Substring(0, createPos + 1);
-            // Splitting on commas breaks multi-column definitions, such as a foreign key over two
-            // columns, across segments.
-            string[] columnDefintions = createStatement.Substring(createPos + 1, lastPos - createPos - 1).Split(',');
+            // Splitting only on commas outside parentheses keeps multi-column definitions, such as
+            // a foreign key over two columns, in one segment.
+            string[] columnDefintions = SplitColumnDefinitions(createStatement.Substring(createPos + 1, lastPos - createPos - 1));
 
             // Matches an inline column constraint in uppercase text, for example "ID" INTEGER NOT
             // NULL CONSTRAINT "FK_X" REFERENCES "USER" ("ID"). The name character class leaves out
@@ -422,11 +423,11 @@ namespace DBUtility.DatabaseHandler
                     columnNameStart = constraintStatement.IndexOf('"');
                     columnNameEnd = constraintStatement.IndexOf('"', columnNameStart + 1);
                     int referencesStart = constraintStatement.ToUpper().IndexOf("REFERENCES", columnNameEnd + 1);
-                    // Despite the names, this takes the first quoted name after REFERENCES, which
-                    // is the referenced table, and uses it as the column inside FOREIGN KEY (...).
-                    int referencesColumnNameStart = constraintStatement.IndexOf('"', referencesStart);
-                    int referencesColumnNameLength = constraintStatement.IndexOf('"', referencesColumnNameStart + 1) - referencesColumnNameStart + 1;
-                    string columnName = constraintStatement.Substring(referencesColumnNameStart, referencesColumnNameLength);
+                    // Despite the names, this takes the first quoted name in the segment, which
+                    // is the local column, and uses it as the column inside FOREIGN KEY (...).
+                    int referencesColumnNameStart = text.IndexOf('"');
+                    int referencesColumnNameLength = text.IndexOf('"', referencesColumnNameStart + 1) - referencesColumnNameStart + 1;
+                    string columnName = segment.Substring(referencesColumnNameStart, referencesColumnNameLength);
                     newForeignKeyStatements.Add(constraintStatement.Substring(0, referencesStart) +
                         " FOREIGN KEY (" + columnName + ") " +
                         constraintStatement.Substring(referencesStart) + " ON DELETE CASCADE DEFERRABLE INITIALLY DEFERRED");
@@ -458,6 +459,27 @@ namespace DBUtility.DatabaseHandler
             createStatement = fixed_text;
 
             return true;
+        }
+
+        private static string[] SplitColumnDefinitions(string text)
+        {
+            List<string> parts = new List<string>();
+            int depth = 0;
+            int start = 0;
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '(')
+                    depth++;
+                else if (text[i] == ')')
+                    depth--;
+                else if (text[i] == ',' && depth == 0)
+                {
+                    parts.Add(text.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(text.Substring(start));
+            return parts.ToArray();
         }
 
         private string RemoveSpecialCharacters(string text)
