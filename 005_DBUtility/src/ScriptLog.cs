@@ -57,7 +57,7 @@ namespace DBUtility {
                 Name = AppenderName,
                 Layout = new PatternLayout(FileLayoutPattern),
                 Threshold = hierarchy.LevelMap["ALL"],
-                AppendToFile = true,
+                AppendToFile = false,
                 File = pFileName
             };
 
