@@ -53,6 +53,9 @@ namespace DBUtility.Utilities {
                 // The separator must be alone on its line and GO is matched case-sensitively, so
                 // "go" or "GO;" stay part of the statement.
                 if ((trimmedLine == "/") || (trimmedLine == "GO")) {
+                    if (String.IsNullOrEmpty(Current)) {
+                        continue;     // skip a separator with no statement before it
+                    }
                     break;    // interpret lone slash or GO as end of command
                 }
 
