@@ -132,6 +132,7 @@ namespace CaldaVel.Tests
             Configuration.Adhoc.BlackListDestinationDomain = "*";
             Assert.Equal(EFTAdhoc.EFTAdhocValidationStatus.Ok, EFTAdhoc.validate(To, From, "", "", "Numbers", "Body", false, false, files));
             Assert.Equal(EFTAdhoc.EFTAdhocValidationStatus.Error_BccContainsRestrictedDomains, EFTAdhoc.validate(To, From, "", "frank@other.test", "Numbers", "Body", false, false, files));
+            Assert.Equal(EFTAdhoc.EFTAdhocValidationStatus.Error_BccContainsRestrictedDomains, EFTAdhoc.validate(To, From, "", "frank@example.test.other.test", "Numbers", "Body", false, false, files));
         }
 
         [Theory]
@@ -242,6 +243,14 @@ namespace CaldaVel.Tests
             Assert.Equal(new object[] { "dave@example.test", (int)RecipientTypes.CC }, records[4].Values);
         }
 
+        /// <summary>Values go into the mail text as they are, "$" included.</summary>
+        [Fact]
+        public void FillDataPutsValuesInLiterally()
+        {
+            var values = new System.Collections.Hashtable { { "%MESSAGE%", "It costs $0.99, not $$1." } };
+            Assert.Equal("Note: It costs $0.99, not $$1.", GlobalFunction.FillData("Note: %MESSAGE%", values));
+        }
+
         [Fact]
         public void ReportProblemMailsTheAdministrator()
         {
@@ -343,6 +352,7 @@ namespace CaldaVel.Tests
             Assert.Equal("", LoadedDirectory().GetUserProperty("EXAMPLE\\nobody", "mail"));
             Assert.True(LoadedDirectory().IsUserMemberOfGroup("EXAMPLE\\jdoe", "Senders"));
             Assert.False(LoadedDirectory().IsUserMemberOfGroup("EXAMPLE\\jdoe", "Admins"));
+            Assert.False(LoadedDirectory().IsUserMemberOfGroup("EXAMPLE\\jdoe", "Send"));
             Assert.True(LoadedDirectory().IsUserMemberOf("jdoe", new[] { "Admins", "Senders" }));
             Assert.Contains(LoadedDirectory().GetUserMemberOfGroup("jdoe"), g => g.Contains("Senders"));
         }

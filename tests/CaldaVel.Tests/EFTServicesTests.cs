@@ -67,6 +67,20 @@ namespace CaldaVel.Tests
         }
 
         [Fact]
+        public void SettingsLevelSavesAndLoadsPasswordChangeAndHomeFolderAsRoot()
+        {
+            new UserTemplate(SiteName, "Staff") { AllowChangePassword = true, IsHomeFolderRoot = true }.Save();
+            UserTemplate loaded = new UserTemplate(SiteName, "Staff");
+            loaded.LoadGeneralSettings();
+            Assert.True(loaded.AllowChangePassword);
+            loaded.IsHomeFolderRoot = false;
+            loaded.Save();
+            loaded.LoadGeneralSettings();
+            Assert.False(loaded.IsHomeFolderRoot);
+            Assert.True(loaded.AllowChangePassword);
+        }
+
+        [Fact]
         public void PasswordsAreChangedGeneratedAndValidated()
         {
             CreateUser("Staff", "asmith", "Secret-123");

@@ -92,5 +92,13 @@ namespace TELSALIA.ICAP.Client.Tests
 
             Assert.Throws<InvalidOperationException>(() => new Factory().CreateClient(pair).GetOPTIONS(settings));
         }
+
+        [Fact]
+        public void OptionsWithADayLongTimeToLiveIsRead()
+        {
+            var pair = new ScriptedPair("ICAP/1.0 200 OK\r\nISTag: \"tag\"\r\nMethods: REQMOD\r\nOptions-TTL: 86400\r\nEncapsulated: null-body=0\r\n\r\n");
+
+            Assert.Equal(short.MaxValue, new Factory().CreateClient(pair).GetOPTIONS(settings).TimeToLive);
+        }
     }
 }

@@ -64,11 +64,14 @@ namespace Telemetry.Tests
             Assert.Equal(new[] { "b.log" }, Files("out"));
         }
 
-        [Fact]
-        public void CompressFolder_ReportsProgressToFullAndKeepsRelativeEntries()
+        /// <summary>The folder as it is and with a trailing separator.</summary>
+        [Theory]
+        [InlineData("")]
+        [InlineData("/")]
+        public void CompressFolder_ReportsProgressToFullAndKeepsRelativeEntries(string pSuffix)
         {
             string zip = Path.Combine(_dir, "s.zip");
-            Assert.Equal("s.zip", _utils.CompressFolder(Path.Combine(_dir, "src"), zip, _progress));
+            Assert.Equal("s.zip", _utils.CompressFolder(Path.Combine(_dir, "src") + pSuffix, zip, _progress));
             Assert.Equal(string.Format("Compressing support data file. {0:P2} done.", 1.0), _statuses.Last());
             using (ZipArchive archive = ZipFile.OpenRead(zip))
             {
