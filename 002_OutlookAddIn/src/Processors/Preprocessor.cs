@@ -65,20 +65,20 @@ namespace OutlookAddIn.Processors
         /// </summary>
         public void InitiateProcessing(Outlook.MailItem pMailItem)
         {
-            DirectoryInfo pPackageFolder = null;
-            IPackage pPackage = null;
+            DirectoryInfo packageFolder = null;
+            IPackage package = null;
 
             try
             {
-                IEmail pEmail = _entityFactory.CreateEmail(pMailItem);
+                IEmail email = _entityFactory.CreateEmail(pMailItem);
                 // The process tag is removed and saved first, so the email is not picked up for
                 // processing a second time.
-                pEmail.Properties.RemoveProperty(Entity.Properties.ProcessEmailTag);
-                pEmail.Save();
+                email.Properties.RemoveProperty(Entity.Properties.ProcessEmailTag);
+                email.Save();
 
                 // Uses the options chosen for this email if there are any, otherwise the defaults
                 // from the client policy.
-                IPackageSettings packageSettings = _sendOptions.GetPackageSettingsForEmail(pEmail) ?? new PackageSettings(_clientPolicy);
+                IPackageSettings packageSettings = _sendOptions.GetPackageSettingsForEmail(email) ?? new PackageSettings(_clientPolicy);
 
                 // A server policy of FORCE_NOT_SECURE overrides a secure-body request made on the
                 // client.
@@ -89,35 +89,35 @@ namespace OutlookAddIn.Processors
 
                 // An ignored email has no package yet, so null is passed, and its attachments are
                 // restored before it is sent as a normal email.
-                if (IgnoreEmail(pEmail, packageSettings))
+                if (IgnoreEmail(email, packageSettings))
                 {
-                    HandleEmailNotManaged(pEmail, null);
+                    HandleEmailNotManaged(email, null);
                     return;
                 }
 
                 // If anything from here on throws, the catch below gets whatever folder and
                 // package already exist, which may still be null.
-                pPackageFolder = _packageStore.CreatePackageFolder();
-                pPackage = CreateLocalPackage(pEmail, pPackageFolder, packageSettings);
-                PersistAttachmentsAsync(pPackage, pPackageFolder, pEmail.MailItem);
+                packageFolder = _packageStore.CreatePackageFolder();
+                package = CreateLocalPackage(email, packageFolder, packageSettings);
+                PersistAttachmentsAsync(package, packageFolder, email.MailItem);
             }
             catch (Exception ex)
             {
-                HandleProcessingFailure(pMailItem, pPackageFolder, pPackage, ex);
+                HandleProcessingFailure(pMailItem, packageFolder, package, ex);
             }
         }
 
         public void PersistAttachmentsAsync(IPackage pPackage, DirectoryInfo pPackageFolder, Outlook.MailItem pMailItem)
         {
-            IEmail pEmail = _entityFactory.CreateEmail(pMailItem);
+            IEmail email = _entityFactory.CreateEmail(pMailItem);
 
             // The session and the item's parent folder are released when these using blocks end.
             // The worker only gets the entry ID, the store ID and the session MAPIOBJECT, which it
             // uses to reach the item again from its own thread.
             using (var nameSpaceCleaner = _application.Session.WithComCleanup())
-            using (var mailItemParentFolder = ((Outlook.MAPIFolder)pEmail.MailItem.Parent).WithComCleanup())
+            using (var mailItemParentFolder = ((Outlook.MAPIFolder)email.MailItem.Parent).WithComCleanup())
             {
-                var persistFilesParams = new PersistAttachmentsParams(pPackageFolder, nameSpaceCleaner.Resource.MAPIOBJECT, pEmail.MailItem.EntryID, mailItemParentFolder.Resource.StoreID, pPackage, pEmail);
+                var persistFilesParams = new PersistAttachmentsParams(pPackageFolder, nameSpaceCleaner.Resource.MAPIOBJECT, email.MailItem.EntryID, mailItemParentFolder.Resource.StoreID, pPackage, email);
                 
                 // Persisting attachments can be slow, so it runs on a worker thread and this
                 // method returns at once. Cancellation is off, so once started the work always
@@ -369,26 +369,26 @@ namespace OutlookAddIn.Processors
         private void PersistAttachmentsWorker_DoWork(object pSender, DoWorkEventArgs pEventArgs)
         {
             var persistParams = pEventArgs.Argument as PersistAttachmentsParams;
-            var pPackageFolder = persistParams.PackageFolder;
-            var pPackage = persistParams.Package;
-            var pEmail = persistParams.Email;
+            var packageFolder = persistParams.PackageFolder;
+            var package = persistParams.Package;
+            var email = persistParams.Email;
 
             // Locks on the package folder object so that other code locking the same DirectoryInfo
             // cannot work on this package while its files are being persisted.
-            lock (pPackageFolder)
+            lock (packageFolder)
             {
                 try
                 {
                     // The in-use flag is cleared and saved before persisting, so the saved state
                     // reflects that the worker has taken over.
-                    pPackage.InUse = false;
-                    pPackage.Serialize();
+                    package.InUse = false;
+                    package.Serialize();
 
                     PersistAttachments(persistParams);
 
-                    if (CriteriaMet(pEmail, pPackage))
+                    if (CriteriaMet(email, package))
                     {
-                        InitiateWorkspace(pPackage, pEmail);
+                        InitiateWorkspace(package, email);
                     }
                 }
                 catch (COMException e)
@@ -402,58 +402,58 @@ namespace OutlookAddIn.Processors
                     }
                     else
                     {
-                        HandleProcessingFailure(pEmail.MailItem, pPackageFolder, pPackage, e);
+                        HandleProcessingFailure(email.MailItem, packageFolder, package, e);
                     }
                 }
                 catch (Exception e2)
                 {
-                    HandleProcessingFailure(pEmail.MailItem, pPackageFolder, pPackage, e2);
+                    HandleProcessingFailure(email.MailItem, packageFolder, package, e2);
                 }
                 finally
                 {
                     // Runs on every path, so the worker's reference to the mail item is released
                     // even after a failure. Later code in this worker must not touch
-                    // pEmail.MailItem.
-                    pEmail.MailItem.ReleaseComObject();
+                    // email.MailItem.
+                    email.MailItem.ReleaseComObject();
                 }
             }
         }
 
         private void PersistAttachments(PersistAttachmentsParams persistParams)
         {
-            IEmail pEmail = persistParams.Email;
-            IPackage pPackage = persistParams.Package;
-            DirectoryInfo pPackageFolder = persistParams.PackageFolder;
-            string pMailItemEntryId = persistParams.MailItemEntryId;
-            string pMailItemStoreId = persistParams.MailItemStoreId;
-            object pSessionMapiObject = persistParams.SessionMapiObject;
+            IEmail email = persistParams.Email;
+            IPackage package = persistParams.Package;
+            DirectoryInfo packageFolder = persistParams.PackageFolder;
+            string mailItemEntryId = persistParams.MailItemEntryId;
+            string mailItemStoreId = persistParams.MailItemStoreId;
+            object sessionMapiObject = persistParams.SessionMapiObject;
 
             List<PackageFile> persistedFiles = new List<PackageFile>();
             List<int> embeddedAttachmentIndexes = new List<int>();
 
-            pEmail.Attachments.Persist(pPackage, pPackageFolder, pMailItemEntryId, pMailItemStoreId, pSessionMapiObject, persistedFiles, embeddedAttachmentIndexes);
+            email.Attachments.Persist(package, packageFolder, mailItemEntryId, mailItemStoreId, sessionMapiObject, persistedFiles, embeddedAttachmentIndexes);
 
             if (persistedFiles.Count > 0)
             {
                 // Files and Size are filled only when something was persisted. Size adds up the
                 // sizes of all persisted files.
-                pPackage.Files = new PackageFile[persistedFiles.Count];
+                package.Files = new PackageFile[persistedFiles.Count];
 
                 for (int i = 0; i < persistedFiles.Count; i++)
                 {
-                    pPackage.Files[i] = persistedFiles[i];
-                    pPackage.Size += pPackage.Files[i].Size;
+                    package.Files[i] = persistedFiles[i];
+                    package.Size += package.Files[i].Size;
                 }
 
-                pEmail.Attachments.CopyFilesBelowSurrogateThreshold(persistedFiles, pPackageFolder);
+                email.Attachments.CopyFilesBelowSurrogateThreshold(persistedFiles, packageFolder);
             }
 
             // Package files are locked even when no file was persisted.
-            _packageStore.LockPackageFiles(pPackage);
+            _packageStore.LockPackageFiles(package);
 
             if (embeddedAttachmentIndexes.Count > 0)
             {
-                pPackage.EmbeddedAttachmentIndexes = embeddedAttachmentIndexes.ToArray();
+                package.EmbeddedAttachmentIndexes = embeddedAttachmentIndexes.ToArray();
             }
         }
 
@@ -607,9 +607,9 @@ namespace OutlookAddIn.Processors
                 msgBoxBtns,
                 MessageBoxIcon.Stop) == DialogResult.Yes)
             {
-                IEmail pEmail = _entityFactory.CreateEmail(pMailItem);
+                IEmail email = _entityFactory.CreateEmail(pMailItem);
  
-                HandleEmailNotManaged(pEmail, null);
+                HandleEmailNotManaged(email, null);
             }
         }
 
@@ -634,7 +634,7 @@ namespace OutlookAddIn.Processors
         private bool ValidPackage(IEmail pEmail, IPackage pPackage, bool pMetCriteria)
         {
             bool result = true;
-            Outlook.MailItem pMailItem = pEmail.MailItem;
+            Outlook.MailItem mailItem = pEmail.MailItem;
 
             string[] missingFiles;
             // The checks run in order: missing files, then modified files, then email format. Only
@@ -645,7 +645,7 @@ namespace OutlookAddIn.Processors
 
                 _outlookMessageBox.ShowModal(string.Format(Resources.Processors.Preprocessor.AttachmentsMissingMessage, missingFilesString),
                     Resources.Processors.Preprocessor.AttachmentsMissingCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                ResetEmail(ref pMailItem, pPackage, _application);
+                ResetEmail(ref mailItem, pPackage, _application);
 
                 result = false;
             }
@@ -666,7 +666,7 @@ namespace OutlookAddIn.Processors
                 result = (choice == DialogResult.Yes);
                 if (!result)
                 {
-                    ResetEmail(ref pMailItem, pPackage, _application);
+                    ResetEmail(ref mailItem, pPackage, _application);
                 }
             }
             else if (!(pPackage.AcceptableEmailFormat(pMetCriteria)))
@@ -674,7 +674,7 @@ namespace OutlookAddIn.Processors
                string msg = string.Format(Resources.Processors.Preprocessor.MessageInRichText, "EFT Outlook Add-in");
                _outlookMessageBox.ShowModal(msg, Resources.Processors.Preprocessor.MessageInRichTextCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-               ResetEmail(ref pMailItem, pPackage, _application);
+               ResetEmail(ref mailItem, pPackage, _application);
 
                result = false;
             }
@@ -808,7 +808,7 @@ namespace OutlookAddIn.Processors
 
         private void SendEmail(IEmail pEmail, IPackage pPackage)
         {
-            Outlook.MailItem pMailItem = pEmail.MailItem;
+            Outlook.MailItem mailItem = pEmail.MailItem;
 
             try
             {
@@ -820,7 +820,7 @@ namespace OutlookAddIn.Processors
                 // errors are caught and dropped here.
                 if (e.ErrorCode == unchecked((int)0x80004004))
                 {
-                    ResetEmail(ref pMailItem, pPackage, _application);
+                    ResetEmail(ref mailItem, pPackage, _application);
                 }
             }
         }
