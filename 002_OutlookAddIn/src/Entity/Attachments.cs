@@ -112,14 +112,14 @@ namespace OutlookAddIn.Entity
         /// </summary>
         private void RemoveHelper(bool pRemoveEmbedded, IPackage pPackage, List<int> indexesToRemove, int pIndex)
         {
-            bool shouldRemove = false;
+            bool isEmbedded = false;
 
             if (pPackage.EmbeddedAttachmentIndexes != null)
             {
-                shouldRemove = pPackage.EmbeddedAttachmentIndexes.Contains(pIndex);
+                isEmbedded = pPackage.EmbeddedAttachmentIndexes.Contains(pIndex);
             }
 
-            if (pRemoveEmbedded || !shouldRemove)
+            if (pRemoveEmbedded || !isEmbedded)
             {
                 indexesToRemove.Add(pIndex);
             }

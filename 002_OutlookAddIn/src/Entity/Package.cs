@@ -237,11 +237,11 @@ namespace OutlookAddIn.Entity
             foreach (var packageFile in Files)
             {
                 // The key is the whole lower-cased name including its extension.
-                var fileNameNoExt = packageFile.Name.ToLower();
+                var lowerCaseFileName = packageFile.Name.ToLower();
                 int counter;
-                if (fileNameCounter.ContainsKey(fileNameNoExt))
+                if (fileNameCounter.ContainsKey(lowerCaseFileName))
                 {
-                    counter = ++fileNameCounter[fileNameNoExt];
+                    counter = ++fileNameCounter[lowerCaseFileName];
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace OutlookAddIn.Entity
                 }
                 if (counter == 0)
                 {
-                    fileNameCounter.Add(fileNameNoExt, 1);
+                    fileNameCounter.Add(lowerCaseFileName, 1);
                 }
                 if (counter > 1)
                 {

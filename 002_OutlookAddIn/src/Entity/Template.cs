@@ -104,12 +104,11 @@ namespace OutlookAddIn.Entity
 
         private void ReplaceExpireVariable(IPackage pPackage, ref string pTemplate)
         {
-            // Despite the variable name, this holds UTC converted from the Unix timestamp.
-            DateTime expireTimeLocal = DateUtils.ConvertFromUnixTimestampToUtc(pPackage.Workspace.ExpireTime);
+            DateTime expireTimeUtc = DateUtils.ConvertFromUnixTimestampToUtc(pPackage.Workspace.ExpireTime);
 
             string expireTime = (int)pPackage.Settings.ExpirationUnit == 0
                                     ? Resources.Entity.Template.ExpireOnFirstUse
-                                    : DateUtils.FormatUtcDateTime(expireTimeLocal);
+                                    : DateUtils.FormatUtcDateTime(expireTimeUtc);
 
             ReplaceTemplateVariable(EXPIRE_VAR, expireTime, ref pTemplate);
         } 

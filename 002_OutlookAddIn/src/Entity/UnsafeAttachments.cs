@@ -43,13 +43,13 @@ namespace OutlookAddIn.Entity
             string ext  = string.Empty;
             string attachmentName  = string.Empty;
             string filepath = string.Empty;
-            string temp     = pAttachment.DisplayName;
+            string displayName = pAttachment.DisplayName;
 
-            Logger.Log.Info($"Renaming unsafe attachment {temp}");
+            Logger.Log.Info($"Renaming unsafe attachment {displayName}");
 
             try
             {
-                ext        = Path.GetExtension(temp).ToLower();
+                ext        = Path.GetExtension(displayName).ToLower();
                 string tmpFolderPath = IOUtils.CreateTempFolder();
                 attachmentName = $"{pAttachment.DisplayName}{UNSAFE_SUFFIX}";
                 filepath = Path.Combine(tmpFolderPath, attachmentName);
@@ -61,7 +61,7 @@ namespace OutlookAddIn.Entity
             }
             catch(Exception pException)
             {
-                Logger.Log.Error($"Renaming unsafe attachment {temp}", pException);
+                Logger.Log.Error($"Renaming unsafe attachment {displayName}", pException);
             }
         }
 

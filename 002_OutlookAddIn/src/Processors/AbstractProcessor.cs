@@ -57,9 +57,9 @@ namespace OutlookAddIn.Processors
             string storeID = ((MAPIFolder)pMailItem.Parent).StoreID;
             string guid = pPackage?.GUID;
 
-            FolderManager outlookFolder = new FolderManager(pApplication);
+            FolderManager folderManager = new FolderManager(pApplication);
             string newEmailEntryID = string.Empty;
-            using (var draftFolder = outlookFolder.GetFolderFromStore(OlDefaultFolders.olFolderDrafts, storeID).WithComCleanup())
+            using (var draftFolder = folderManager.GetFolderFromStore(OlDefaultFolders.olFolderDrafts, storeID).WithComCleanup())
             {
                 IEmail mail = _entityFactory.CreateEmail(pMailItem);
 

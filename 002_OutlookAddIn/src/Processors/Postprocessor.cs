@@ -79,11 +79,11 @@ namespace OutlookAddIn.Processors
             {
                 // Check for the server object-count case first; when it applies, the generic error
                 // box and log entry are skipped.
-                bool serverObjectCount = SpecializedExceptionHandler.ServerObjectCountExceeded(pException, _outlookMessageBox);
+                bool serverObjectCountExceeded = SpecializedExceptionHandler.ServerObjectCountExceeded(pException, _outlookMessageBox);
 
                 ResetEmail(ref pMailItem, pPackage, _application);
 
-                if (!serverObjectCount)
+                if (!serverObjectCountExceeded)
                 {
                     Log.Logger.Log.Error("Upload finished", pException);
                     _outlookMessageBox.ShowModal(PostProcessor.ErrorProcessingMessage, PostProcessor.ErrorProcessingCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);

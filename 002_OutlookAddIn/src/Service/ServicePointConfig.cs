@@ -159,9 +159,9 @@ namespace OutlookAddIn.Service
                 return false;
             }
 
-            string decyrptedApprovedCert = Encryption.Unprotect(_addinSettings.CertificateHash);
+            string decryptedApprovedCert = Encryption.Unprotect(_addinSettings.CertificateHash);
 
-            return string.Compare(pCertHash, decyrptedApprovedCert, true) == 0;
+            return string.Compare(pCertHash, decryptedApprovedCert, true) == 0;
         }
 
         private bool CertExplicitlyDenied(string pCertHash)
