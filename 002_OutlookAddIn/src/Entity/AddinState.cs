@@ -32,7 +32,7 @@ namespace OutlookAddIn.Entity
             // One-shot timer: UpdateTimerInterval starts it again after each ping.
             _serverPingTimer.AutoReset = false;
             // The first ping comes one second after StartTimer.
-            _serverPingTimer.Interval = Double.Parse("1000");
+            _serverPingTimer.Interval = SERVER_PING_TIMER_BASIC_INTERVAL;
             _retryCounter = 0;
             _serverPingTimer.Elapsed +=
                 ServerPingTimer_Elapsed;

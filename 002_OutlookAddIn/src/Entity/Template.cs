@@ -106,7 +106,7 @@ namespace OutlookAddIn.Entity
         {
             DateTime expireTimeUtc = DateUtils.ConvertFromUnixTimestampToUtc(pPackage.Workspace.ExpireTime);
 
-            string expireTime = (int)pPackage.Settings.ExpirationUnit == 0
+            string expireTime = pPackage.Settings.ExpirationUnit == EXPIRATION_UNIT.IMMEDIATELY
                                     ? Resources.Entity.Template.ExpireOnFirstUse
                                     : DateUtils.FormatUtcDateTime(expireTimeUtc);
 
