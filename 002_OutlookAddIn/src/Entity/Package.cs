@@ -205,7 +205,7 @@ namespace OutlookAddIn.Entity
             if (accessor != null)
             {
                 // Missing or non-numeric stored timestamps make the file count as unmodified.
-                var lastModifiedPropertyStr = accessor.GetProperty(pAttachment, "http://schemas.microsoft.com/mapi/string/{09219511-764E-408c-8144-DD7293B9DA13}/CaldavelLastModified")?.ToString();
+                var lastModifiedPropertyStr = accessor.GetProperty(pAttachment, SurrogateAttachments.LastModifiedPropertySchemaName)?.ToString();
                 if (lastModifiedPropertyStr != null && long.TryParse(lastModifiedPropertyStr, out lastModified))
                 {
                     // The stored value is read as DateTime ticks and compared against the file's

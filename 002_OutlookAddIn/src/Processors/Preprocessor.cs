@@ -660,7 +660,7 @@ namespace OutlookAddIn.Processors
                 // removed from the attachments before the email is reset.
                 if (choice == DialogResult.No)
                 {
-                    pEmail.Attachments.RemoveProperty("http://schemas.microsoft.com/mapi/string/{09219511-764E-408c-8144-DD7293B9DA13}/CaldavelLastModified");
+                    pEmail.Attachments.RemoveProperty(SurrogateAttachments.LastModifiedPropertySchemaName);
                 }
 
                 result = (choice == DialogResult.Yes);
