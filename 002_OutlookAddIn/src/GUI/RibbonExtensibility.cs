@@ -154,7 +154,7 @@ namespace OutlookAddIn.GUI
             composeXmlNamespaceMgr.AddNamespace("cui", "http://schemas.microsoft.com/office/2006/01/customui");
 
             string composeCommandsXPath = string.Format("/{0}:customUI/{0}:commands", "cui");
-            XmlNode composCommandsNode = composeXmlDocument.SelectSingleNode(composeCommandsXPath, composeXmlNamespaceMgr);
+            XmlNode composeCommandsNode = composeXmlDocument.SelectSingleNode(composeCommandsXPath, composeXmlNamespaceMgr);
 
             string composeRibbonXPath = string.Format("/{0}:customUI/{0}:ribbon/{0}:tabs/{0}:tab[@idMso='TabNewMailMessage']", "cui");
             XmlNode composeRibbonNode = composeXmlDocument.SelectSingleNode(composeRibbonXPath, composeXmlNamespaceMgr);
@@ -186,12 +186,12 @@ namespace OutlookAddIn.GUI
             // Ribbon XML requires contextualTabs ahead of tabs, hence PrependChild.
             ribbonNode.PrependChild(newContextualTabsXmlElement);
 
-            if (composCommandsNode != null)
+            if (composeCommandsNode != null)
             {
                 string composeCommandXPath = string.Format("/{0}:customUI", "cui");
                 XmlNode composeCommandNode = xmlDoc.SelectSingleNode(composeCommandXPath, explorerXmlNamespaceMgr);
 
-                newComposeRibbonXmlNode = xmlDoc.ImportNode(composCommandsNode, true);
+                newComposeRibbonXmlNode = xmlDoc.ImportNode(composeCommandsNode, true);
                 // Commands must come first under customUI, so they are prepended as well.
                 composeCommandNode.PrependChild(newComposeRibbonXmlNode);
             }
@@ -237,9 +237,9 @@ namespace OutlookAddIn.GUI
         {
             if (e is TransmissionErrorEventArgs)
             {
-                TransmissionErrorEventArgs errorEventAargs = e as TransmissionErrorEventArgs;
+                TransmissionErrorEventArgs errorEventArgs = e as TransmissionErrorEventArgs;
 
-                _transmissionErrorCount = errorEventAargs.ErrorCount;
+                _transmissionErrorCount = errorEventArgs.ErrorCount;
 
                 // Refreshes the status icon and the error group's visibility; unlike other
                 // handlers this assumes RibbonUI is already set.

@@ -107,12 +107,12 @@ namespace OutlookAddIn.GUI.Forms {
     }
 
     private void btnBrowse_Click(object pSender, EventArgs pEventArgs) {
-      string overvritePath = tbLogFileLocation.Text;
+      string logFileLocation = tbLogFileLocation.Text;
       try {
         // Preselecting the folder is best effort. A failure is logged and the dialog simply opens
         // without it.
-        if (!string.IsNullOrEmpty(overvritePath) && Directory.Exists(overvritePath)) {
-          folderBrowserDialogLogFileLocation.SelectedPath = overvritePath;
+        if (!string.IsNullOrEmpty(logFileLocation) && Directory.Exists(logFileLocation)) {
+          folderBrowserDialogLogFileLocation.SelectedPath = logFileLocation;
         }
       }
       catch (Exception ex) {

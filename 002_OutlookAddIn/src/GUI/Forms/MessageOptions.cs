@@ -22,14 +22,14 @@ namespace OutlookAddIn.GUI.Forms
         /// Dialog for per-message send options. Every list is filled from server policy on Load,
         /// and the saved client settings are only written back when OK is pressed.
         /// </summary>
-        public MessageOptions(IClientPolicy pClientPolicy, IServerPolicy pServerPolicy, IRibbonInvalidator pRibbonInvalidator, IOutlookMessageBox pOulookMessageBox)
+        public MessageOptions(IClientPolicy pClientPolicy, IServerPolicy pServerPolicy, IRibbonInvalidator pRibbonInvalidator, IOutlookMessageBox pOutlookMessageBox)
         {
             InitializeComponent();
 
             _clientPolicy = pClientPolicy;
             _serverPolicy = pServerPolicy;
             _ribbonInvalidator = pRibbonInvalidator;
-            _outlookMessageBox = pOulookMessageBox;
+            _outlookMessageBox = pOutlookMessageBox;
 
             // This runs after InitializeComponent because the designer has already set the radio
             // button text from resources. That resource text is a format string, and this call
