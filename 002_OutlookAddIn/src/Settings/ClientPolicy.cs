@@ -267,24 +267,24 @@ namespace OutlookAddIn.Settings
 
             // Compare if the use has chosen a longer expiration time than the server has enforced
             // If so then override with servers settings.
-            int clientSettingInSeconds = 0;
+            int clientExpirationCount = 0;
             // Count passed to the conversion: 0 for IMMEDIATELY, the server's count for MAX_ALLOWED, and
             // 1 for any other unit. So only one of the user's unit is compared with the server
             // limit.
             if (Settings.ExpirationUnit == EXPIRATION_UNIT.IMMEDIATELY)
             {
-                clientSettingInSeconds = 0;
+                clientExpirationCount = 0;
             }
             else if (Settings.ExpirationUnit == EXPIRATION_UNIT.MAX_ALLOWED)
             {
-                clientSettingInSeconds = pServerSettings.Expiration;
+                clientExpirationCount = pServerSettings.Expiration;
             }
             else
             {
-                clientSettingInSeconds = 1;
+                clientExpirationCount = 1;
             }
 
-            if( DateUtils.ConvertExpirationToSeconds( Settings.ExpirationUnit, clientSettingInSeconds ) > serverSettingInSeconds )
+            if( DateUtils.ConvertExpirationToSeconds( Settings.ExpirationUnit, clientExpirationCount ) > serverSettingInSeconds )
             {
                 // A longer choice is replaced by MAX_ALLOWED together with the server's count.
                 Settings.ExpirationUnit = EXPIRATION_UNIT.MAX_ALLOWED;
