@@ -314,7 +314,7 @@ namespace OutlookAddIn.Settings
         }
         #endregion Construction 
 
-        #region IEquatable<IComposePackageStg> Members
+        #region IEquatable<IPolicySettings> Members
 
         /// <summary>
         /// Checks whether object is equal to current object
@@ -448,7 +448,7 @@ namespace OutlookAddIn.Settings
 
             return true;
         }
-        #endregion IEquatable<IComposePackageStg> Members
+        #endregion IEquatable<IPolicySettings> Members
 
         /// <summary>
         /// Serializes settings to file
