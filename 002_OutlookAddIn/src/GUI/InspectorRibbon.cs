@@ -187,7 +187,7 @@ namespace OutlookAddIn.GUI
             // unit, or to the same unit with a server Expiration count above 1. For example, if
             // the server allows 1 week and that converts to WEEK, the week item is hidden because
             // "1 week" equals the server-time item, while the day item stays visible.
-            return (((int)pMaxUnit > (int)pExpectedExpirationUnit) || (pMaxUnit == pExpectedExpirationUnit 
+            return ((pMaxUnit > pExpectedExpirationUnit) || (pMaxUnit == pExpectedExpirationUnit 
                 && _serverPolicy.Settings.Expiration > 1)) && pActualControlId.Equals(pExpectedControlId);
         }
 
