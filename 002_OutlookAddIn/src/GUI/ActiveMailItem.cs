@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Microsoft.Office.Interop.Outlook;
+using OutlookAddIn.Entity;
 using OutlookAddIn.Extensions;
 using OutlookAddIn.Log;
 
@@ -25,7 +26,7 @@ namespace OutlookAddIn.GUI
             {
                 // Inline responses exist only from major version 15 on, so older versions skip the
                 // reading-pane lookup.
-                if ( context is Explorer && ThisAddIn.OutlookMajorVersion >= 15)	// only available in word review mode currently
+                if ( context is Explorer && ThisAddIn.OutlookMajorVersion >= (int)OUTLOOK_VERSION.OUTLOOK_2013)	// only available in word review mode currently
                 {
                     activeMailItem = GetActiveInlineResponseMailItem( pApplication );
                 }

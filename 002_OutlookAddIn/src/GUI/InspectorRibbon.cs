@@ -128,7 +128,7 @@ namespace OutlookAddIn.GUI
         /// </summary>
         private void HookupInlineResponseEventHandlers()
         {
-            if (_explorer != null && ThisAddIn.OutlookMajorVersion >= 15)
+            if (_explorer != null && ThisAddIn.OutlookMajorVersion >= (int)OUTLOOK_VERSION.OUTLOOK_2013)
             {
                 var explorerEvents = (ExplorerEvents_10_Event)_explorer;
                 explorerEvents.InlineResponse += InlineResponseEventHandler;

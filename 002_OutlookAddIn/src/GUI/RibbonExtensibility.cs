@@ -119,7 +119,7 @@ namespace OutlookAddIn.GUI
                     {
                         // From major version 15 on, the compose tools are also merged into the
                         // explorer ribbon. If that fails, the untransformed XML is still returned.
-                        if (OutlookDetails.GetMajorVersion(Globals.ThisAddIn.Application.Version) >= 15)
+                        if (OutlookDetails.GetMajorVersion(Globals.ThisAddIn.Application.Version) >= (int)OUTLOOK_VERSION.OUTLOOK_2013)
                             xml = TransformRibbonXml(xml);
                     }
                     catch (System.Exception e)
@@ -259,7 +259,7 @@ namespace OutlookAddIn.GUI
         /// </summary>
         private string GetVersionSpecificLabel (string pLabelText)
         {
-            if (ThisAddIn.OutlookMajorVersion == 15)
+            if (ThisAddIn.OutlookMajorVersion == (int)OUTLOOK_VERSION.OUTLOOK_2013)
                 return pLabelText.ToUpper();
 
             return pLabelText;
