@@ -334,7 +334,7 @@ namespace CaldaVel.EFTServices
 				GlobalFunction.Log(string.Format("Enabling Account"), LogLevelTypes.Verbose);
 				this.Connection.IUserSetting.SetEnableAccount(this.Enable.GetValue());
 
-				// (!) CSCF-BZ14142: Check if work before settting property is null
+				// (!) Check if work before settting property is null
 				if (!string.IsNullOrEmpty(HomeFolder))
 				{
 					this.Connection.IUserSetting.SetHomeDirString(HomeFolder);

@@ -376,7 +376,7 @@ namespace CaldaVel.EFTAdhoc.Common
             public static EmailBehaviorTypes EmailBehavior;
             public static int PasswordEmailOffset;
             /// <summary>
-            /// GA-2371 - Modified to Email Address to support Authenticated SMTP
+            /// Modified to Email Address to support Authenticated SMTP
             /// </summary>
             public static string SystemEmail;
             public static string AdminsitratorEmail;
@@ -407,7 +407,7 @@ namespace CaldaVel.EFTAdhoc.Common
             public static string Server;
             public static int Port;
             /// <summary>
-            /// GA-2147 - Modified to support EFT on multisite - This username requires sitr creation permission
+            /// Modified to support EFT on multisite - This username requires sitr creation permission
             /// </summary>
             public static string AdminUsername;
             public static bool UseImpersonation;
