@@ -243,7 +243,7 @@ namespace CaldaVel.EFTAdhoc.Services
                                     if (Adhoc.PasswordEmailOffset == 0)
                                         mailHelper.SendMessage(From, To, Cc, Bcc, Subject, mailbody, SendMeCopy, false);
                                     else
-                                        mailHelper.SendMessageAsync(From, To, Cc, Bcc, Subject, mailbody.ToString(), SendMeCopy, false);
+                                        mailHelper.SendMessageAsync(From, To, Cc, Bcc, Subject, mailbody, SendMeCopy, false);
 
                                     break;
                                 }
@@ -311,7 +311,7 @@ namespace CaldaVel.EFTAdhoc.Services
                                     if (Adhoc.PasswordEmailOffset == 0)
                                         mailHelper.SendMessage(From, To, Cc, Bcc, Subject, mailbody, SendMeCopy, false);
                                     else
-                                        mailHelper.SendMessageAsync(From, To, Cc, Bcc, Subject, mailbody.ToString(), SendMeCopy, false);
+                                        mailHelper.SendMessageAsync(From, To, Cc, Bcc, Subject, mailbody, SendMeCopy, false);
                                     break;
                                 }
                             //username and password seperately to sender 

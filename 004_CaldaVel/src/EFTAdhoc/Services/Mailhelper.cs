@@ -237,11 +237,11 @@ namespace CaldaVel.EFTAdhoc.Services
         public string GetMailContentFromTemplate(string sTemplateFileName)
         {
             string sMailText = "";
-            if (File.Exists(Convert.ToString(sTemplateFileName)))
+            if (File.Exists(sTemplateFileName))
             {
                 // Read Template and Replace the Parameters with Values.
                 string ErrorMessage = "";
-                if (!GlobalFunction.TryReadFileContents(Convert.ToString(sTemplateFileName), ref sMailText, ref ErrorMessage))
+                if (!GlobalFunction.TryReadFileContents(sTemplateFileName, ref sMailText, ref ErrorMessage))
                     Trace.TraceInformation(String.Format("Reading Error in the File {0}, ErrorMessage: {1} ", sTemplateFileName, ErrorMessage), LogLevelTypes.Error);
                 else
                     sMailText = GlobalFunction.FillData(sMailText, MailValues);
@@ -255,24 +255,24 @@ namespace CaldaVel.EFTAdhoc.Services
                 // The fallback is chosen by matching the requested path against each configured
                 // template path. A name that matches none of them ends with an empty body. If two
                 // settings share a path, the last match wins.
-                if (Convert.ToString(sTemplateFileName) == Configuration.MailContent.UsernameMessageTemplate)
+                if (sTemplateFileName == Configuration.MailContent.UsernameMessageTemplate)
                 {
                     sMailText = GetDefaultMailContent(EmailNotificationTemplateTypes.UsernameMessageTemplate);
 
                 }
-                if (Convert.ToString(sTemplateFileName) == Configuration.MailContent.PasswordMessageTemplate)
+                if (sTemplateFileName == Configuration.MailContent.PasswordMessageTemplate)
                 {
                     sMailText = GetDefaultMailContent(EmailNotificationTemplateTypes.PasswordMessageTemplate);
                 }
 
-                if (Convert.ToString(sTemplateFileName) == Configuration.MailContent.UsernamePasswordTemplate)
+                if (sTemplateFileName == Configuration.MailContent.UsernamePasswordTemplate)
                 {
 
                     sMailText = GetDefaultMailContent(EmailNotificationTemplateTypes.UsernamePasswordTemplate);
 
                 }
 
-                if (Convert.ToString(sTemplateFileName) == Configuration.MailContent.SingleClickAuthMessageTemplate)
+                if (sTemplateFileName == Configuration.MailContent.SingleClickAuthMessageTemplate)
                 {
                     sMailText = GetDefaultMailContent(EmailNotificationTemplateTypes.SingleClickAuthMessageTemplate);
                 }
