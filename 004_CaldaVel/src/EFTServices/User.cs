@@ -114,9 +114,7 @@ namespace CaldaVel.EFTServices
 					object Inherited;
 					// Inherited comes back boxed and is cast straight to bool, so the server must
 					// always fill it in.
-					bool val = this.Connection.IUserSetting.GetEnableAccount(out Inherited);
-					bool inh = (bool) Inherited;
-					this.Enable.SetValue(val,inh );
+					this.Enable.SetValue(this.Connection.IUserSetting.GetEnableAccount(out Inherited), (bool)Inherited);
 
 					//Advance
 					this.IsHomeFolderRoot.SetValue(this.Connection.IUserSetting.GetHomeDirIsRoot(out Inherited), (bool)Inherited);

@@ -446,8 +446,6 @@ namespace CaldaVel.EFTAdhoc.Services
 
             GlobalFunction.Log("START-> ValidateAccountState", LogLevelTypes.Events);
 
-            string SettingsLevel = Adhoc.SettingsLevel;//EFTDirect: limited mode
-
             //Getting refeence to the server object
             Server _server = new Server();
 
@@ -585,7 +583,6 @@ namespace CaldaVel.EFTAdhoc.Services
             {
                 GlobalFunction.Log("START-> Create Temporary User", LogLevelTypes.Events);
                 //Getting reference to the Server OBJECT
-                string SettingsLevel = Adhoc.SettingsLevel;//EFTDirect: limited mode
                 GlobalFunction.Log(String.Format("   Creating EFT Temporary User for Setting level {0} on EFT Server...", Adhoc.SettingsLevel.ToString()), LogLevelTypes.Info);
 
                 //Getting refeence to the server object
@@ -813,8 +810,7 @@ namespace CaldaVel.EFTAdhoc.Services
                     //log to datbase
                     try
                     {
-                        Guid myGUID = new Guid();
-                        myGUID = Guid.NewGuid();
+                        Guid myGUID = Guid.NewGuid();
                         string msguid = myGUID.ToString().ToUpper();
                         _server.AuditSATTransaction(msguid,
                                                      GlobalFunction.escapeDatabaseString(strFrom),
@@ -1167,14 +1163,10 @@ namespace CaldaVel.EFTAdhoc.Services
                     string currSiteName = strSiteTemplate.Split(new char[] { ':' })[0].Trim();
                     string currSettingsLevel = strSiteTemplate.Split(new char[] { ':' })[1].Trim();
 
-                    Site _site = new Site(currSiteName);
-
-
                     if (currSiteName != Adhoc.SiteName || (!Adhoc.SettingsLevel.Equals(currSettingsLevel, StringComparison.InvariantCultureIgnoreCase)))
                     {
-                        List<String> arrTemporaryUsers = new List<string>();
                         UserTemplate _template = new UserTemplate(currSiteName, currSettingsLevel);
-                        arrTemporaryUsers = _template.GetUserNames();
+                        List<String> arrTemporaryUsers = _template.GetUserNames();
                         if (arrTemporaryUsers.Count > 0)
                         {
                             foreach (String tmpUser in arrTemporaryUsers)
