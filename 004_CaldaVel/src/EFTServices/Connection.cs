@@ -133,7 +133,7 @@ namespace CaldaVel.EFTServices
                 
                 });
 
-                int c = ConnectionPool.RemoveAll(item => {
+                int removedCount = ConnectionPool.RemoveAll(item => {
                     if (item.State == ServerStateTypes.Disconnected || item.IServer == null)
                     {
                         return true;
@@ -145,7 +145,7 @@ namespace CaldaVel.EFTServices
 
                 // The pooled counter was set before the sweep; subtracting the removed count makes
                 // it match the pool. For example, 5 pooled with 2 removed gives 3.
-                NumberofPooledConnections.RawValue= (NumberofPooledConnections.RawValue - c);
+                NumberofPooledConnections.RawValue= (NumberofPooledConnections.RawValue - removedCount);
 
 
                 #region dispose
@@ -246,11 +246,11 @@ namespace CaldaVel.EFTServices
                     // Only idle entries match, so two callers never share one connection. A match
                     // may be a pooled entry that is still disconnected because the sweep has not
                     // yet removed it.
-                    int c = ConnectionPool.FindIndex(connection => (!connection.IsConnectionUsed) && (connection.connectioninfo.Host == Host && connection.connectioninfo.Port == Port && connection.connectioninfo.AdminUsername == AdminUsername));
-                    if (c >= 0)
+                    int idleIndex = ConnectionPool.FindIndex(connection => (!connection.IsConnectionUsed) && (connection.connectioninfo.Host == Host && connection.connectioninfo.Port == Port && connection.connectioninfo.AdminUsername == AdminUsername));
+                    if (idleIndex >= 0)
                     {
-                        ConnectionPool[c].IsConnectionUsed = true;
-                        retVal = ConnectionPool[c];
+                        ConnectionPool[idleIndex].IsConnectionUsed = true;
+                        retVal = ConnectionPool[idleIndex];
                     }
                     else
                     {

@@ -655,25 +655,25 @@ namespace CaldaVel.EFTServices
         public static bool isOn(ref string mask, ref string mask2, PermissionOperatorTypes PermissionOperator, PermissionsTypes permission)
         {
             bool _isOn = false;
-            bool mask1 = Site.isOn(ref mask, permission);
-            bool mask1Inherited = Site.isOn(ref mask2, permission);
+            bool onInMask = Site.isOn(ref mask, permission);
+            bool onInMask2 = Site.isOn(ref mask2, permission);
 
             switch (PermissionOperator)
             {
                 case PermissionOperatorTypes.OR:
-                    _isOn = mask1 | mask1Inherited;
+                    _isOn = onInMask | onInMask2;
                     break;
                 case PermissionOperatorTypes.AND:
-                    _isOn = mask1 & mask1Inherited;
+                    _isOn = onInMask & onInMask2;
                     break;
                 case PermissionOperatorTypes.NAND:
-                    _isOn = !(mask1 & mask1Inherited);
+                    _isOn = !(onInMask & onInMask2);
                     break;
                 case PermissionOperatorTypes.NOR:
-                    _isOn = !(mask1 | mask1Inherited);
+                    _isOn = !(onInMask | onInMask2);
                     break;
                 case PermissionOperatorTypes.XOR:
-                    _isOn = (mask1 ^ mask1Inherited);
+                    _isOn = (onInMask ^ onInMask2);
                     break;
 
             }

@@ -570,12 +570,12 @@ namespace CaldaVel.EFTServices
 		/// </summary>
 		public EFTAdvBool TransformValue(bool value, bool inherited)
 		{
-			EFTAdvBool w = new EFTAdvBool();
-			w.Value = value;
-			w.Inherited = this.Inherited;
+			EFTAdvBool result = new EFTAdvBool();
+			result.Value = value;
+			result.Inherited = this.Inherited;
 			Inherited = inherited;
 			Value = value;
-			return w;
+			return result;
 		}
 
 		/// <summary>

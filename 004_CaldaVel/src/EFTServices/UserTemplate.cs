@@ -122,16 +122,16 @@ namespace CaldaVel.EFTServices
             {
                 if (LoadInterface())
                 {
-                    object ofb1;
+                    object inherited;
 
                     // ConnectionsSettings may be a struct field, so it is assigned in place here
                     // rather than through a copy.
-                    this.ConnectionsSettings.HTTP = Connection.IUserSettingTemplate.GetClearHTTP(out ofb1);
-                    this.ConnectionsSettings.HTTPS = Connection.IUserSettingTemplate.GetHTTPS(out ofb1);
-                    this.ConnectionsSettings.FTP = Connection.IUserSettingTemplate.GetClearFTP(out ofb1);
-                    this.ConnectionsSettings.FTPS = Connection.IUserSettingTemplate.GetFTPS(out ofb1);
-                    this.ConnectionsSettings.SFTP = Connection.IUserSettingTemplate.GetSFTP(out ofb1);
-                    this.ConnectionsSettings.WTC = Connection.IUserSettingTemplate.GetAppletEnabled(out ofb1);
+                    this.ConnectionsSettings.HTTP = Connection.IUserSettingTemplate.GetClearHTTP(out inherited);
+                    this.ConnectionsSettings.HTTPS = Connection.IUserSettingTemplate.GetHTTPS(out inherited);
+                    this.ConnectionsSettings.FTP = Connection.IUserSettingTemplate.GetClearFTP(out inherited);
+                    this.ConnectionsSettings.FTPS = Connection.IUserSettingTemplate.GetFTPS(out inherited);
+                    this.ConnectionsSettings.SFTP = Connection.IUserSettingTemplate.GetSFTP(out inherited);
+                    this.ConnectionsSettings.WTC = Connection.IUserSettingTemplate.GetAppletEnabled(out inherited);
 
                 }
                 else
@@ -259,7 +259,7 @@ namespace CaldaVel.EFTServices
         {
             Trace.TraceInformation(@"START-> GetUserNames from EFT Server");
             Trace.Indent();
-            List<string> T = new List<string>();
+            List<string> userNames = new List<string>();
             Connect();
             try
             {
@@ -268,7 +268,7 @@ namespace CaldaVel.EFTServices
                     
                     // The server returns a COM object array; each entry goes through
                     // Convert.ToString, so a null entry becomes an empty string.
-                    T = new List<string>(
+                    userNames = new List<string>(
                      Array.ConvertAll<object, String>((object[])Connection.ISite.GetSettingsLevelUsers(this.Name),
                      delegate(object value) { return System.Convert.ToString(value); }));
 
@@ -285,7 +285,7 @@ namespace CaldaVel.EFTServices
             Trace.Unindent();
             Trace.TraceInformation(@"END-> GetUserNames from EFT Server");
 
-            return T;
+            return userNames;
         }
         /// <summary>
         /// Makes its own connection via LoadInterface; it does not throw for a missing template.
