@@ -886,19 +886,19 @@ namespace CaldaVel.EFTAdhoc.Common
             // "(id:" it returns "42". If there is no ")", the index is -1 and Substring throws.
             int nStartsAt = FName.IndexOf(sParam);
             int nEndsAt;
-            string nResultAt;
+            string strResult;
             if (nStartsAt > -1)
             {
                 nStartsAt = nStartsAt + sParam.Length;
                 nEndsAt = FName.Substring(nStartsAt).IndexOf(")");
-                nResultAt = FName.Substring(nStartsAt).Substring(0, nEndsAt);
+                strResult = FName.Substring(nStartsAt).Substring(0, nEndsAt);
             }
             else
             {
-                nResultAt = "";
+                strResult = "";
             }
 
-            return nResultAt;
+            return strResult;
         }
         /// <summary>
         /// Parser FullName String
@@ -911,22 +911,22 @@ namespace CaldaVel.EFTAdhoc.Common
         {
             int nStartsAt = FName.IndexOf(sParam);
             int nEndsAt;
-            string nResultAt;
+            string strResult;
             if (nStartsAt > -1)
             {
                 nStartsAt = nStartsAt + sParam.Length;
                 nEndsAt = FName.Substring(nStartsAt).IndexOf(")");
-                nResultAt = FName.Substring(0, nStartsAt);
-                // nResultAt.Length equals the start of the value, so adding nEndsAt points at the
+                strResult = FName.Substring(0, nStartsAt);
+                // strResult.Length equals the start of the value, so adding nEndsAt points at the
                 // closing ")". With NewValue "7", "Bob (id:42)" becomes "Bob (id:7)".
-                nResultAt = nResultAt + NewValue + FName.Substring(nEndsAt + nResultAt.Length);
+                strResult = strResult + NewValue + FName.Substring(nEndsAt + strResult.Length);
             }
             else
             {
-                nResultAt = FName;
+                strResult = FName;
             }
 
-            return nResultAt;
+            return strResult;
         }
         /// <summary>
         /// Replaces keywords with values, inner keywords are not replaced, keyword are case insensitive

@@ -877,10 +877,10 @@ namespace CaldaVel.EFTAdhoc.Services
             {
                 if (!String.IsNullOrEmpty(email))
                 {
-                    String[] validEmails = email.Trim().Split(new char[] { ',', ';' });
-                    for (int i = 0; i < validEmails.Length; i++)
+                    String[] arEmailAddresses = email.Trim().Split(new char[] { ',', ';' });
+                    for (int i = 0; i < arEmailAddresses.Length; i++)
                     {
-                        string tmpEmail = validEmails[i];
+                        string tmpEmail = arEmailAddresses[i];
                         if (Adhoc.EnableEmailFiltering)
                         {
                             if (!isValidDestinationDomain(tmpEmail))
