@@ -152,21 +152,21 @@ namespace DBUtility
                 {
                     result = string.Format(CultureInfo.CurrentCulture,
                         DBUtilityStrings.InOlderStateMessage,
-                        (object)CurrentVersion, (object)RequiredVersion);
+                        CurrentVersion, RequiredVersion);
                     break;
                 }
                 case DatabaseState.VersionCurrent:
                 {
                     result = string.Format(CultureInfo.CurrentCulture,
                         DBUtilityStrings.InCurrentStateMessage,
-                        (object)CurrentVersion);
+                        CurrentVersion);
                     break;
                 }
                 case DatabaseState.VersionNewer:
                 {
                     result = string.Format(CultureInfo.CurrentCulture,
                         DBUtilityStrings.InNewerStateMessage,
-                        (object)CurrentVersion, (object)RequiredVersion);
+                        CurrentVersion, RequiredVersion);
                     break;
                 }
                 default:
