@@ -22,9 +22,9 @@ namespace DBUtility
 		/// One shared instance is handed out as InitialVersion and as the default result, so it
 		/// must not be changed.
 		/// </summary>
-		private static readonly DatabaseVersion InitialDatabaseVersion = new DatabaseVersion("0.0.0.0");
+		private static readonly DatabaseVersion InitialDatabaseVersion = new DatabaseVersion(InitialDatabaseVersionString);
 
-		private readonly Version _version = new Version("0.0.0.0");
+		private readonly Version _version = new Version(InitialDatabaseVersionString);
 
 		/// <summary>
 		/// Instance constructor.

@@ -11,7 +11,7 @@ namespace DBUtility {
         /// <summary>
         /// Uses the same name as ScriptLogName, so both refer to the one log4net logger.
         /// </summary>
-        private static readonly ILog ScriptLogger = LogManager.GetLogger("SCRIPT_LOG");
+        private static readonly ILog ScriptLogger = LogManager.GetLogger(ScriptLogName);
         private static readonly ILog Logger = LogManager.GetLogger(typeof(ScriptLog));
 
         private const string ScriptLogName = "SCRIPT_LOG";

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using DBUtility.DatabaseHandler;
 using DBUtility.Exception;
 using DBUtility.Resources;
 using log4net;
@@ -51,7 +52,7 @@ namespace DBUtility.DatabaseProperties
             _schemaName = pOptions.GetOption(DBUtilityOption.DatabaseName);
             // Schema names longer than 30 characters are rejected here, before any connection is
             // attempted.
-            if (_schemaName != null && _schemaName.Length > 30)
+            if (_schemaName != null && _schemaName.Length > OracleDatabaseHandler.MaxObjectNameLength)
             {
                 throw new DBUtilityException(
                     DBUtilityErrorType.InvalidCommandLineArguments,
@@ -59,7 +60,7 @@ namespace DBUtility.DatabaseProperties
                         CultureInfo.CurrentCulture,
                         DBUtilityStrings.SchemaNameTooLongErrorMessage,
                         DBUtilityOption.DatabaseName.GetCommandLineArgument(),
-                        30));
+                        OracleDatabaseHandler.MaxObjectNameLength));
             }
 
             InstanceName = GetRequiredOption(pOptions, DBUtilityOption.InstanceName);

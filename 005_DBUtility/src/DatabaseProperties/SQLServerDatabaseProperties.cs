@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Globalization;
+using DBUtility.DatabaseHandler;
 using DBUtility.Exception;
 using DBUtility.Resources;
 using log4net;
@@ -52,7 +53,7 @@ namespace DBUtility.DatabaseProperties
             _databaseName = pOptions.GetOption(DBUtilityOption.DatabaseName);
             // Database and application names are capped at 128 characters before the connection
             // string is built.
-            if (_databaseName != null && _databaseName.Length > 128)
+            if (_databaseName != null && _databaseName.Length > SQLServerDatabaseHandler.MaxObjectNameLength)
             {
                 throw new DBUtilityException(
                     DBUtilityErrorType.InvalidCommandLineArguments,
@@ -60,7 +61,7 @@ namespace DBUtility.DatabaseProperties
                         CultureInfo.CurrentCulture,
                         DBUtilityStrings.DatabaseNameTooLongErrorMessage,
                         DBUtilityOption.DatabaseName.GetCommandLineArgument(),
-                        128));
+                        SQLServerDatabaseHandler.MaxObjectNameLength));
             }
 
             ///////////////
