@@ -631,7 +631,7 @@ namespace DBUtility
                 return false;
             }
 
-            bool nextTriggerState = _databaseHandler.ValidateCurrentUser(_databaseConnection, CurrentVersion);
+            bool exitAfterPreview = _databaseHandler.ValidateCurrentUser(_databaseConnection, CurrentVersion);
 
             IUpgradeEnvironment upgradeEnvironment = CreateUpgradeEnvironment();
             // Sends any SQL produced during verification to the preview log instead of running it
@@ -639,9 +639,9 @@ namespace DBUtility
             upgradeEnvironment.DatabaseConnection.ScriptLog = ScriptLog.Log;
 
             // To Verify rights inside the upgrade processor.
-            nextTriggerState = nextTriggerState | _upgradeProcessor.VerifyStateForUpgrade(upgradeEnvironment);
+            exitAfterPreview = exitAfterPreview | _upgradeProcessor.VerifyStateForUpgrade(upgradeEnvironment);
 
-            return nextTriggerState;
+            return exitAfterPreview;
         }
 
         private void PreviewHandleUpgradeScript()

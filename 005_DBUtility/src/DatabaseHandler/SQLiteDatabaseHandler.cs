@@ -386,14 +386,14 @@ namespace DBUtility.DatabaseHandler
                 string text = segment.ToUpper();
                 // Whitespace is collapsed only for matching; the output is still built from the
                 // original segment.
-                string text2 = RemoveSpecialCharacters(text);
+                string collapsedText = RemoveSpecialCharacters(text);
 
-                int fki = text2.IndexOf("FOREIGN KEY");
+                int fki = collapsedText.IndexOf("FOREIGN KEY");
                 if (fki > -1)
                 {
                     fixed_text += segment;
 
-                    if (text2.IndexOf("ON DELETE CASCADE") == -1)
+                    if (collapsedText.IndexOf("ON DELETE CASCADE") == -1)
                     {
                         // Trailing whitespace from the segment is put back after the new clause,
                         // so the original layout is kept.
@@ -408,7 +408,7 @@ namespace DBUtility.DatabaseHandler
                         foundAnyFK = true;
                     }
                 }
-                else if (constraintRegex.IsMatch(text2))
+                else if (constraintRegex.IsMatch(collapsedText))
                 {
                     // replace anywhere constraint column definition: "id" INTEGER NOT NULL CONSTRAINT "FK_PART_USER_ID" REFERENCES "user" ("id")
 
@@ -423,11 +423,11 @@ namespace DBUtility.DatabaseHandler
                     columnNameStart = constraintStatement.IndexOf('"');
                     columnNameEnd = constraintStatement.IndexOf('"', columnNameStart + 1);
                     int referencesStart = constraintStatement.ToUpper().IndexOf("REFERENCES", columnNameEnd + 1);
-                    // Despite the names, this takes the first quoted name in the segment, which
-                    // is the local column, and uses it as the column inside FOREIGN KEY (...).
-                    int referencesColumnNameStart = text.IndexOf('"');
-                    int referencesColumnNameLength = text.IndexOf('"', referencesColumnNameStart + 1) - referencesColumnNameStart + 1;
-                    string columnName = segment.Substring(referencesColumnNameStart, referencesColumnNameLength);
+                    // This takes the first quoted name in the segment, which is the local column,
+                    // and uses it as the column inside FOREIGN KEY (...).
+                    int localColumnNameStart = text.IndexOf('"');
+                    int localColumnNameLength = text.IndexOf('"', localColumnNameStart + 1) - localColumnNameStart + 1;
+                    string columnName = segment.Substring(localColumnNameStart, localColumnNameLength);
                     newForeignKeyStatements.Add(constraintStatement.Substring(0, referencesStart) +
                         " FOREIGN KEY (" + columnName + ") " +
                         constraintStatement.Substring(referencesStart) + " ON DELETE CASCADE DEFERRABLE INITIALLY DEFERRED");

@@ -59,9 +59,9 @@ namespace DBUtility.Upgrade
             bool changesMade = false;
 
             // Each inner list holds the names of the privileges that the connected user must have.
-            var literals = new List<List<string>> { new List<string> { "CREATE SESSION" }, new List<string> { "CREATE VIEW" } };
+            var requiredPrivileges = new List<List<string>> { new List<string> { "CREATE SESSION" }, new List<string> { "CREATE VIEW" } };
             // The result is true if the privilege check reports changes to be made.
-            changesMade |= OracleDatabaseHandler.ValidateUserPrivileges(pUpgradeEnvironment.DatabaseConnection, literals);
+            changesMade |= OracleDatabaseHandler.ValidateUserPrivileges(pUpgradeEnvironment.DatabaseConnection, requiredPrivileges);
             return changesMade;
         }
     
