@@ -128,7 +128,7 @@ namespace DBUtility {
                 DBUtilityOptions.Initialize(extraArgs);
             }
             catch (OptionException ex) {
-                // Only NDesk's own parse errors are wrapped here; a DBUtilityException raised
+                // Only Mono.Options' own parse errors are wrapped here; a DBUtilityException raised
                 // inside a handler, such as a duplicate action, passes through unchanged.
                 throw new DBUtilityException(DBUtilityErrorType.InvalidCommandLineArguments, String.Format(CultureInfo.CurrentCulture, DBUtilityStrings.CommandLineParseErrorMessage, ex.Message), ex);
             }
