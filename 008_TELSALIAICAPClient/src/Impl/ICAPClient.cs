@@ -166,7 +166,7 @@ namespace TELSALIA.ICAP.Client.Impl
             string responseLine = ICAPUtils.ReadICAPResponseLine(readStream);
             Logger.Debug("ICAP OPTIONS Response line: " + responseLine);
 
-            if (ICAPUtils.ParseICAPResponseCode(responseLine) != "200")
+            if (ICAPUtils.ParseICAPResponseCode(responseLine) != Constants.RESCODE_200)
             {
                 throw new InvalidOperationException("OPTIONS request failed");
             }
