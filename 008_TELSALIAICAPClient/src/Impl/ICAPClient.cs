@@ -201,7 +201,7 @@ namespace TELSALIA.ICAP.Client.Impl
 
             if (icapHeaders.Contains("Options-TTL"))
             {
-                result.TimeToLive = (short)Math.Min(Convert.ToInt32(icapHeaders["Options-TTL"]), (int)short.MaxValue);
+                result.TimeToLive = (short)Math.Min(Convert.ToInt32(icapHeaders["Options-TTL"]), short.MaxValue);
             }
             else
             {
