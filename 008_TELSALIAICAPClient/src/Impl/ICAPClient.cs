@@ -325,8 +325,7 @@ namespace TELSALIA.ICAP.Client.Impl
                                 method,
                                 authHeader);
 
-            byte[] greqMethodHeader = ASCIIEncoding.ASCII.GetBytes(httpReqStr);
-            return greqMethodHeader;
+            return ASCIIEncoding.ASCII.GetBytes(httpReqStr);
         }
 
         /// <summary>
