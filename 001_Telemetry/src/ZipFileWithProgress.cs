@@ -45,7 +45,7 @@ namespace Telemetry
                     archiveEntry.LastWriteTime = file.LastWriteTime;
 
                     //Open the source file for reading
-                    using (Stream archiveEntryStream = File.OpenRead(file.FullName))
+                    using (Stream sourceFileStream = File.OpenRead(file.FullName))
                     {
 
                         //Open the file in the archive for writing
@@ -54,7 +54,7 @@ namespace Telemetry
 
 
                             //Create a stream that will report progress when we pass a new BasicProgress which holds our delegate code
-                            using (Stream entryStreamWithProgress = new StreamWithProgress(archiveEntryStream, new BasicProgress<int>((int i) =>
+                            using (Stream sourceFileStreamWithProgress = new StreamWithProgress(sourceFileStream, new BasicProgress<int>((int i) =>
                             {
                                 //We need to keep track of how many bytes we have written to the archive so that we can report progress for the entire set of files
                                 currentBytes += i;
@@ -66,7 +66,7 @@ namespace Telemetry
                                 // Each callback adds only the bytes of this read, so the running
                                 // total carries across files and the reported fraction climbs from
                                 // 0 toward 1 over the whole archive.
-                                entryStreamWithProgress.CopyTo(entryStream);
+                                sourceFileStreamWithProgress.CopyTo(entryStream);
                             }
                         }
                     }
