@@ -176,8 +176,8 @@ namespace CaldaVel.EFTServices
 
         /// <summary>
         /// If the site does not load on the first try, server settings are refreshed and the load
-        /// is retried once. If neither
-        /// load succeeded, false is returned; otherwise the loaded site validates the password.
+        /// is retried once. If neither load succeeded, false is returned; otherwise the loaded site
+        /// validates the password.
         /// </summary>
         public bool ValidatePassword(string username, string Password)
         {
