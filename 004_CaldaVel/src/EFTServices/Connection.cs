@@ -184,9 +184,8 @@ namespace CaldaVel.EFTServices
         #endregion
 
         /// <summary>
-        /// Returns a connection marked in use, reusing an idle pooled one with the same host, port
-        /// and user name, or else opening a new one. The password is not part of the match, so an
-        /// idle connection opened with other credentials for the same user is reused.
+        /// Returns a connection marked in use, reusing an idle pooled one with the same host, port,
+        /// user name and password, or else opening a new one.
         /// </summary>
         public static Connection getConnection(string Host, int Port, string AdminUsername, string AdminPassword)
         {
@@ -228,6 +227,7 @@ namespace CaldaVel.EFTServices
                     retVal.connectioninfo.Host = Host;
                     retVal.connectioninfo.Port = Port;
                     retVal.connectioninfo.AdminUsername = AdminUsername;
+                    retVal.connectioninfo.AdminPassword = AdminPassword;
                     // The server connection is opened before the entry is added to the pool. If
                     // Connect throws, nothing is pooled.
                     retVal.IServer.Connect(Host, Port, AdminUsername, AdminPassword);
@@ -246,7 +246,7 @@ namespace CaldaVel.EFTServices
                     // Only idle entries match, so two callers never share one connection. A match
                     // may be a pooled entry that is still disconnected because the sweep has not
                     // yet removed it.
-                    int idleIndex = ConnectionPool.FindIndex(connection => (!connection.IsConnectionUsed) && (connection.connectioninfo.Host == Host && connection.connectioninfo.Port == Port && connection.connectioninfo.AdminUsername == AdminUsername));
+                    int idleIndex = ConnectionPool.FindIndex(connection => (!connection.IsConnectionUsed) && (connection.connectioninfo.Host == Host && connection.connectioninfo.Port == Port && connection.connectioninfo.AdminUsername == AdminUsername && connection.connectioninfo.AdminPassword == AdminPassword));
                     if (idleIndex >= 0)
                     {
                         ConnectionPool[idleIndex].IsConnectionUsed = true;
@@ -258,6 +258,7 @@ namespace CaldaVel.EFTServices
                         retVal.connectioninfo.Host = Host;
                         retVal.connectioninfo.Port = Port;
                         retVal.connectioninfo.AdminUsername = AdminUsername;
+                        retVal.connectioninfo.AdminPassword = AdminPassword;
                         retVal.IServer.Connect(Host, Port, AdminUsername, AdminPassword);
                         retVal.IsConnectionUsed = true;
                         retVal._State = ServerStateTypes.Connected;
@@ -527,6 +528,18 @@ namespace CaldaVel.EFTServices
             set
             {
                 _AdminUsername = value;
+            }
+        }
+        private string _AdminPassword;
+        public string AdminPassword
+        {
+            get
+            {
+                return _AdminPassword;
+            }
+            set
+            {
+                _AdminPassword = value;
             }
         }
         #endregion
