@@ -83,8 +83,7 @@ namespace CaldaVel.EFTServices
 		}
 
 		/// <summary>
-		/// Save creates the user if needed. ValidHomeFolder is accepted but never used, and custom
-		/// fields are not copied onto the User.
+		/// Save creates the user if needed. ValidHomeFolder is accepted but never used.
 		/// </summary>
 		public static void UpdateDetail(string SiteName, EFTAdvBool? Active, string UserName, string Description, EFTAdvBool HasHomeFolder, string HomeFolder, EFTAdvBool IsHomeFolderRoot, EFTAdvBool CanExpire, DateTime ExpirationDate, string Password, string FullName, string Email, EFTAdvBool EnableHTTP, EFTAdvBool EnableHTTPS, EFTAdvBool EnableFTP, EFTAdvBool EnableWTC, EFTAdvBool EnableFTPS, EFTAdvBool EnableSFTP, bool ValidHomeFolder, string CustomField1, string CustomField2, string CustomField3)
 		{
@@ -112,6 +111,9 @@ namespace CaldaVel.EFTServices
 
 			u.FullName = FullName;
 			u.Email = Email;
+			u.CustomField1 = CustomField1;
+			u.CustomField2 = CustomField2;
+			u.CustomField3 = CustomField3;
 
 			//Ports
 			u.ConnectionsSettings.HTTP = EnableHTTP;
