@@ -64,6 +64,9 @@ namespace CaldaVel.Tests
             Assert.False(loaded.ConnectionsSettings.HTTPS.Inherited);
             Assert.True(loaded.ConnectionsSettings.HTTPS.Value);
             Assert.True(new Site(SiteName).doesFolderExist("/Partners/jdoe"));
+
+            UserHelper.UpdateDetail(SiteName, true, "jdoe", "", true, "/Partners/jdoe", false, false, DateTime.Today, "Secret-123", "Jane Doe", "jane@example.test", false, true, false, false, false, false, true, "Dept 7", null, null);
+            Assert.Equal("Dept 7", UserHelper.GetDetail(SiteName, "jdoe").CustomField1);
         }
 
         [Fact]
@@ -185,6 +188,20 @@ namespace CaldaVel.Tests
 
             Assert.Equal(ServerStateTypes.Disconnected, idle.State);
             Assert.DoesNotContain(idle, ConnectionManager.ConnectionPool);
+        }
+
+        [Fact]
+        public void IdleConnectionIsReusedOnlyWithItsOwnPassword()
+        {
+            Connection first = ConnectionManager.getConnection("localhost", 1100, "pool-user", "pw");
+            first.Close();
+
+            Connection other = ConnectionManager.getConnection("localhost", 1100, "pool-user", "wrong");
+            other.Close();
+            Connection again = ConnectionManager.getConnection("localhost", 1100, "pool-user", "pw");
+            again.Close();
+            Assert.NotSame(first, other);
+            Assert.Same(first, again);
         }
     }
 }
