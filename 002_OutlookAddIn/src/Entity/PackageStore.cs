@@ -58,8 +58,8 @@ namespace OutlookAddIn.Entity
         {
             if (pPackage != null)
             {
-                RemovePackageFolder(pPackage.GUID);
                 _fileLocker.UnlockPackageFiles(pPackage);
+                RemovePackageFolder(pPackage.GUID);
             }
         }
 
@@ -85,10 +85,10 @@ namespace OutlookAddIn.Entity
         public void RemovePackageFolder(string pFolderName)
         {
             int folderIndex;
-            if (GetPackageFolderIndex(
-                pFolderName, out folderIndex))
+            lock (_packageFolderList)
             {
-                lock (_packageFolderList)
+                if (GetPackageFolderIndex(
+                    pFolderName, out folderIndex))
                 {
                     DirectoryInfo folder =
                         _packageFolderList[folderIndex] as
