@@ -12,6 +12,7 @@ namespace Microsoft.Office.Interop.Outlook
     [ComImport()]
     [Guid("00063034-0000-0000-C000-000000000046")]
     [TypeIdentifier()]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _MailItem
     {
         /// <summary>

@@ -11,6 +11,7 @@ namespace Microsoft.Office.Interop.Outlook
     [ComImport()]
     [TypeIdentifier()]
     [Guid("00063002-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _NameSpace
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x210a)]

@@ -10,6 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
     [ComImport()]
     [TypeIdentifier]
     [Guid("0006302D-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _PropertyAccessor
     {
         /// <summary>
