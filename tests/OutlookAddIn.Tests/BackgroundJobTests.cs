@@ -63,31 +63,50 @@ namespace OutlookAddIn.Tests
                 var clientPolicy = RibbonField<IClientPolicy>(harness, "_clientPolicy");
                 harness.Ui(() =>
                 {
-                    clientPolicy.Settings.ExpirationUnit = EXPIRATION_UNIT.WEEK; // the user's default: links for a week
-                    clientPolicy.Settings.Expiration = 1;
+                    clientPolicy.Settings.ExpirationUnit = EXPIRATION_UNIT.DAY; // the user's default: links for three days
+                    clientPolicy.Settings.Expiration = 3;
                     clientPolicy.Serialize();
                 });
-                Assert.Equal(EXPIRATION_UNIT.WEEK, clientPolicy.Settings.ExpirationUnit);
+                Assert.Equal(EXPIRATION_UNIT.DAY, clientPolicy.Settings.ExpirationUnit);
                 UiThreadTestFramework.Context.Post(s => harness.Host.Click(Host.EXPLORER_RIBBON_ID, "btnMessageOptions", harness.Host.Application.Explorer), null);
                 harness.WaitFor(() => Application.OpenForms.OfType<MessageOptions>().Any(), "Message Options opens");
                 harness.RestartServer(settings =>
                 {
                     settings["WorkspacesOAIConfig"]["AllowAnonymousAccessToDelivery"] = false;
-                    settings["WorkspacesOAIConfig"]["MaxDuration"] = new JObject { ["timeUnit"] = "day", ["value"] = 1 };
+                    settings["WorkspacesOAIConfig"]["MaxDuration"] = new JObject { ["timeUnit"] = "day", ["value"] = 2 };
                 });
-                Send(harness, null);
-                harness.WaitFor(() => !Application.OpenForms.OfType<MessageOptions>().Any(), "the notice closes Message Options");
+
+                // Read in the tick that answers the notice, before its box closes (from another thread, so a lock held would not hang the test).
+                bool? settingsReadableDuringNotice = null;
+                Action readSettings = () =>
+                {
+                    if (settingsReadableDuringNotice == null && harness.MessageBoxes.Length > 0)
+                    {
+                        settingsReadableDuringNotice = System.Threading.Tasks.Task.Run(() => clientPolicy.Settings).Wait(TimeSpan.FromSeconds(5));
+                    }
+                };
+                UiThreadTestFramework.Tick += readSettings;
+                try
+                {
+                    Send(harness, null);
+                    harness.WaitFor(() => !Application.OpenForms.OfType<MessageOptions>().Any(), "the notice closes Message Options");
+                }
+                finally
+                {
+                    UiThreadTestFramework.Tick -= readSettings;
+                }
+                Assert.True(settingsReadableDuringNotice);
 
                 Assert.Equal(new[] { ClientPolicyResources.AdministratorChangedPolicyNotice }, harness.MessageBoxes);
                 Assert.True(clientPolicy.Settings.AuthenticationRequired);
                 Assert.Equal(EXPIRATION_UNIT.MAX_ALLOWED, clientPolicy.Settings.ExpirationUnit);
-                Assert.Equal(1, clientPolicy.Settings.Expiration);
-                Assert.Equal(EXPIRATION_UNIT.WEEK, clientPolicy.SavedSettings.ExpirationUnit);
+                Assert.Equal(2, clientPolicy.Settings.Expiration);
+                Assert.Equal(EXPIRATION_UNIT.DAY, clientPolicy.SavedSettings.ExpirationUnit);
                 string cached = RibbonField<IServerPolicy>(harness, "_serverPolicy").Settings.PolicyPath;
                 using (var sha1 = SHA1.Create())
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(AddinSettings.RegistrySettingsKey))
                 {
-                    Assert.Contains("<Expiration>1</Expiration>", File.ReadAllText(cached));
+                    Assert.Contains("<Expiration>2</Expiration>", File.ReadAllText(cached));
                     Assert.Equal(BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(cached))), Util.Encryption.Unprotect((string)key.GetValue("PolicyDigest")));
                 }
             }

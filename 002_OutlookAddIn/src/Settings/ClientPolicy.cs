@@ -24,8 +24,9 @@ namespace OutlookAddIn.Settings
         /// <summary>
         /// This lock is static, so every instance shares it. Settings, PolicyApplied, PolicyForm
         /// and SavedSettings all take it. Monitor locks are reentrant, so the nested locks taken
-        /// through the Settings setter and NotifyPolicyChanged cannot deadlock the thread that
-        /// already holds it.
+        /// through the Settings setter cannot deadlock the thread that already holds it. The
+        /// policy-changed notice is shown after the lock is released, so the UI thread can still
+        /// read Settings while the notice waits for it.
         /// </summary>
         private static readonly object _padlock = new object();
 
@@ -142,8 +143,8 @@ namespace OutlookAddIn.Settings
             lock( _padlock )
             {
                 SuperimposePolicies();
-                NotifyPolicyChanged();
             }
+            NotifyPolicyChanged();
         }
 
         /// <summary>
@@ -158,8 +159,8 @@ namespace OutlookAddIn.Settings
             lock( _padlock )
             {
                 SuperimposePolicies();
-                NotifyPolicyChanged();
             }
+            NotifyPolicyChanged();
         }
 
         /// <summary>
@@ -269,8 +270,7 @@ namespace OutlookAddIn.Settings
             // If so then override with servers settings.
             int clientExpirationCount = 0;
             // Count passed to the conversion: 0 for IMMEDIATELY, the server's count for MAX_ALLOWED, and
-            // 1 for any other unit. So only one of the user's unit is compared with the server
-            // limit.
+            // the user's own count for any other unit.
             if (Settings.ExpirationUnit == EXPIRATION_UNIT.IMMEDIATELY)
             {
                 clientExpirationCount = 0;
@@ -281,7 +281,7 @@ namespace OutlookAddIn.Settings
             }
             else
             {
-                clientExpirationCount = 1;
+                clientExpirationCount = Settings.Expiration;
             }
 
             if( DateUtils.ConvertExpirationToSeconds( Settings.ExpirationUnit, clientExpirationCount ) > serverSettingInSeconds )
